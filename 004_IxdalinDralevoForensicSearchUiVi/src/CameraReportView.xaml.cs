@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Ixdalin.Dralevo.ForensicSearch.Ui.Views
+{
+	public partial class CameraReportView : UserControl
+	{
+		public CameraReportView()
+		{
+			InitializeComponent();
+		}
+	}
+}
