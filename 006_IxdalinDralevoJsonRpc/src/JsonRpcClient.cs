@@ -148,13 +148,13 @@ public abstract class JsonRpcClient : IDisposable
 
         if (this.jsonRpc != null)
         {
-            await this.jsonRpc.DisposeAsync().ConfigureAwait(true);
+            this.jsonRpc.Dispose();
             this.jsonRpc = null;
         }
 
         if (this.serverStopped != null)
         {
-            await this.serverStopped.ConfigureAwait(true);
+            await this.serverStopped.ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
         }
 
         // The close handshake is sent only while the socket still reports Open.

@@ -26,7 +26,7 @@ public class FssJsonRpcClient : JsonRpcClient
         // FinishedSearchAsync returns instead of waiting on.
         ConnectionStateEvent += (_, args)
                 => {
-            if (args.State == ConnectionStateEventArgs.ClientConnectionState.Disconnected && !NotificationReceiver.IsSearchFinished)
+            if (args.State == ConnectionStateEventArgs.ClientConnectionState.Closed && !NotificationReceiver.IsSearchFinished)
             {
                 NotificationReceiver.SearchFinished(new SearchFinishedData(0, new ErrorObj(SessionError.ConnectionLost, "Connection Lost")));
             }

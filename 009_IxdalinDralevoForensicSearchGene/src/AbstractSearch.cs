@@ -53,7 +53,7 @@ internal abstract class AbstractSearch<T> : ISearch<T>
         }
 
         // Cancelling over a dropped connection is skipped silently rather than reconnecting.
-        if (m_fssClient.ConnectionState != ConnectionStateEventArgs.ClientConnectionState.Connected)
+        if (m_fssClient.ConnectionState != ConnectionStateEventArgs.ClientConnectionState.Open)
         {
             return;
         }
@@ -67,7 +67,7 @@ internal abstract class AbstractSearch<T> : ISearch<T>
 
     protected async Task ConnectAsync()
     {
-        if (m_fssClient.ConnectionState != ConnectionStateEventArgs.ClientConnectionState.Connected)
+        if (m_fssClient.ConnectionState != ConnectionStateEventArgs.ClientConnectionState.Open)
         {
             try
             {

@@ -23,7 +23,7 @@ internal partial class ConfigSearch : AbstractSearch<ConfigResult>
         // reuse the connection.
         await ConnectAsync().ConfigureAwait(false);
 
-        SearchCreateRequest request = new(recordingUrl, startTimeUtc, endTimeUtc, EnumSearchType.ConfigSearch);
+        SearchCreateRequest request = new(recordingUrl, startTimeUtc, endTimeUtc, EnumSearchType.Config);
         SearchCreateResponse? response = await m_fssClient.CreateSearchAsync(request);
         if (response is null)
         {
@@ -44,7 +44,7 @@ internal partial class ConfigSearch : AbstractSearch<ConfigResult>
             }
 
             // An error object with code None counts as success.
-            if (result.Error is not null && result.Error.Code != SessionError.None)
+            if (result.Error is not null && result.Error.Code != SessionError.NoError)
             {
                 throw new FssException(camera, result.Error.Code, result.Error.Message ?? string.Empty);
             }

@@ -56,11 +56,11 @@ internal sealed class FssSearchHandler : ISearchHandler
         {
             switch (type)
             {
-                case EnumSearchType.ConfigSearch:
+                case EnumSearchType.Config:
                     await ConfigSearchAsync(source, data, cancellationToken);
                     break;
 
-                case EnumSearchType.IVASearch:
+                case EnumSearchType.IVA:
                     await IvaSearchAsync(source, data, cancellationToken);
                     break;
 

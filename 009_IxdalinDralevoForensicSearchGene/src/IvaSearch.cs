@@ -30,7 +30,7 @@ namespace Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server
             await ConnectAsync()
                 .ConfigureAwait(false);
 
-            FssClient.SearchCreateRequest request = new FssClient.SearchCreateRequest(recordingUrl, startTimeUtc, endTimeUtc, FssClient.EnumSearchType.TYPE_IVA, new FssClient.RuleEngineScriptObj(ruleEngineScript));
+            FssClient.SearchCreateRequest request = new FssClient.SearchCreateRequest(recordingUrl, startTimeUtc, endTimeUtc, FssClient.EnumSearchType.IVA, new FssClient.RuleEngineScriptObj(ruleEngineScript));
             FssClient.SearchCreateResponse? response = await m_fssClient.CreateSearchAsync(request);
             if (response == null)
             {
@@ -47,7 +47,7 @@ namespace Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server
                     throw new InvalidOperationException("Received null response from FSS");
                 }
                 // A null Error or ERROR_NONE counts as success.
-                if (finishedData.Error != null && finishedData.Error.Code != FssClient.SessionError.ERROR_NONE)
+                if (finishedData.Error != null && finishedData.Error.Code != FssClient.SessionError.NoError)
                 {
                     throw new FssException(camera, finishedData.Error.Code, finishedData.Error.Message ?? string.Empty);
                 }
@@ -61,7 +61,7 @@ namespace Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server
             }
             finally
             {
-                if (m_fssClient.ConnectionState != JsonRpc.ConnectionStateEventArgs.ClientConnectionState.Disconnected)
+                if (m_fssClient.ConnectionState != JsonRpc.ConnectionStateEventArgs.ClientConnectionState.Closed)
                 {
                     await m_fssClient.DisconnectAsync();
                 }
