@@ -73,19 +73,19 @@ namespace Britetec.VidosLite
             string s = base.Print(maxlength)
                 + "\n\t\tSurroundingModel: "
                 + SurroundingModel.ToString();
-            // A value is printed only when its SourceInfo is not NotPresent.
-            if (ElevationInfo != SourceInfo.NotPresent)
+            // A value is printed only when its SourceInfo is not Undefined.
+            if (ElevationInfo != SourceInfo.Undefined)
             {
                 s += "\n\t\tElevation: " + Elevation.ToString() + " m (" + ElevationInfo.ToString() + ")";
             }
             // Tilt and roll are printed only for the inclined ground plane model.
             if (SurroundingModel == SurroundingModelType.InclinedGroundPlane)
             {
-                if (TiltAngleInfo != SourceInfo.NotPresent)
+                if (TiltAngleInfo != SourceInfo.Undefined)
                 {
                     s += "\n\t\tTiltAngle: " + TiltAngle.ToString() + " degree (" + TiltAngleInfo.ToString() + ")";
                 }
-                if (RollAngleInfo != SourceInfo.NotPresent)
+                if (RollAngleInfo != SourceInfo.Undefined)
                 {
                     s += "\n\t\tRollAngle: " + RollAngle.ToString() + " degree (" + RollAngleInfo.ToString() + ")";
                 }
@@ -121,7 +121,7 @@ namespace Britetec.VidosLite
         {
             string s = base.Print(maxlength);
 
-            if (Info != SourceInfo.NotPresent)
+            if (Info != SourceInfo.Undefined)
             {
                 s += "\n\t\tNumber of data points: "
                         + NumberOfPoints.ToString()
@@ -190,7 +190,7 @@ namespace Britetec.VidosLite
         {
             string s = base.Print(maxlength);
 
-            if (Info != SourceInfo.NotPresent)
+            if (Info != SourceInfo.Undefined)
             {
                 s += "\n\t\tOptical center: " + CenterX.ToString() + ", " + CenterY.ToString()
                                 + ") (" + Info.ToString() + ")";
@@ -230,7 +230,7 @@ namespace Britetec.VidosLite
         {
             string s = base.Print(maxlength);
 
-            if (Info != SourceInfo.NotPresent)
+            if (Info != SourceInfo.Undefined)
             {
                 s += "\n\t\tFocal length: " + FocalLength.ToString() + " mm (" + Info.ToString() + ")";
             }
@@ -274,7 +274,7 @@ namespace Britetec.VidosLite
         public override string Print(uint maxlength)
         {
             string s = base.Print(maxlength);
-            if (Info != SourceInfo.NotPresent)
+            if (Info != SourceInfo.Undefined)
             {
                 s += "\n\t\tOpening ratio X,Y: (" +
                     OpeningRatioX.ToString() +
@@ -643,7 +643,7 @@ namespace Britetec.VidosLite
         public override string Print(uint maxlength)
         {
             string s = base.Print(maxlength);
-            if (Info != SourceInfo.NotPresent)
+            if (Info != SourceInfo.Undefined)
             {
                 s += "\n\t\tEffective sensor size V/H [mm]: ("
                       + MetricWidth.ToString() + ", " + MetricHeight.ToString()

@@ -50,6 +50,18 @@ namespace Britetec.VidosLite
             AlarmMessage400 = 589825,
             Display100 = 983041,
             SODConfig = 1048577,
+            // The ids VcaConfiguration compares by algorithm (upper 16 bits), as AlgoID and ConfigId2Name give them;
+            // the files give no number for Fire, CameraCapabilities or the IVA 8.9 version byte: those three are placeholders.
+            Motion = 0xB0B20000,
+            Flow = 0x00080000,
+            IVA_8_7 = 0x000A0011,
+            IVA_8_9 = 0x000A0012,
+            Fire = 0x000B0000,
+            CameraTrainer = 0x02000000,
+            ConfigInfo = 0x04000000,
+            Operator = 0x08000000,
+            RuleEngine_6_3 = 0x08000106,
+            CameraCapabilities = 0x01000000,
         }
 
 		/// <summary>

@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using AlgorithmId = Britetec.VidosLite.VcaConfig.AlgorithmId;
 
 namespace Britetec.VidosLite
 {
@@ -34,7 +35,7 @@ namespace Britetec.VidosLite
             return SetInfoTag(tag);   
         }
 
-        public List<uint> ContainerIds => Tags.TagList.Where(tag => tag.Id == (uint)TagID.Container)
+        public List<uint> ContainerIds => Tags.TagList.Where(tag => tag.Id == (uint)TagID.VcaContainer)
             .Select(tag => ((VcaConfigContainer)tag).Configuration.Id).ToList();
 
         protected VcaConfigTagList Tags { get; private set; }
@@ -125,7 +126,7 @@ namespace Britetec.VidosLite
         /// </summary>
         public int NumberOfContainer()
         {
-            return Tags.TagList.Count(x => x.Id == (uint)TagID.Container);
+            return Tags.TagList.Count(x => x.Id == (uint)TagID.VcaContainer);
         }
 
         /// <summary>
@@ -417,7 +418,7 @@ namespace Britetec.VidosLite
         public VcaDeviceCapabilities GetCapabilities()
         {
             var infoCont = Tags.FindContainer((uint)AlgorithmId.CameraCapabilities);
-            return infoCont?.Configuration.GetTag((uint)TagID.Capabilities) as VcaDeviceCapabilities;
+            return infoCont?.Configuration.GetTag((uint)TagID.DeviceCapabilities) as VcaDeviceCapabilities;
         }
 
         /// <summary>
@@ -732,7 +733,7 @@ namespace Britetec.VidosLite
             // from before the removal until the cache is flushed.
             var index = Tags.TagList.FindIndex(c =>
             {
-                if (c.Id == (uint) TagID.Container)
+                if (c.Id == (uint) TagID.VcaContainer)
                 {
                     var item = c as VcaConfigContainer;
                     if (item != null)
@@ -761,7 +762,7 @@ namespace Britetec.VidosLite
         {
             var index = Tags.TagList.RemoveAll(c =>
             {
-                if (c.Id == (uint) TagID.Container)
+                if (c.Id == (uint) TagID.VcaContainer)
                 {
                     var item = c as VcaConfigContainer;
                     if (item != null)
@@ -819,7 +820,7 @@ namespace Britetec.VidosLite
                 return false;
 
             var list = new VcaConfigTagList(buffer);
-            var containers = list.TagList.Where(tag => tag.Id == (uint) TagID.Container);
+            var containers = list.TagList.Where(tag => tag.Id == (uint) TagID.VcaContainer);
             foreach (var cont in containers)
             {
                 var container = cont as VcaConfigContainer;
@@ -837,7 +838,7 @@ namespace Britetec.VidosLite
         {
             if (config?.Tags == null) return false;
 
-            var containers = config.Tags.TagList.Where(tag => tag.Id == (uint) TagID.Container);
+            var containers = config.Tags.TagList.Where(tag => tag.Id == (uint) TagID.VcaContainer);
             foreach (var cont in containers)
             {
                 var container = cont as VcaConfigContainer;
@@ -1179,7 +1180,7 @@ namespace Britetec.VidosLite
             {
                 foreach (VcaConfigTag tag in Tags.TagList)
                 {
-                    if (tag.Id == (uint) TagID.Container)
+                    if (tag.Id == (uint) TagID.VcaContainer)
                     {
                         var container = tag as VcaConfigContainer;
                         if (container != null)
@@ -1519,7 +1520,7 @@ namespace Britetec.VidosLite
             {
                 foreach (VcaConfigTag tag in TagList)
                 {
-                    if (tag.Id == (uint) TagID.Container)
+                    if (tag.Id == (uint) TagID.VcaContainer)
                     {
                         var container = tag as VcaConfigContainer;
                         if (container != null && compareFunc((container).Configuration.Id))
@@ -1542,7 +1543,7 @@ namespace Britetec.VidosLite
 
             public bool HasContainer()
             {
-                return (TagList.FindIndex(item => item.Id == (uint) TagID.Container) != -1) ? true : false;
+                return (TagList.FindIndex(item => item.Id == (uint) TagID.VcaContainer) != -1) ? true : false;
             }
 
             private int FindIndex(uint tagId)

@@ -19,7 +19,7 @@ namespace Britetec.VidosLite {
         }
 
         public VcaConfigSmokeDetection()
-            : base(VcaConfigTag.TagID.SmokeDetectionSettings) {
+            : base(TagID.SmokeDetectionSettings) {
         }
     }
 

@@ -228,7 +228,7 @@ namespace Britetec.VidosLite
                 return 0;
             }
             // The stored value is vertices minus 3, so 0..33 maps to 3..36.
-            return GetBits(pos, 0, 6) + 3;
+            return (uint)(GetBits(pos, 0, 6) + 3);
         }
 
         /// <summary>
@@ -1117,7 +1117,7 @@ namespace Britetec.VidosLite
             {
                 return 0;
             }
-            return GetBits(pos, 0, 6) + 3;
+            return (uint)(GetBits(pos, 0, 6) + 3);
         }
         
         /// <summary>
