@@ -106,7 +106,9 @@ public sealed class RtspServer : IDisposable
 
     private void Listen()
     {
-        m_logger?.ServerStartListening(ServerEndPoint);
+        // Read once: Stop disposes the socket, and reading it from here afterwards would throw.
+        var endPoint = ServerEndPoint;
+        m_logger?.ServerStartListening(endPoint);
 
         try
         {
@@ -139,7 +141,7 @@ public sealed class RtspServer : IDisposable
         }
         finally
         {
-            m_logger?.ServerStopListening(ServerEndPoint);
+            m_logger?.ServerStopListening(endPoint);
         }
     }
 

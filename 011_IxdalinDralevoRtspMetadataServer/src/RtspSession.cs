@@ -75,7 +75,7 @@ namespace Ixdalin.Dralevo.RtspMetadataServer
         public IInterleavedRtpSink RtpSink { get; }
 
         public string? Id { get; private set; }
-        public RtspSessionState State { get; private set; } = RtspSessionState.INIT;
+        public RtspSessionState State { get; private set; } = RtspSessionState.Init;
 
         public IEnumerable<NetworkCredential> Credentials { get; }
 
@@ -164,7 +164,7 @@ namespace Ixdalin.Dralevo.RtspMetadataServer
             m_timer.Stop();
             m_timer.Start();
 
-            State = RtspSessionState.PLAYING;
+            State = RtspSessionState.Playing;
             m_logger?.RtspSessionStartPlaying(request.RequestLine.Uri, Info.RemoteEndPoint);
             // The reply goes out before seeking, so the client already has PLAY OK if the seek
             // throws.
@@ -240,7 +240,7 @@ namespace Ixdalin.Dralevo.RtspMetadataServer
                 }
                 else
                 {
-                    var preResponse = new StatusResponse(StatusCode.MethodNotValidInThisState, request.Header.CSeq);
+                    var preResponse = new StatusResponse(StatusCode.MethodNotValid, request.Header.CSeq);
                     RtspSink.Send(preResponse);
                     return;
                 }
@@ -272,7 +272,7 @@ namespace Ixdalin.Dralevo.RtspMetadataServer
             if (PacketSource.Connect(RtpSink))
             {
                 Id = RandomHelper.GetString(SESSION_ID_LEN);
-                State = RtspSessionState.SETUP;
+                State = RtspSessionState.Ready;
                 m_logger?.RtspSessionOpened(Info.RemoteEndPoint);
                 return true;
             }
@@ -287,7 +287,7 @@ namespace Ixdalin.Dralevo.RtspMetadataServer
             PacketSource.Disconnect();
 
             Id = null;
-            State = RtspSessionState.INIT;
+            State = RtspSessionState.Init;
             m_logger?.RtspSessionClosed(Info.RemoteEndPoint);
         }
 
@@ -328,7 +328,7 @@ namespace Ixdalin.Dralevo.RtspMetadataServer
         {
             if (IsMethodValid(method)) return true;
             
-            var response = new StatusResponse(StatusCode.MethodNotValidInThisState, cSeq, null, GetAllowedMethods());
+            var response = new StatusResponse(StatusCode.MethodNotValid, cSeq, null, GetAllowedMethods());
             RtspSink.Send(response);
             return false;
         }
@@ -416,9 +416,9 @@ namespace Ixdalin.Dralevo.RtspMetadataServer
 
         private string GetAllowedMethods() => State switch
         {
-            RtspSessionState.INIT => $"{RtspMethod.DESCRIBE}, {RtspMethod.OPTIONS}, {RtspMethod.SETUP}, {RtspMethod.TEARDOWN}",
-            RtspSessionState.SETUP => $"{RtspMethod.DESCRIBE}, {RtspMethod.OPTIONS}, {RtspMethod.PLAY}, {RtspMethod.SET_PARAMETER}, {RtspMethod.SETUP}, {RtspMethod.TEARDOWN}",
-            RtspSessionState.PLAYING => $"{RtspMethod.DESCRIBE}, {RtspMethod.OPTIONS}, {RtspMethod.PLAY}, {RtspMethod.SET_PARAMETER}, {RtspMethod.SETUP}, {RtspMethod.TEARDOWN}",
+            RtspSessionState.Init => $"{RtspMethod.DESCRIBE}, {RtspMethod.OPTIONS}, {RtspMethod.SETUP}, {RtspMethod.TEARDOWN}",
+            RtspSessionState.Ready => $"{RtspMethod.DESCRIBE}, {RtspMethod.OPTIONS}, {RtspMethod.PLAY}, {RtspMethod.SET_PARAMETER}, {RtspMethod.SETUP}, {RtspMethod.TEARDOWN}",
+            RtspSessionState.Playing => $"{RtspMethod.DESCRIBE}, {RtspMethod.OPTIONS}, {RtspMethod.PLAY}, {RtspMethod.SET_PARAMETER}, {RtspMethod.SETUP}, {RtspMethod.TEARDOWN}",
             _ => string.Empty
         };
 
@@ -426,8 +426,8 @@ namespace Ixdalin.Dralevo.RtspMetadataServer
         {
             RtspMethod.DESCRIBE => true,
             RtspMethod.OPTIONS => true,
-            RtspMethod.PLAY => State == RtspSessionState.SETUP || State == RtspSessionState.PLAYING,
-            RtspMethod.SET_PARAMETER => State == RtspSessionState.SETUP || State == RtspSessionState.PLAYING,
+            RtspMethod.PLAY => State == RtspSessionState.Ready || State == RtspSessionState.Playing,
+            RtspMethod.SET_PARAMETER => State == RtspSessionState.Ready || State == RtspSessionState.Playing,
             RtspMethod.SETUP => true,
             RtspMethod.TEARDOWN => true,
             _ => false

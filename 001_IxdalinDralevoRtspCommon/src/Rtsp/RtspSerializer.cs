@@ -137,7 +137,7 @@ namespace Ixdalin.Dralevo.Rtsp.Common.Rtsp
       /// </summary>
       private static Header ParseHeader(IEnumerable<string> lines)
       {
-         var header = new Header();
+         var header = new Header(uint.MaxValue);
 
          foreach (var line in lines)
          {

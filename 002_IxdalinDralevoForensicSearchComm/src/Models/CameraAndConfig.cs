@@ -25,4 +25,13 @@ public class CameraAndConfig
     /// Gets and sets the config.
     /// </summary>
     public CameraConfig Config { get; set; }
+
+    /// <summary>
+    /// Deconstructs the pair into its camera and config.
+    /// </summary>
+    public void Deconstruct(out Camera camera, out CameraConfig config)
+    {
+        camera = Camera;
+        config = Config;
+    }
 }

@@ -103,7 +103,7 @@ namespace Ixdalin.Dralevo.ForensicSearch.Common.Services
 
             foreach (Camera missingConfig in missingConfigs)
             {
-                configs.Add(missingConfig, new CameraConfig(string.Empty, Array.Empty<byte>(), null));
+                configs.Add(missingConfig, new CameraConfig(missingConfig, string.Empty, Array.Empty<byte>(), null));
             }
 
             foreach (Camera removeConfig in removeConfigs)
@@ -208,7 +208,7 @@ namespace Ixdalin.Dralevo.ForensicSearch.Common.Services
 
             foreach (Camera camera in cameras)
             {
-                configs.Add(camera, new CameraConfig(string.Empty, Array.Empty<byte>(), null));
+                configs.Add(camera, new CameraConfig(camera, string.Empty, Array.Empty<byte>(), null));
             }
 
             DataChanged?.Invoke(this, new EventArgs());

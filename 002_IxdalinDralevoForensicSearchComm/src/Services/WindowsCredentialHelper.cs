@@ -79,7 +79,7 @@ public class WindowsCredentialHelper : ICredentialHelper
         return true;
     }
 
-    public (string username, string password) GetCredentials(string target)
+    public (string Username, string Password) GetCredentials(string target)
     {
         if (string.IsNullOrWhiteSpace(target))
             throw new ArgumentException("Target cannot be null or whitespace.", nameof(target));

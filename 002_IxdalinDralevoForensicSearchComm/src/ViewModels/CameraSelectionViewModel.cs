@@ -103,11 +103,11 @@ public partial class CameraSelectionViewModel : ObservableValidator, ICameraSele
 
             m_logger.LogInformation("Retrieved {NumContainers} containers with {NumCameras} total cameras"
                 , cameraContainers.Count, m_cameras.Count);
-            // Replacing TreeItems drops the handler on the previous collection, so ItemChanged is
+            // Replacing TreeItems drops the handler on the previous collection, so ItemPropertyChanged is
             // subscribed again on the new one just below.
             TreeItems = new TransitiveObservableCollection<TreeItemViewModel>(cameraContainers.Select(c => c.ToTreeItemViewModel()));
 
-            TreeItems.ItemChanged += OnCameraSelectionChanged;
+            TreeItems.ItemPropertyChanged += OnCameraSelectionChanged;
 
             // Runs the checks once straight after loading, so an empty camera set is reported at
             // once, before the operator ticks anything.

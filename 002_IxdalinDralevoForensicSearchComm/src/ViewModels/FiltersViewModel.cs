@@ -214,12 +214,12 @@ public partial class FiltersViewModel : ObservableRecipient, IFiltersViewModel, 
         {
             var messages = ex.ErrorData.Select(e =>
             {
-                // Error types other than Search and MissingData give null, and the Where below
+                // Error types other than SearchError and MissingData give null, and the Where below
                 // removes them. Appending camera names to null yields a non-empty string, though,
                 // so those entries are kept when they name cameras.
                 var message = e.ErrorType switch
                 {
-                    ErrorType.Search => string.Format(CultureInfo.CurrentCulture, Strings.FiltersViewModel_Label_ErrorSearch),
+                    ErrorType.SearchError => string.Format(CultureInfo.CurrentCulture, Strings.FiltersViewModel_Label_ErrorSearch),
                     ErrorType.MissingData => string.Format(CultureInfo.CurrentCulture, Strings.FiltersViewModel_Label_ErrorMissingData),
                     _ => null,
                 };

@@ -223,7 +223,7 @@ public sealed partial class ReportPageViewModel : ObservableValidator, IRecipien
                 dialogService.ShowAlert(Strings.ReportPage_Title_CamerasNotAvailable, string.Format(CultureInfo.CurrentCulture, Strings.ReportPage_Text_CamerasNotAvailable, names));
                 // The start page is reopened only when cameras were dropped while the result page
                 // is showing.
-                if (CurrentPage.Equals(NavigationPage.Result))
+                if (CurrentPage.Equals(NavigationPage.ForensicSearchResultsPage))
                 {
                     await navigationService.NavigateAsync<StartPageViewModel>(startNew: false).ConfigureAwait(true);
                 }

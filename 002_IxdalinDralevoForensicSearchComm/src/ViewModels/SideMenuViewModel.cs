@@ -147,7 +147,7 @@ public partial class SideMenuViewModel : ObservableRecipient, IRecipient<IvaSear
     /// <value>
     ///   <c>true</c> if the what is active; otherwise, <c>false</c>.
     /// </value>
-    public bool IsWhatActive => this.CurrentPage is NavigationPage.SearchTypeSelection or NavigationPage.Config or NavigationPage.Attribute;
+    public bool IsWhatActive => this.CurrentPage is NavigationPage.SearchTypeSelectionPage or NavigationPage.ConfigPage or NavigationPage.AttributePage;
 
     /// <summary>
     /// Saving, clearing and loading are blocked while an analytics search runs.
@@ -168,7 +168,7 @@ public partial class SideMenuViewModel : ObservableRecipient, IRecipient<IvaSear
     /// <value>
     ///   <c>true</c> if this instance can edit side menu item; otherwise, <c>false</c>.
     /// </value>
-    public bool CanEditSideMenuItem => this.CurrentPage == NavigationPage.Result && !this.IsIvaSearchOngoing;
+    public bool CanEditSideMenuItem => this.CurrentPage == NavigationPage.ForensicSearchResultsPage && !this.IsIvaSearchOngoing;
 
     // MVVM properties
     // ==============================================================
@@ -342,7 +342,7 @@ public partial class SideMenuViewModel : ObservableRecipient, IRecipient<IvaSear
     {
         // The camera stays in the search with an empty config. Its status is set to an error that
         // says the config is empty.
-        cameraAndConfig.Config = new CameraConfig(string.Empty, [], null);
+        cameraAndConfig.Config = new CameraConfig(cameraAndConfig.Camera, string.Empty, [], null);
         this.queryDataBuilder.UpdateConfig(cameraAndConfig);
 
         this.cameraStatusService.UpdateReport(cameraAndConfig.Camera, CameraStatus.Error, string.Format(CultureInfo.CurrentCulture, Strings.SideMenuViewModel_Label_ErrorConfigEmpty));
@@ -546,7 +546,7 @@ public partial class SideMenuViewModel : ObservableRecipient, IRecipient<IvaSear
     /// </summary>
     private bool ConfirmMovingFromResultPage()
     {
-        if (this.CurrentPage == NavigationPage.Result && !this.informedUserAboutResultsDisappearing)
+        if (this.CurrentPage == NavigationPage.ForensicSearchResultsPage && !this.informedUserAboutResultsDisappearing)
         {
             var ok = this.dialogService.ShowConfirmationDialog(Strings.SideMenuViewModel_Label_DialogLeavePage, Strings.SideMenuViewModel_Label_DialogResultsClearConfirmation);
             // Storing the answer means a "no" asks again next time. After a "yes", this instance
