@@ -236,7 +236,7 @@ sealed class GenetecReplayClient : IReplayClient
                 if (sendTFlag)
                 {
                     logger.LogDebug("Set termination flag");
-                    rtppacket.SetOnvifFlag(OnvifMarker.TerminateFlag, true);
+                    rtppacket.SetOnvifFlag(OnvifMarker.terminationFlag, true);
                 }
             }
             else
