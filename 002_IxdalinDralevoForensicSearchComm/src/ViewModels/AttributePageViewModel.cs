@@ -67,8 +67,8 @@ public sealed partial class AttributePageViewModel : ObservableObject, INavigati
                 .Where(a => !a.IsTopLevel)
                 .OrderBy(a => a.IsColor) // User requested that 'color' is just last
                 .GroupBy(a => a.Group)
-                .OrderBy(g => g.Key.index)
-                .ToDictionary(g => g.Key.name.ToAttributeDisplayName(), g => g.Select(a => a));
+                .OrderBy(g => g.Key.GroupZOrder)
+                .ToDictionary(g => g.Key.GroupKey.ToAttributeDisplayName(), g => g.Select(a => a));
 
     /// <summary>
     /// An item marked included with no chosen value is left out.

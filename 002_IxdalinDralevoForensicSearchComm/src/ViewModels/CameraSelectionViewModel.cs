@@ -121,7 +121,7 @@ public partial class CameraSelectionViewModel : ObservableValidator, ICameraSele
         }
     }
 
-    private void CollectCameras(Container cameraContainer)
+    private void CollectCameras(Common.Container cameraContainer)
     {
         foreach (var containerContainer in cameraContainer.Containers)
         {
@@ -208,7 +208,7 @@ public partial class CameraSelectionViewModel : ObservableValidator, ICameraSele
         // Fails when the loaded tree holds no cameras at all, whatever is ticked.
         if (viewModel.m_cameras.Count == 0)
         {
-            return new ValidationResult(Strings.CameraSelectionViewModel_Label_ErrorNoIxdalinCameras);
+            return new ValidationResult(Strings.CameraSelectionPageViewModel_Label_ErrorNoIxdalinCameras);
         }
 
         return ValidationResult.Success;
@@ -233,7 +233,7 @@ public partial class CameraSelectionViewModel : ObservableValidator, ICameraSele
         {
             return new ValidationResult(string.Format(
                 System.Globalization.CultureInfo.CurrentCulture,
-                Strings.CameraSelectionViewModel_Label_ErrorTooManyCameras,
+                Strings.CameraSelectionPageViewModel_Label_ErrorTooManyCameras,
                 MaxNumSelectedCameras.ToString(System.Globalization.CultureInfo.CurrentCulture)));
         }
 

@@ -132,7 +132,7 @@ namespace Ixdalin.Dralevo.ForensicSearch.Common.ViewModels
                     .Where(a => a != null)
                     .Select(a => a);
 
-                queryDataBuilder.SetAttributes(SelectedEvent.DetectedObject.Category.Value, attributes);
+                queryDataBuilder.SetAttributes(SelectedEvent.DetectedObject.Category.Value, attributes, []);
                 // Resumes on the UI context after navigation.
                 await navigationService.NavigateAsync<ResultPageViewModel>().ConfigureAwait(true);
             }

@@ -183,11 +183,11 @@ public partial class MediaPlayerViewModel : ObservableRecipient, IMediaPlayerVie
 
         if (MediaPlayer?.State == MediaPlayer.PlayerState.Stopped) {
             TimeSpan startTime = TimeSpan.FromSeconds(LoopOffsetSeconds);
-            MediaPlayer.PlayArchive(SelectedEvent.Camera.Id, start: SelectedEvent.StartTime - startTime);
+            MediaPlayer.PlayArchive(SelectedEvent.Camera.Id, seekTime: SelectedEvent.StartTime - startTime);
             // The loop range pads the event by LoopOffsetSeconds on both sides. For example, an
             // event from 10:00:00 to 10:00:12 plays from 09:59:55 to 10:00:17, so the bar length
             // is 22 seconds.
-            MediaPlayer.SetLoopRange(start: SelectedEvent.StartTime - startTime, end: SelectedEvent.EndTime + startTime);
+            MediaPlayer.SetLoopRange(startTime: SelectedEvent.StartTime - startTime, endTime: SelectedEvent.EndTime + startTime);
             OnPlaySequenceChanged();
 
         } else if (MediaPlayer?.State == MediaPlayer.PlayerState.Paused) {

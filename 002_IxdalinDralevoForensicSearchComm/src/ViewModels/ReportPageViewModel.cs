@@ -225,7 +225,7 @@ public sealed partial class ReportPageViewModel : ObservableValidator, IRecipien
                 // is showing.
                 if (CurrentPage.Equals(NavigationPage.ForensicSearchResultsPage))
                 {
-                    await navigationService.NavigateAsync<StartPageViewModel>(startNew: false).ConfigureAwait(true);
+                    await navigationService.NavigateAsync<StartPageViewModel>().ConfigureAwait(true);
                 }
             }
 
@@ -233,7 +233,7 @@ public sealed partial class ReportPageViewModel : ObservableValidator, IRecipien
         }
         else if (userName != lastLoggedInUser)
         {
-            await navigationService.NavigateAsync<StartPageViewModel>(startNew: false).ConfigureAwait(true);
+            await navigationService.NavigateAsync<StartPageViewModel>().ConfigureAwait(true);
             queryDataBuilder.Reset();
             ReportViewIsLocked = false;
         }

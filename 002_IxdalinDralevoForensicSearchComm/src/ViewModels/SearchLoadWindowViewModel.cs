@@ -182,7 +182,7 @@ public sealed partial class SearchLoadWindowViewModel : ObservableObject, IDispo
 
         if (value.Equals("true") && this.SelectedItem is not null)
         {
-            StorageResult deleteResult = await storageService.DeleteAsync<SearchDetails>(this.SelectedItem, this.userService.CurrentUsername).ConfigureAwait(continueOnCapturedContext: true);
+            StorageResult<SearchDetails> deleteResult = await storageService.DeleteAsync<SearchDetails>(this.SelectedItem, this.userService.CurrentUsername).ConfigureAwait(continueOnCapturedContext: true);
 
             // On failure the confirmation stays armed, so the next call is treated as the answer
             // again.

@@ -120,7 +120,7 @@ public sealed partial class SearchSaveWindowViewModel(
             // The placeholder is inserted before the stored keys so it comes first in Keys.
             // SelectedItem and DisplaySelectedSearch rely on that position.
             SavedSearches.Add(new StorageKey(InitialName, userService.CurrentUsername), Access.Private);
-            SavedSearches.AddRange(result.Content.ToDictionary(x => x.StorageKey, x => x.Access));
+            SavedSearches.AddRange(result.Content.ToDictionary(x => x.Key, x => x.Access));
             // The selection is set before DisplaySelectedSearch, which returns early when it is
             // null.
             SelectedItem = SavedSearches.Keys.First();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Threading.Tasks;
-using Ixdalin.Dralevo.Common.Serialization;
 using Ixdalin.Dralevo.ForensicSearch.Common.Extensions;
 using Ixdalin.Dralevo.ForensicSearch.Common.Models;
 using Ixdalin.Dralevo.ForensicSearch.Common.Services;
@@ -17,7 +16,7 @@ using Microsoft.Extensions.Options;
 
 namespace Ixdalin.Dralevo.ForensicSearch.Common.ViewModels;
 
-public class SearchTypeSelectionPageViewModel(
+public partial class SearchTypeSelectionPageViewModel(
     ILogger<SearchTypeSelectionPageViewModel> logger,
     IOptions<AppSettings> options,
     INavigationService navigationService,
@@ -127,7 +126,7 @@ public class SearchTypeSelectionPageViewModel(
               parameters[1] is AttributeItemViewModel && parameters[2] is AttributeValueViewModel value))
             return;
         // Replaces any earlier selection with this single included value.
-        queryDataBuilder.SetAttributes(category, [value.ToModel()]);
+        queryDataBuilder.SetAttributes(category, [value.ToModel()], []);
         await navigationService
             .NavigateAsync<AttributePageViewModel>((category, categorizedAttributeItems[category]))
             .ConfigureAwait(true);
