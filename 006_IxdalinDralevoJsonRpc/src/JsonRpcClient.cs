@@ -72,6 +72,10 @@ public abstract class JsonRpcClient : IDisposable
             }
         }
 
+        // ClientWebSocket does not consult the process-wide ServicePointManager callback (set by the server role),
+        // so the socket is given it here; null keeps the default validation.
+        this.webSocket.Options.RemoteCertificateValidationCallback = System.Net.ServicePointManager.ServerCertificateValidationCallback;
+
         this.formatter.JsonSerializer.NullValueHandling = NullValueHandling.Ignore;
         this.formatter.JsonSerializer.DateTimeZoneHandling = DateTimeZoneHandling.Utc;
 

@@ -3,7 +3,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Ixdalin.Dralevo.ForensicSearch.Common.Models;
 using Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server.Exceptions;
-using Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server.Tools;
+using Ixdalin.Dralevo.ForensicSearch.Infrastructure.ForensicSearch.Interfaces;
+using Ixdalin.Dralevo.ForensicSearch.Infrastructure.ForensicSearch.Tools;
 using Ixdalin.Dralevo.FssClient;
 using Ixdalin.Dralevo.JsonRpc;
 

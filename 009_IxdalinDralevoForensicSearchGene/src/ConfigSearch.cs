@@ -12,6 +12,13 @@ internal partial class ConfigSearch : AbstractSearch<ConfigResult>
     public override event Action<ConfigResult>? ResultReceived;
     public override event Action<double>? ProgressReceived;
 
+    public ConfigSearch(Uri jsonRpcUri, CancellationToken cancellationToken)
+        : base(jsonRpcUri, new FssJsonRpcClient(jsonRpcUri), cancellationToken)
+    {
+        m_fssClient.NotificationReceiver.ResultNotifications += ResultReceived_OnSearchResultReceived;
+        m_fssClient.NotificationReceiver.StatusNotifications += Progress_OnProgressReceived;
+    }
+
     public override async Task StartAsync(
         Uri recordingUrl,
         DateTime startTimeUtc,

@@ -8,7 +8,8 @@ using Ixdalin.Dralevo.ForensicSearch.Common.Extensions;
 using Ixdalin.Dralevo.ForensicSearch.Common.Models;
 using Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server.Exceptions;
 using Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server.Extensions;
-using Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server.RtspServer;
+using Ixdalin.Dralevo.ForensicSearch.Infrastructure.ForensicSearch.Interfaces;
+using Ixdalin.Dralevo.ForensicSearch.Infrastructure.ForensicSearch.Models;
 using Ixdalin.Dralevo.FssClient;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -156,7 +157,7 @@ internal sealed class FssSearchHandler : ISearchHandler
         DateTime endTime = new DateTime(Math.Min(endOfRecordingTimeUtc.Ticks, endTimeUtc.Ticks), DateTimeKind.Utc);
 
         m_logger.LogTrace("Starting config search for camera {CameraName} {CameraId}", camera.Name, camera.Id);
-        Uri recordingUrl = GenetecRtspApp.GetRtspUriFor(m_rtspPort, source.MessageId, camera.Id);
+        Uri recordingUrl = m_archiveCommunicator.GetRtspUriFor(source.MessageId, camera.Id);
         CameraConfig? lastConfigFound = null;
         int numSearches = 0;
         // Keeps only the latest valid config seen; the handler is ignored once cancelled.
@@ -238,7 +239,7 @@ internal sealed class FssSearchHandler : ISearchHandler
                 Camera camera = config.Camera;
                 m_logger.LogTrace("Starting IVA search for camera {CameraName} {CameraId}", camera.Name, camera.Id);
                 Dictionary<int, Britetec.VidosLite.VcaScript.TaskInfo> ruleIdMapping = Britetec.VidosLite.VcaScript.GetVCATaskMapping(config.RuleEngineScript);
-                Uri recordingUrl = GenetecRtspApp.GetRtspUriFor(m_rtspPort, source.MessageId, camera.Id);
+                Uri recordingUrl = m_archiveCommunicator.GetRtspUriFor(source.MessageId, camera.Id);
 
                 IvaSearch search = new IvaSearch(m_jsonRpcUri, linkedCts.Token);
                 searches.Add(search);
@@ -306,7 +307,7 @@ internal sealed class FssSearchHandler : ISearchHandler
 
     private void OnIntermediateResultReceived<T>(Source source, T result)
     {
-        m_clientCommunicator.SendIntermediateResult<T>(source, result);
+        m_clientCommunicator.AddIntermediateResult<T>(source, result);
     }
 
     private void OnProgressReceived(Source source, Camera camera, double progress, CancellationToken cancellationToken)
@@ -325,7 +326,7 @@ internal sealed class FssSearchHandler : ISearchHandler
             sum = m_progresses.Values.Average();
         }
 
-        m_clientCommunicator.SendProgress(source, sum);
+        m_clientCommunicator.UpdateProgress(source, sum);
     }
 
     private static bool IsConfigValid(CameraConfig config)

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Text.Json;
 using Ixdalin.Dralevo.ForensicSearch.Common;
 using Ixdalin.Dralevo.ForensicSearch.Common.Models;
+using Ixdalin.Dralevo.ForensicSearch.Infrastructure.ForensicSearch.Interfaces;
 using FssClient = Ixdalin.Dralevo.FssClient;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -28,6 +30,22 @@ namespace Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server
         {
             m_logger = logger;
             m_serviceProvider = serviceProvider;
+        }
+
+        public Task QueryReceivedAsync<TQueryData>(Source source, string? filterData)
+        {
+            // The client sends the query data as JSON in FilterData. The two searches run here;
+            // the database queries go to the database query handler.
+            IQueryData queryData = (IQueryData?)JsonSerializer.Deserialize<TQueryData>(filterData!)
+                ?? throw new ArgumentException("The query carries no query data", nameof(filterData));
+            return queryData switch
+            {
+                ForensicConfigQueryData q => QueryReceivedAsync(source, FssClient::EnumSearchType.Config,
+                    new QueryData(q.Cameras.Select(c => new CameraConfig(c, string.Empty, [], null)).ToList(), q.StartTimeUtc, q.EndTimeUtc)),
+                ForensicIvaQueryData q => QueryReceivedAsync(source, FssClient::EnumSearchType.IVA,
+                    new QueryData(q.Configs.Values.ToList(), q.StartTimeUtc, q.EndTimeUtc)),
+                _ => m_serviceProvider.GetRequiredService<IDatabaseQueryHandler>().QueryReceivedAsync(source, queryData, CancellationToken.None),
+            };
         }
 
         public async Task QueryReceivedAsync(Source source, FssClient::EnumSearchType type, QueryData queryData)

@@ -19,6 +19,13 @@ namespace Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server
         /// <inheritdoc />
         public override event Action<double>? ProgressReceived;
 
+        public IvaSearch(Uri jsonRpcUri, CancellationToken cancellationToken)
+            : base(jsonRpcUri, new FssClient.FssJsonRpcClient(jsonRpcUri), cancellationToken)
+        {
+            m_fssClient.NotificationReceiver.ResultNotifications += OnSearchResult;
+            m_fssClient.NotificationReceiver.StatusNotifications += OnSearchStatus;
+        }
+
         /// <inheritdoc />
         public override async Task StartAsync(Uri recordingUrl, DateTime startTimeUtc, DateTime endTimeUtc, Camera camera, string? ruleEngineScript = null)
         {

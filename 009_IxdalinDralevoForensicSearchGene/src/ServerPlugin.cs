@@ -40,6 +40,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using Camera = Ixdalin.Dralevo.ForensicSearch.Common.Models.Camera;
 
 namespace Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server;
 

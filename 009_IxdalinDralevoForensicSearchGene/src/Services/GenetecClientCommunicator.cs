@@ -181,10 +181,10 @@ internal sealed class GenetecClientCommunicator : IClientCommunicator
 
     public void SendState(Source source)
     {
-        var state = ServerState.Idle;
+        var state = ServerState.Ok;
         if (databaseConnection.IsFull)
         {
-            state = ServerState.Throttling;
+            state = ServerState.DatabaseFull;
         }
 
         ReportManager reportManager = engine.ReportManager;

@@ -40,7 +40,7 @@ public class LprConfigHandler
         if (!Uri.TryCreate(lprConfig.LprEffectiveV1Address, UriKind.Absolute, out var baseUri))
         {
             this.logger.LogError("LprEffectiveV1Address is not a valid absolute URI: {Address}", lprConfig.LprEffectiveV1Address);
-            return new (LprConfigErrorCode.InvalidLprEffectiveV1Address);
+            return new (LprConfigErrorCode.WrongEffectiveV1Address);
         }
 
         var reads = new Uri(baseUri + "/LprIngestion/Reads");
@@ -55,7 +55,7 @@ public class LprConfigHandler
                 if (response.StatusCode == System.Net.HttpStatusCode.NotFound)
                 {
                     // wrong or non-responsive v1 address
-                    return new(LprConfigErrorCode.InvalidLprEffectiveV1Address);
+                    return new(LprConfigErrorCode.WrongEffectiveV1Address);
                 }
 
                 this.logger.LogDebug("Effective v1 address returned status code: {StatusCode}", response.StatusCode);
@@ -64,17 +64,17 @@ public class LprConfigHandler
                 // Any other status code than is fine.
             }
 
-            return new(LprConfigErrorCode.OK);
+            return new(LprConfigErrorCode.None);
         }
         catch (HttpRequestException e)
         {
             this.logger.LogError("Lpr configuration: HTTP Request error: {Ex}", e.Message);
-            return new(LprConfigErrorCode.RegisterFailed);
+            return new(LprConfigErrorCode.Unknown);
         }
         catch (JsonException e)
         {
             this.logger.LogError("Lpr configuration: Json error: {Ex}", e.Message);
-            return new(LprConfigErrorCode.RegisterFailed);
+            return new(LprConfigErrorCode.Unknown);
         }
     }
 
@@ -101,7 +101,7 @@ public class LprConfigHandler
         }
 
         var result = await CheckEffectiveV1addressAsync(lprConfig).ConfigureAwait(false);
-        if (result.ErrorCode != LprConfigErrorCode.OK)
+        if (result.ErrorCode != LprConfigErrorCode.None)
         {
             return result;
         }
@@ -112,13 +112,13 @@ public class LprConfigHandler
         if (!Uri.TryCreate(lprConfig.LprEffectiveV2Address, UriKind.Absolute, out var baseUri))
         {
             this.logger.LogError("LprEffectiveV2Address is not a valid absolute URI: {Address}", lprConfig.LprEffectiveV2Address);
-            return new (LprConfigErrorCode.InvalidLprEffectiveV2Address);
+            return new (LprConfigErrorCode.WrongEffectiveV2Address);
         }
 
         var token = new Uri(baseUri + "/LprIngestion/token");
         if (!IsHttps(token))
         {
-            return new(LprConfigErrorCode.TokenPathIsNotHttps);
+            return new(LprConfigErrorCode.NoHttps);
         }
 
         // Set up authentication using Basic Auth
@@ -134,13 +134,13 @@ public class LprConfigHandler
                 if (response.StatusCode == System.Net.HttpStatusCode.NotFound)
                 {
                     // wrong or non-responsive v2 address
-                    return new (LprConfigErrorCode.InvalidLprEffectiveV2Address);
+                    return new (LprConfigErrorCode.WrongEffectiveV2Address);
                 }
 
                 if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                 {
                     // credentials were rejected
-                    return new (LprConfigErrorCode.InvalidLprCredentials);
+                    return new (LprConfigErrorCode.Unauthorized);
                 }
 
                 this.logger.LogError("Lpr configuration: Wrong effective v2 address: error: {StatusCode}", response.StatusCode);
@@ -151,20 +151,20 @@ public class LprConfigHandler
             var tokenResponse = JsonSerializer.Deserialize<GenetecBearerToken>(content, JsonOptions);
             if (tokenResponse != null)
             {
-                return new(LprConfigErrorCode.OK);
+                return new(LprConfigErrorCode.None);
             }
 
-            return new(LprConfigErrorCode.InvalidLprCredentials);
+            return new(LprConfigErrorCode.Unauthorized);
         }
         catch (HttpRequestException e)
         {
             this.logger.LogError("Lpr configuration: HTTP Request error: {Ex}", e.Message);
-            return new(LprConfigErrorCode.RegisterFailed);
+            return new(LprConfigErrorCode.Unknown);
         }
         catch (JsonException e)
         {
             this.logger.LogError("Lpr configuration: Json error: {Ex}", e.Message);
-            return new(LprConfigErrorCode.RegisterFailed);
+            return new(LprConfigErrorCode.Unknown);
         }
     }
 
@@ -181,7 +181,7 @@ public class LprConfigHandler
         }
 
         var result = await ValidateUserCredentialsAsync(data).ConfigureAwait(false);
-        if (result.ErrorCode == LprConfigErrorCode.OK)
+        if (result.ErrorCode == LprConfigErrorCode.None)
         {
             try
             {

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 
 using Ixdalin.Dralevo.ForensicSearch.Common.Models;
 using Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Common.Extensions;
-using Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server.Constants;
 using Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server.Models;
 using Ixdalin.Dralevo.ForensicSearch.Infrastructure.Metadata.Services;
 

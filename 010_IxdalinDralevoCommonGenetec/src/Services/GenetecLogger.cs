@@ -21,14 +21,15 @@ internal sealed class GenetecLogger(string className) : ILogger, IDisposable
 
     /// <summary>
     /// Searches only loaded assemblies whose names start with the identifier, comparing
-    /// case-sensitively. If no type's full name equals the category, an instance logger is created
+    /// case-sensitively; types that cannot be loaded here (e.g. WPF types without the desktop
+    /// runtime) are skipped. If no type's full name equals the category, an instance logger is created
     /// under the category name.
     /// </summary>
     private readonly Logger m_logger = AppDomain.CurrentDomain.GetAssemblies()
                                            .Where(a => a.GetName().Name.StartsWith(
                                                           Identifier,
                                                           StringComparison.InvariantCulture))
-                                           .SelectMany(a => a.GetTypes())
+                                           .SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.OfType<Type>().ToArray(); } })
                                            .FirstOrDefault(t =>
                                                                t.FullName == className)
                                        is { } type

@@ -1,0 +1,13 @@
+using Ixdalin.Dralevo.ForensicSearch.Common.Models;
+
+namespace Ixdalin.Dralevo.ForensicSearch.Infrastructure.ForensicSearch.Interfaces;
+
+/// <summary>
+/// Answers the database queries (DatabaseAvailableAttributeQueryData, DatabaseAttributeQueryData)
+/// from the observation database. The query handler hands them here; until an implementation is
+/// registered, such a query ends in the error answer.
+/// </summary>
+public interface IDatabaseQueryHandler
+{
+    Task QueryReceivedAsync(Source source, IQueryData queryData, CancellationToken cancellationToken);
+}
