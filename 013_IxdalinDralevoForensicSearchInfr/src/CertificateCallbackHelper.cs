@@ -20,9 +20,10 @@ public static class CertificateCallbackHelper
             return true;
         }
 
-#pragma warning disable SYSLIB0014 // ServicePointManager hands the WebRequest as sender.
+#pragma warning disable SYSLIB0014 // ServicePointManager hands the WebRequest as sender; a WebSocket hands its SslStream.
         return sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors
-            && sender is WebRequest { RequestUri.IsLoopback: true };
+            && (sender is WebRequest { RequestUri.IsLoopback: true }
+                || sender is SslStream { TargetHostName: var h } && IPAddress.TryParse(h, out var a) && IPAddress.IsLoopback(a));
 #pragma warning restore SYSLIB0014
     }
 }

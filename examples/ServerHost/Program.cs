@@ -4,6 +4,7 @@
 //   request <Save|Load|GetKeys|Delete|LprConfig> <json>
 //   cancel <message id>
 //   change-config <json>      (another client changes the role's SpecificConfiguration)
+//   cleanup <threshold> <days> (the host's database cleanup, e.g. cleanup Regular 1)
 //   quit
 // Each answer is printed as the client gets it: the rows, then the completion.
 using System.Data;
@@ -59,8 +60,12 @@ while ((line = Console.ReadLine()) is not null)
                 client.GetEntity<Role>(host.RoleGuid)!.SpecificConfiguration = line.Trim()["change-config".Length..].Trim();
                 Console.WriteLine("configuration changed");
                 break;
+            case "cleanup" when parts.Length > 2:
+                host.CleanUpDatabase(parts[1], int.Parse(parts[2]));
+                Console.WriteLine("cleanup done");
+                break;
             default:
-                Console.WriteLine("commands: query <name|guid> [filter json], request <Save|Load|GetKeys|Delete|LprConfig> <json>, cancel <message id>, change-config <json>, quit");
+                Console.WriteLine("commands: query <name|guid> [filter json], request <Save|Load|GetKeys|Delete|LprConfig> <json>, cancel <message id>, change-config <json>, cleanup <threshold> <days>, quit");
                 break;
         }
     }

@@ -1,6 +1,6 @@
 // Stand-in of the host SDK (Genetec.Sdk): the engine, i.e. one connection to the host. The plug-in gets one from the
 // host (Plugin.Engine); a client program gets one from PluginHost.CreateClientEngine. Only the members the project
-// calls, and what a client needs to reach the plug-in.
+// calls, and what a client needs to reach the plug-in and to know whom it is logged on as.
 using Genetec.Sdk.Entities;
 using Genetec.Sdk.EventsArgs;
 
@@ -29,6 +29,21 @@ public interface IEngine
 
     /// <summary>Runs the action away from the caller's thread; the result completes when it has run.</summary>
     IAsyncResult QueueUpdate(Action action);
+
+    /// <summary>The user this engine is logged on as.</summary>
+    string UserName { get; }
+
+    /// <summary>True while the engine is logged on to the host.</summary>
+    bool IsConnected { get; }
+
+    /// <summary>
+    /// Raised when the engine is logged off; here, when the host shuts down (the stand-in's engines are logged on
+    /// from their creation).
+    /// </summary>
+    event EventHandler? LoggedOff;
+
+    /// <summary>Sets a bookmark on the camera's recording at this time, with this text.</summary>
+    void AddBookmark(Guid cameraGuid, DateTime timeUtc, string text);
 }
 
 /// <summary>
@@ -36,10 +51,11 @@ public interface IEngine
 /// </summary>
 internal sealed class Engine : IEngine
 {
-    internal Engine(HostSystem system, Guid roleGuid)
+    internal Engine(HostSystem system, Guid roleGuid, string userName)
     {
         this.System = system;
         this.RoleGuid = roleGuid;
+        this.UserName = userName;
         this.ReportManager = new ReportManager(this);
         this.RequestManager = new RequestManager(this);
     }
@@ -58,6 +74,12 @@ internal sealed class Engine : IEngine
 
     public event EventHandler<EntitiesInvalidatedEventArgs>? EntitiesInvalidated;
 
+    public event EventHandler? LoggedOff;
+
+    public string UserName { get; }
+
+    public bool IsConnected => !this.System.IsDisposed;
+
     public Entity? GetEntity(Guid entityGuid) => this.System.CreateEntity(this, entityGuid);
 
     public TEntity? GetEntity<TEntity>(Guid entityGuid) where TEntity : Entity => this.GetEntity(entityGuid) as TEntity;
@@ -66,6 +88,10 @@ internal sealed class Engine : IEngine
         this.System.GetEntities(this, entityType).OfType<T>().ToList();
 
     public IAsyncResult QueueUpdate(Action action) => Task.Run(action);
+
+    public void AddBookmark(Guid cameraGuid, DateTime timeUtc, string text) => this.System.AddBookmark(this, cameraGuid, timeUtc, text);
+
+    internal void RaiseLoggedOff() => this.LoggedOff?.Invoke(this, EventArgs.Empty);
 
     internal void RaiseEntitiesInvalidated(EntitiesInvalidatedEventArgs args) => this.EntitiesInvalidated?.Invoke(this, args);
 

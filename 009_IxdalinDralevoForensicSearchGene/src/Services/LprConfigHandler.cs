@@ -1,5 +1,6 @@
 using Ixdalin.Dralevo.ForensicSearch.Common.Models;
 using Ixdalin.Dralevo.ForensicSearch.Common.Services;
+using Ixdalin.Dralevo.ForensicSearch.Infrastructure;
 using Microsoft.Extensions.Logging;
 using System.ComponentModel;
 using System.Net.Http.Headers;
@@ -34,7 +35,7 @@ public class LprConfigHandler
 
     async Task<LprConfigResult> CheckEffectiveV1addressAsync(LprConfigData lprConfig)
     {
-        using var client = new HttpClient();
+        using var client = new HttpClient(new SocketsHttpHandler { SslOptions = { RemoteCertificateValidationCallback = CertificateCallbackHelper.ValidateCertificateCallback } });
 
         // Validate and normalize the effective v1 URI
         if (!Uri.TryCreate(lprConfig.LprEffectiveV1Address, UriKind.Absolute, out var baseUri))
@@ -106,7 +107,7 @@ public class LprConfigHandler
             return result;
         }
 
-        using var client = new HttpClient();
+        using var client = new HttpClient(new SocketsHttpHandler { SslOptions = { RemoteCertificateValidationCallback = CertificateCallbackHelper.ValidateCertificateCallback } });
 
         // Validate and normalize the effective v2 URI
         if (!Uri.TryCreate(lprConfig.LprEffectiveV2Address, UriKind.Absolute, out var baseUri))

@@ -1,5 +1,5 @@
-// Stand-in of the host SDK (Genetec.Sdk): a camera entity with its owner role and metadata streams, from the data
-// file.
+// Stand-in of the host SDK (Genetec.Sdk): a camera entity with its manufacturer, owner role and metadata streams, from
+// the data file.
 namespace Genetec.Sdk.Entities;
 
 public sealed class Camera : Entity
@@ -7,12 +7,16 @@ public sealed class Camera : Entity
     internal Camera(Engine engine, CameraData data, RoleType ownerRoleType)
         : base(engine, data.Guid, data.Name)
     {
+        this.Manufacturer = data.Manufacturer ?? string.Empty;
         this.OwnerRole = data.OwnerRole;
         this.OwnerRoleType = ownerRoleType;
         this.MetadataStreams = data.MetadataStreams
             .Select(s => new MetadataStreamInfo(s.StreamId, s.Name, s.MediaType))
             .ToList();
     }
+
+    /// <summary>The camera's manufacturer; empty when the host does not know it.</summary>
+    public string Manufacturer { get; }
 
     /// <summary>The role that owns (records) the camera.</summary>
     public Guid OwnerRole { get; }

@@ -18,6 +18,7 @@ internal sealed class HostSystem : IDisposable
     private readonly Dictionary<(Guid Camera, Guid Stream), List<ArchiveSequence>> sequences = [];
     private readonly List<Engine> engines = [];
     private readonly ConcurrentDictionary<int, PendingQuery> pending = new();
+    private readonly List<(Guid Camera, DateTime Time, string Text)> bookmarks = [];
     private Plugin.Plugin? plugin;
     private int lastMessageId;
     private volatile bool disposed;
@@ -56,10 +57,10 @@ internal sealed class HostSystem : IDisposable
 
     internal bool IsDisposed => this.disposed;
 
-    internal Engine CreateEngine(Guid roleGuid)
+    internal Engine CreateEngine(Guid roleGuid, string userName)
     {
         ObjectDisposedException.ThrowIf(this.disposed, this);
-        var engine = new Engine(this, roleGuid);
+        var engine = new Engine(this, roleGuid, userName);
         lock (this.engines)
         {
             this.engines.Add(engine);
@@ -155,6 +156,26 @@ internal sealed class HostSystem : IDisposable
             this.Context.Run(_ => engine.RaiseEntitiesInvalidated(args), null);
         }
     }
+
+    /// <summary>Keeps a bookmark set through an engine and writes it to the host's log.</summary>
+    internal void AddBookmark(Engine engine, Guid camera, DateTime timeUtc, string text)
+    {
+        lock (this.gate)
+        {
+            if (!this.data.Cameras.Any(c => c.Guid == camera))
+            {
+                throw new ArgumentException($"The host has no camera {camera}", nameof(camera));
+            }
+
+            this.bookmarks.Add((camera, ArchiveData.ToUtc(timeUtc), text));
+        }
+
+        this.Logger.TraceInformation(null, $"{engine.UserName} set a bookmark on camera {camera} at {timeUtc:O}: {text}");
+    }
+
+    /// <summary>All frames of the camera's metadata streams in time order; none for an unknown camera.</summary>
+    internal IReadOnlyList<ArchiveFrame> GetCameraFrames(Guid camera) =>
+        this.sequences.Where(s => s.Key.Camera == camera).SelectMany(s => s.Value).SelectMany(s => s.Frames).OrderBy(f => f.Time).ToList();
 
     /// <summary>All frames of the stream in time order, or null when the camera or its stream is unknown.</summary>
     internal IReadOnlyList<ArchiveFrame>? GetFrames(Guid camera, Guid stream)
@@ -263,10 +284,29 @@ internal sealed class HostSystem : IDisposable
         return (TResponse)response!;
     }
 
-    /// <summary>Queries still running fail with ObjectDisposedException; readers lose their connection.</summary>
+    /// <summary>
+    /// Queries still running fail with ObjectDisposedException; readers lose their connection; every engine is logged
+    /// off.
+    /// </summary>
     public void Dispose()
     {
+        if (this.disposed)
+        {
+            return;
+        }
+
         this.disposed = true;
+        Engine[] loggedOff;
+        lock (this.engines)
+        {
+            loggedOff = [.. this.engines];
+        }
+
+        foreach (var engine in loggedOff)
+        {
+            engine.RaiseLoggedOff();
+        }
+
         foreach (var messageId in this.pending.Keys)
         {
             if (this.pending.TryRemove(messageId, out var query))

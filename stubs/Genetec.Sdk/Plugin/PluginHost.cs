@@ -72,7 +72,7 @@ public sealed class PluginHost : IDisposable
         var descriptor = (PluginDescriptor)Activator.CreateInstance(attribute.DescriptorType)!;
         var role = this.system.TakePluginRole(descriptor);
 
-        plugin.Engine = this.system.CreateEngine(role.Guid);
+        plugin.Engine = this.system.CreateEngine(role.Guid, role.Name);
         plugin.PluginGuid = role.Guid;
         plugin.StateModified = this.OnStateModified;
         this.Plugin = plugin;
@@ -95,9 +95,11 @@ public sealed class PluginHost : IDisposable
     /// A client's engine: its ReportManager sends custom queries to the plug-in (CreateReportQuery(ReportType.Custom),
     /// BeginQuery / EndQuery, CancelQuery), its RequestManager sends requests to the role (SendRequestAsync with
     /// <see cref="RoleGuid"/>), and entities changed through it (Role.SpecificConfiguration) are remote changes for
-    /// the plug-in.
+    /// the plug-in. It is logged on at once, as <paramref name="userName"/> (by default the user running this
+    /// process), and logged off when the host shuts down.
     /// </summary>
-    public IEngine CreateClientEngine() => this.system.CreateEngine(Guid.Empty);
+    public IEngine CreateClientEngine(string? userName = null) =>
+        this.system.CreateEngine(Guid.Empty, string.IsNullOrEmpty(userName) ? Environment.UserName : userName);
 
     /// <summary>Asks the plug-in's DatabaseManager to clean up under the threshold name with this retention period.</summary>
     public void CleanUpDatabase(string thresholdName, int retentionPeriod)

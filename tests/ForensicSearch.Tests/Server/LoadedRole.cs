@@ -31,14 +31,15 @@ public sealed class LoadedRole : IDisposable
 
     /// <param name="rtspPort">The RTSP metadata server's port; a free one when null.</param>
     /// <param name="fssPort">The port where the role looks for the forensic search server; a free one when null.</param>
-    public LoadedRole(int? rtspPort = null, int? fssPort = null)
+    /// <param name="dataFile">The host's data file; <see cref="DataFile"/> when null.</param>
+    public LoadedRole(int? rtspPort = null, int? fssPort = null, string? dataFile = null)
     {
         this.RtspPort = rtspPort ?? FreePort();
         this.FssPort = fssPort ?? FreePort();
         this.DatabaseFile = Path.Combine(Path.GetTempPath(), $"server-role-{Guid.NewGuid():N}.db");
         Environment.SetEnvironmentVariable("FSS_RTSP_PORT", this.RtspPort.ToString());
         Environment.SetEnvironmentVariable("FSS_BIND_PORT", this.FssPort.ToString());
-        this.Host = new PluginHost(DataFile, this.DatabaseFile);
+        this.Host = new PluginHost(dataFile ?? DataFile, this.DatabaseFile);
         this.Plugin = new ServerPlugin();
         this.Host.Load(this.Plugin);
         this.Client = this.Host.CreateClientEngine();

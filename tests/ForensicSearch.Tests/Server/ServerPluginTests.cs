@@ -147,7 +147,7 @@ public class ServerPluginTests
     }
 
     [Fact]
-    public void RtspSessionReplaysTheCamerasArchiveFromTheRangeStartWithTheTerminationFlagOnTheLastFrame()
+    public void RtspConversationWithDigestAuthReplaysTheCamerasArchiveFromTheRangeStartWithTheTerminationFlagOnTheLastFrame()
     {
         using var role = new LoadedRole();
         var frames = JsonDocument.Parse(File.ReadAllText(LoadedRole.DataFile)).RootElement.GetProperty("recordings").EnumerateArray()
@@ -160,12 +160,15 @@ public class ServerPluginTests
         rtsp.Send(RtspMethod.OPTIONS, uri);
         rtsp.Credential = ServerPlugin.RtspCredential;
 
+        var describe = rtsp.Send(RtspMethod.DESCRIBE, uri, new Header(0, Accept: "application/sdp"));
         var setup = rtsp.Send(RtspMethod.SETUP, uri, new Header(0, Require: "onvif-replay", Transport: new Transport("RTP/AVP/TCP", "unicast", 0, 1)));
         var play = rtsp.Send(RtspMethod.PLAY, uri, new Header(0, Range: new TimeRange(frames[2].Time), Scale: 1, Session: setup.Header.Session));
         // One packet per frame (each is smaller than an RTP payload): header (12), ONVIF extension (4 + 12), VCD data.
         var packets = frames.Skip(2).Select(_ => rtsp.ReadRtp()).ToList();
+        var teardown = rtsp.Send(RtspMethod.TEARDOWN, uri, new Header(0, Session: setup.Header.Session));
 
-        Assert.Equal(StatusCode.OK, play.StatusLine.StatusCode);
+        Assert.Contains("a=rtpmap:98 vnd.onvif.metadata/90000", describe.Body!.Content);
+        Assert.Equal([StatusCode.OK, StatusCode.OK, StatusCode.OK], new[] { setup, play, teardown }.Select(r => r.StatusLine.StatusCode));
         Assert.Equal(frames.Skip(2).Select(f => f.Data), packets.Select(p => p[28..]));
         Assert.Equal([.. Enumerable.Repeat(0, packets.Count - 1), (int)OnvifMarker.terminationFlag],
             packets.Select(p => p[24] & (int)OnvifMarker.terminationFlag));

@@ -4,8 +4,7 @@ namespace Ixdalin.Dralevo.ForensicSearch.Infrastructure.ForensicSearch.Interface
 
 /// <summary>
 /// Answers the database queries (DatabaseAvailableAttributeQueryData, DatabaseAttributeQueryData)
-/// from the observation database. The query handler hands them here; until an implementation is
-/// registered, such a query ends in the error answer.
+/// from the observation database. The query handler hands them here.
 /// </summary>
 public interface IDatabaseQueryHandler
 {
