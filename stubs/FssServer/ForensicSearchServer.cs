@@ -10,6 +10,8 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Microsoft.Extensions.Logging;
 
+using Stubs;
+
 namespace FssServer;
 
 public sealed class ForensicSearchServer : IDisposable
@@ -25,7 +27,7 @@ public sealed class ForensicSearchServer : IDisposable
     private const string WebSocketGuid = "258EAFA5-E914-47DA-95CA-C5AB0DC85B11";
 
     private readonly TcpListener listener;
-    private readonly X509Certificate2 certificate = CreateSelfSignedCertificate();
+    private readonly X509Certificate2 certificate = SelfSignedCertificate.Create();
     private readonly ILogger? logger;
     private readonly CancellationTokenSource stopping = new();
     private readonly List<Task> connections = [];
@@ -159,18 +161,5 @@ public sealed class ForensicSearchServer : IDisposable
         await stream.WriteAsync(Encoding.ASCII.GetBytes(response), ct);
         await stream.FlushAsync(ct);
         return key != null;
-    }
-
-    private static X509Certificate2 CreateSelfSignedCertificate()
-    {
-        using var rsa = RSA.Create(2048);
-        var request = new CertificateRequest("CN=localhost", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-        var names = new SubjectAlternativeNameBuilder();
-        names.AddIpAddress(IPAddress.Loopback);
-        names.AddDnsName("localhost");
-        request.CertificateExtensions.Add(names.Build());
-        using var certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
-        // Through PFX, so the key stays usable for a TLS server on every platform.
-        return X509CertificateLoader.LoadPkcs12(certificate.Export(X509ContentType.Pfx), null);
     }
 }

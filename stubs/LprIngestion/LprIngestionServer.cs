@@ -15,6 +15,8 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 
+using Stubs;
+
 namespace LprIngestion;
 
 public sealed class LprIngestionServer : IDisposable
@@ -39,7 +41,7 @@ public sealed class LprIngestionServer : IDisposable
         this.log = log;
         var builder = WebApplication.CreateSlimBuilder();
         builder.Logging.ClearProviders();
-        var certificate = CreateSelfSignedCertificate();
+        var certificate = SelfSignedCertificate.Create();
         builder.WebHost.ConfigureKestrel(o => o.Listen(IPAddress.Loopback, port, l => l.UseHttps(certificate)));
         this.app = builder.Build();
         this.app.Use(async (context, next) =>
@@ -94,18 +96,5 @@ public sealed class LprIngestionServer : IDisposable
             validMilliseconds = (int)TokenLifetime.TotalMilliseconds,
             validUntil,
         });
-    }
-
-    private static X509Certificate2 CreateSelfSignedCertificate()
-    {
-        using var rsa = RSA.Create(2048);
-        var request = new CertificateRequest("CN=localhost", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-        var names = new SubjectAlternativeNameBuilder();
-        names.AddIpAddress(IPAddress.Loopback);
-        names.AddDnsName("localhost");
-        request.CertificateExtensions.Add(names.Build());
-        using var certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
-        // Through PFX, so the key stays usable for a TLS server on every platform.
-        return X509CertificateLoader.LoadPkcs12(certificate.Export(X509ContentType.Pfx), null);
     }
 }
