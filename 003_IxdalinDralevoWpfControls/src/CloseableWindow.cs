@@ -8,8 +8,5 @@ namespace Ixdalin.Dralevo.Wpf.Controls
     /// </summary>
     public class CloseableWindow : Window
     {
-        public CloseableWindow()
-        {
-        }
     }
 }

@@ -35,7 +35,6 @@ internal sealed class FssSearchHandler : ISearchHandler
     private readonly IClientCommunicator m_clientCommunicator;
     private readonly IArchiveCommunicator m_archiveCommunicator;
     private readonly Uri m_jsonRpcUri;
-    private readonly int m_rtspPort;
     private readonly Dictionary<Camera, double> m_progresses = new();
 
     public FssSearchHandler(
@@ -48,7 +47,6 @@ internal sealed class FssSearchHandler : ISearchHandler
         m_clientCommunicator = clientCommunicator;
         m_archiveCommunicator = archiveCommunicator;
         m_jsonRpcUri = new Uri($"{JsonRpcHost}:{options.Value.JsonRpcPort}{JsonRpcPath}");
-        m_rtspPort = options.Value.RtspPort;
     }
 
     public async Task SearchAsync(Source source, EnumSearchType type, QueryData data, CancellationToken cancellationToken)

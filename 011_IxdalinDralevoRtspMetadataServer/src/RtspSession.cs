@@ -16,7 +16,7 @@ using Timer = System.Timers.Timer;
 namespace Ixdalin.Dralevo.RtspMetadataServer
 {
     /// <summary>
-    /// One RTSP control session per client. It moves through INIT, SETUP and PLAYING, closes itself
+    /// One RTSP control session per client. It moves through Init, Ready and Playing, closes itself
     /// after Info.Timeout with no PLAY or SET_PARAMETER, and checks digest credentials on every
     /// request when any are configured.
     /// </summary>

@@ -47,7 +47,6 @@ public partial class App : Application
         services.AddSingleton<INavigationService, WpfNavigationService>();
         services.AddSingleton<IDialogService, WpfDialogService>();
         services.AddSingleton<IQueryDataBuilder, DefaultQueryDataBuilder>();
-        services.AddSingleton<ICredentialHelper, WindowsCredentialHelper>();
         services.AddSingleton<IDispatcherService, WpfDispatcherService>();
         services.AddSingleton<IExternalUserControlService, ExternalUserControlService>();
         services.AddGenetecClientServices(engine);

@@ -1,6 +1,6 @@
 // Stand-in of the forensic search server (FSS): the command-line start. It listens on 127.0.0.1 at the port of
 // the setting FSS_BIND_PORT (the one the plug-in's AppSettings.JsonRpcPort is read from), default 5051, until
-// Ctrl+C; it logs to the console.
+// Ctrl+C or SIGTERM; it logs to the console.
 using FssServer;
 using Microsoft.Extensions.Logging;
 
@@ -14,6 +14,12 @@ Console.CancelKeyPress += (_, e) =>
     e.Cancel = true;
     stop.Set();
 };
+// ASP.NET Core's console lifetime takes SIGTERM for itself (it only stops the server), so it is taken here too.
+using var terminate = System.Runtime.InteropServices.PosixSignalRegistration.Create(System.Runtime.InteropServices.PosixSignal.SIGTERM, c =>
+{
+    c.Cancel = true;
+    stop.Set();
+});
 
 using (var server = new ForensicSearchServer(port, loggerFactory.CreateLogger("FssServer")))
 {

@@ -8,7 +8,7 @@ using System.Windows;
 namespace Microsoft.Xaml.Behaviors
 {
     /// <summary>
-    /// A collection of triggers, actions or behaviors that is attached to one element: the items
+    /// A collection of triggers or actions that is attached to one element: the items
     /// are attached to it, items added later are attached when they are added, and removed items
     /// are detached. Being a Freezable held by the element (or by a trigger), the collection and
     /// its items take the element as inheritance context, so their bindings see its DataContext.
@@ -89,11 +89,6 @@ namespace Microsoft.Xaml.Behaviors
 
     /// <summary>The actions of a trigger (TriggerBase.Actions).</summary>
     public sealed class TriggerActionCollection : AttachableCollection<TriggerAction>
-    {
-    }
-
-    /// <summary>The behaviors of an element (Interaction.Behaviors).</summary>
-    public sealed class BehaviorCollection : AttachableCollection<Behavior>
     {
     }
 }

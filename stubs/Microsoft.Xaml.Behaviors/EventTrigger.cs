@@ -7,25 +7,16 @@ namespace Microsoft.Xaml.Behaviors
 {
     /// <summary>
     /// Fires when the element it is attached to raises the event named by EventName (default
-    /// "Loaded"), passing the event's arguments to its actions.
+    /// "Loaded").
     /// </summary>
     public class EventTrigger : TriggerBase
     {
         public static readonly DependencyProperty EventNameProperty =
             DependencyProperty.Register(nameof(EventName), typeof(string), typeof(EventTrigger),
-                new FrameworkPropertyMetadata("Loaded", OnEventNameChanged));
+                new FrameworkPropertyMetadata("Loaded"));
 
         private EventInfo? hookedEvent;
         private Delegate? handler;
-
-        public EventTrigger()
-        {
-        }
-
-        public EventTrigger(string eventName)
-        {
-            EventName = eventName;
-        }
 
         public string EventName
         {
@@ -36,16 +27,6 @@ namespace Microsoft.Xaml.Behaviors
         protected override void OnAttached() => Hook();
 
         protected override void OnDetaching() => Unhook();
-
-        private static void OnEventNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var trigger = (EventTrigger)d;
-            if (trigger.AssociatedObject is not null)
-            {
-                trigger.Unhook();
-                trigger.Hook();
-            }
-        }
 
         private void Hook()
         {
@@ -70,6 +51,6 @@ namespace Microsoft.Xaml.Behaviors
             handler = null;
         }
 
-        private void OnEvent(object? sender, EventArgs e) => InvokeActions(e);
+        private void OnEvent(object? sender, EventArgs e) => InvokeActions();
     }
 }

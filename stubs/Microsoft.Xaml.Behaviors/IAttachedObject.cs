@@ -4,7 +4,7 @@ using System.Windows;
 namespace Microsoft.Xaml.Behaviors
 {
     /// <summary>
-    /// An object that is attached to one element at a time (a trigger, an action or a behavior).
+    /// An object that is attached to one element at a time (a trigger or an action).
     /// </summary>
     public interface IAttachedObject
     {

@@ -5,9 +5,7 @@ using System.Windows.Input;
 namespace Microsoft.Xaml.Behaviors
 {
     /// <summary>
-    /// Executes Command when its trigger fires, if the command can execute. The parameter is
-    /// CommandParameter when set; otherwise the trigger's parameter (the event's arguments) when
-    /// PassEventArgsToCommand is true, else null.
+    /// Executes Command with CommandParameter when its trigger fires, if the command can execute.
     /// </summary>
     public sealed class InvokeCommandAction : TriggerAction
     {
@@ -16,10 +14,6 @@ namespace Microsoft.Xaml.Behaviors
 
         public static readonly DependencyProperty CommandParameterProperty =
             DependencyProperty.Register(nameof(CommandParameter), typeof(object), typeof(InvokeCommandAction));
-
-        public static readonly DependencyProperty PassEventArgsToCommandProperty =
-            DependencyProperty.Register(nameof(PassEventArgsToCommand), typeof(bool), typeof(InvokeCommandAction),
-                new FrameworkPropertyMetadata(false));
 
         public ICommand? Command
         {
@@ -33,13 +27,7 @@ namespace Microsoft.Xaml.Behaviors
             set => SetValue(CommandParameterProperty, value);
         }
 
-        public bool PassEventArgsToCommand
-        {
-            get => (bool)GetValue(PassEventArgsToCommandProperty);
-            set => SetValue(PassEventArgsToCommandProperty, value);
-        }
-
-        protected override void Invoke(object? parameter)
+        protected override void Invoke()
         {
             ICommand? command = Command;
             if (command is null)
@@ -47,9 +35,7 @@ namespace Microsoft.Xaml.Behaviors
                 return;
             }
 
-            object? argument = ReadLocalValue(CommandParameterProperty) != DependencyProperty.UnsetValue
-                ? CommandParameter
-                : PassEventArgsToCommand ? parameter : null;
+            object? argument = CommandParameter;
             if (command.CanExecute(argument))
             {
                 command.Execute(argument);

@@ -41,9 +41,9 @@ namespace Microsoft.Xaml.Behaviors
         {
         }
 
-        internal void CallInvoke(object? parameter) => Invoke(parameter);
+        internal void CallInvoke() => Invoke();
 
-        protected abstract void Invoke(object? parameter);
+        protected abstract void Invoke();
 
         protected override Freezable CreateInstanceCore() => (Freezable)Activator.CreateInstance(GetType())!;
     }

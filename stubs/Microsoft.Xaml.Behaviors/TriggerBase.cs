@@ -60,14 +60,13 @@ namespace Microsoft.Xaml.Behaviors
         }
 
         /// <summary>
-        /// Invokes every action of this trigger with the parameter (for an event trigger, the
-        /// event's arguments).
+        /// Invokes every action of this trigger.
         /// </summary>
-        protected void InvokeActions(object? parameter)
+        protected void InvokeActions()
         {
             foreach (TriggerAction action in Actions)
             {
-                action.CallInvoke(parameter);
+                action.CallInvoke();
             }
         }
 

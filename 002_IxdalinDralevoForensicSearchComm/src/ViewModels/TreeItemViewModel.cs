@@ -66,10 +66,10 @@ public partial class TreeItemViewModel : ObservableObject
     private bool isExpanded;
 
     /// <summary>
-    /// True if the last filter run matched this node itself or one of its ancestors.
+    /// True if the last filter run matched this node itself or one of its ancestors. Only the filter
+    /// reads it, so it raises no change (a change would reach the selection handlers).
     /// </summary>
-    [ObservableProperty]
-    private bool isMatchingFilter;
+    public bool IsMatchingFilter { get; set; }
 
     public bool IsChecked
     {

@@ -20,14 +20,8 @@ public sealed class SqliteObservationDatabaseConnection : SqliteDatabaseConnecti
     }
 
     /// <summary>
-    /// The size in bytes at which the database counts as full (IsFull). Null, as nothing sets it,
-    /// means SQLite's own limit for the database: max_page_count pages of page_size bytes.
-    /// </summary>
-    public long? MaximumSize { get; set; }
-
-    /// <summary>
-    /// True when the pages in use (page_count less the free pages that CleanUp left) fill
-    /// MaximumSize. False while not connected.
+    /// True when the pages in use (page_count less the free pages that CleanUp left) reach SQLite's
+    /// own limit for the database, max_page_count. False while not connected.
     /// </summary>
     public bool IsFull
     {
@@ -39,10 +33,8 @@ public sealed class SqliteObservationDatabaseConnection : SqliteDatabaseConnecti
             }
 
             using var connection = this.Open();
-            var pageSize = ReadPragma(connection, "page_size");
             var usedPages = ReadPragma(connection, "page_count") - ReadPragma(connection, "freelist_count");
-            var maximumSize = this.MaximumSize ?? ReadPragma(connection, "max_page_count") * pageSize;
-            return usedPages * pageSize >= maximumSize;
+            return usedPages >= ReadPragma(connection, "max_page_count");
         }
     }
 

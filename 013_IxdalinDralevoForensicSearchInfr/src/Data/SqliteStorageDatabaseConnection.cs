@@ -66,17 +66,7 @@ public sealed class SqliteStorageDatabaseConnection : SqliteDatabaseConnection, 
         ArgumentNullException.ThrowIfNull(key);
 
         using var connection = this.Open();
-        using var command = connection.CreateCommand();
-        command.CommandText = "SELECT access, value, version FROM storage_entries WHERE name = $name AND owner = $owner;";
-        AddKey(command, key);
-        using var reader = await command.ExecuteReaderAsync().ConfigureAwait(false);
-        if (!await reader.ReadAsync().ConfigureAwait(false))
-        {
-            throw new InvalidOperationException($"No entry {key}");
-        }
-
-        CheckMayUse(key, (Access)reader.GetInt32(0), requestingUser);
-        return (reader.GetString(1), Version.Parse(reader.GetString(2)));
+        return await ReadEntryAsync(connection, key, requestingUser).ConfigureAwait(false);
     }
 
     /// <inheritdoc />
@@ -110,20 +100,7 @@ public sealed class SqliteStorageDatabaseConnection : SqliteDatabaseConnection, 
         using var connection = this.Open();
         using var transaction = connection.BeginTransaction();
 
-        string value;
-        using (var select = connection.CreateCommand())
-        {
-            select.CommandText = "SELECT access, value FROM storage_entries WHERE name = $name AND owner = $owner;";
-            AddKey(select, key);
-            using var reader = await select.ExecuteReaderAsync().ConfigureAwait(false);
-            if (!await reader.ReadAsync().ConfigureAwait(false))
-            {
-                throw new InvalidOperationException($"No entry {key}");
-            }
-
-            CheckMayUse(key, (Access)reader.GetInt32(0), requestingUser);
-            value = reader.GetString(1);
-        }
+        var (value, _) = await ReadEntryAsync(connection, key, requestingUser).ConfigureAwait(false);
 
         using var delete = connection.CreateCommand();
         delete.CommandText = "DELETE FROM storage_entries WHERE name = $name AND owner = $owner;";
@@ -142,12 +119,24 @@ public sealed class SqliteStorageDatabaseConnection : SqliteDatabaseConnection, 
     {
     }
 
-    private static void CheckMayUse(StorageKey key, Access access, string requestingUser)
+    /// <summary>The value and version of the entry, which must exist and which the user may use.</summary>
+    private static async Task<(string Value, Version Version)> ReadEntryAsync(SqliteConnection connection, StorageKey key, string requestingUser)
     {
-        if (access == Access.Private && key.Owner != requestingUser)
+        using var command = connection.CreateCommand();
+        command.CommandText = "SELECT access, value, version FROM storage_entries WHERE name = $name AND owner = $owner;";
+        AddKey(command, key);
+        using var reader = await command.ExecuteReaderAsync().ConfigureAwait(false);
+        if (!await reader.ReadAsync().ConfigureAwait(false))
+        {
+            throw new InvalidOperationException($"No entry {key}");
+        }
+
+        if ((Access)reader.GetInt32(0) == Access.Private && key.Owner != requestingUser)
         {
             throw new InvalidOperationException($"{requestingUser} may not use the private entry {key}");
         }
+
+        return (reader.GetString(1), Version.Parse(reader.GetString(2)));
     }
 
     private static async Task<Access?> ReadAccessAsync(SqliteConnection connection, StorageKey key)

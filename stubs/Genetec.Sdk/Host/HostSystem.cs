@@ -18,7 +18,6 @@ internal sealed class HostSystem : IDisposable
     private readonly Dictionary<(Guid Camera, Guid Stream), List<ArchiveSequence>> sequences = [];
     private readonly List<Engine> engines = [];
     private readonly ConcurrentDictionary<int, PendingQuery> pending = new();
-    private readonly List<(Guid Camera, DateTime Time, string Text)> bookmarks = [];
     private Plugin.Plugin? plugin;
     private int lastMessageId;
     private volatile bool disposed;
@@ -157,7 +156,7 @@ internal sealed class HostSystem : IDisposable
         }
     }
 
-    /// <summary>Keeps a bookmark set through an engine and writes it to the host's log.</summary>
+    /// <summary>Writes a bookmark set through an engine to the host's log.</summary>
     internal void AddBookmark(Engine engine, Guid camera, DateTime timeUtc, string text)
     {
         lock (this.gate)
@@ -166,8 +165,6 @@ internal sealed class HostSystem : IDisposable
             {
                 throw new ArgumentException($"The host has no camera {camera}", nameof(camera));
             }
-
-            this.bookmarks.Add((camera, ArchiveData.ToUtc(timeUtc), text));
         }
 
         this.Logger.TraceInformation(null, $"{engine.UserName} set a bookmark on camera {camera} at {timeUtc:O}: {text}");
@@ -244,7 +241,7 @@ internal sealed class HostSystem : IDisposable
             }
         }
 
-        query.Completion.TrySetResult(new QueryCompletedEventArgs(messageId, rows, results, succeeded, error, errorDetails));
+        query.Completion.TrySetResult(new QueryCompletedEventArgs(rows, succeeded, error, errorDetails));
     }
 
     /// <summary>Ends the running query for its client and hands the cancellation to the plug-in.</summary>

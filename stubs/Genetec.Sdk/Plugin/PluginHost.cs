@@ -12,10 +12,12 @@ namespace Genetec.Sdk.Plugin;
 public sealed class PluginHost : IDisposable
 {
     /// <summary>The setting (environment variable) that names the plug-in's SQLite database file.</summary>
-    public const string DatabaseFileVariable = "PLUGIN_HOST_DATABASE_FILE";
+    private const string DatabaseFileVariable = "PLUGIN_HOST_DATABASE_FILE";
 
     private readonly HostSystem system;
+    private readonly string databaseFile;
     private readonly Logger logger = Logger.CreateClassLogger(typeof(PluginHost));
+    private Plugin? plugin;
 
     /// <summary>
     /// A host with the roles, cameras and recordings of <paramref name="dataFile"/> (see ArchiveData for its format).
@@ -35,18 +37,8 @@ public sealed class PluginHost : IDisposable
             databaseFile = Path.Combine(Path.GetTempPath(), "plugin-host", "plugin.db");
         }
 
-        this.DatabaseFile = Path.GetFullPath(databaseFile);
-        this.DatabaseConnectionString = new DbConnectionStringBuilder { ["Data Source"] = this.DatabaseFile }.ConnectionString;
+        this.databaseFile = Path.GetFullPath(databaseFile);
     }
-
-    /// <summary>The SQLite file handed to the plug-in.</summary>
-    public string DatabaseFile { get; }
-
-    /// <summary>The connection string handed to the plug-in (DatabaseConfiguration.ConnectionString).</summary>
-    public string DatabaseConnectionString { get; }
-
-    /// <summary>The loaded plug-in, or null.</summary>
-    public Plugin? Plugin { get; private set; }
 
     /// <summary>The guid of the loaded plug-in's role (its PluginGuid); requests are sent to it.</summary>
     public Guid RoleGuid { get; private set; }
@@ -62,7 +54,7 @@ public sealed class PluginHost : IDisposable
     public void Load(Plugin plugin)
     {
         ArgumentNullException.ThrowIfNull(plugin);
-        if (this.Plugin is not null)
+        if (this.plugin is not null)
         {
             throw new InvalidOperationException("A plug-in is already loaded");
         }
@@ -75,7 +67,7 @@ public sealed class PluginHost : IDisposable
         plugin.Engine = this.system.CreateEngine(role.Guid, role.Name);
         plugin.PluginGuid = role.Guid;
         plugin.StateModified = this.OnStateModified;
-        this.Plugin = plugin;
+        this.plugin = plugin;
         this.RoleGuid = role.Guid;
         this.system.SetPlugin(plugin);
         this.logger.TraceInformation(null, $"Loading plug-in {descriptor.Name} into role {role.Name} ({role.Guid})");
@@ -83,8 +75,8 @@ public sealed class PluginHost : IDisposable
         this.system.Context.Invoke(plugin.Load);
         if (plugin is IPluginDatabaseSupport databaseSupport)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(this.DatabaseFile)!);
-            var configuration = new DatabaseConfiguration(this.DatabaseConnectionString);
+            Directory.CreateDirectory(Path.GetDirectoryName(this.databaseFile)!);
+            var configuration = new DatabaseConfiguration(new DbConnectionStringBuilder { ["Data Source"] = this.databaseFile }.ConnectionString);
             this.system.Context.Invoke(() => databaseSupport.DatabaseManager.SetDatabaseInformation(configuration));
         }
 
@@ -104,7 +96,7 @@ public sealed class PluginHost : IDisposable
     /// <summary>Asks the plug-in's DatabaseManager to clean up under the threshold name with this retention period.</summary>
     public void CleanUpDatabase(string thresholdName, int retentionPeriod)
     {
-        if (this.Plugin is not IPluginDatabaseSupport databaseSupport)
+        if (this.plugin is not IPluginDatabaseSupport databaseSupport)
         {
             throw new InvalidOperationException("No plug-in with a database is loaded");
         }
@@ -117,9 +109,9 @@ public sealed class PluginHost : IDisposable
     {
         try
         {
-            if (this.Plugin is { } plugin)
+            if (this.plugin is { } loaded)
             {
-                this.system.Context.Invoke(plugin.Dispose);
+                this.system.Context.Invoke(loaded.Dispose);
             }
         }
         finally

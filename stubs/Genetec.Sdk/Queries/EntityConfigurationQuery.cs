@@ -44,7 +44,6 @@ public sealed class EntityConfigurationQuery : ReportQuery
             table.Rows.Add(guid);
         }
 
-        int messageId = this.Engine.System.NextMessageId();
-        return (messageId, Task.FromResult(new QueryCompletedEventArgs(messageId, table, [], true, ReportError.NoError, null)));
+        return (this.Engine.System.NextMessageId(), Task.FromResult(new QueryCompletedEventArgs(table, true, ReportError.NoError, null)));
     }
 }

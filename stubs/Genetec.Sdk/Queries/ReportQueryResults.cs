@@ -26,26 +26,19 @@ public sealed class QueryResultError
 {
 }
 
-/// <summary>What EndQuery returns: the rows, each result as sent, and the completion.</summary>
+/// <summary>What EndQuery returns: the rows and the completion.</summary>
 public sealed class QueryCompletedEventArgs : EventArgs
 {
-    internal QueryCompletedEventArgs(int messageId, DataTable data, IReadOnlyList<ReportQueryResults> results, bool success, ReportError error, string? errorDetails)
+    internal QueryCompletedEventArgs(DataTable data, bool success, ReportError error, string? errorDetails)
     {
-        this.MessageId = messageId;
         this.Data = data;
-        this.Results = results;
         this.Success = success;
         this.Error = error;
         this.ErrorDetails = errorDetails;
     }
 
-    public int MessageId { get; }
-
     /// <summary>The rows of all tables of all results, in the order they came.</summary>
     public DataTable Data { get; }
-
-    /// <summary>Each result as the plug-in sent it.</summary>
-    public IReadOnlyList<ReportQueryResults> Results { get; }
 
     /// <summary>The completion's flag, error and text (SendQueryCompleted).</summary>
     public bool Success { get; }

@@ -1,10 +1,7 @@
-using System.Text.Json;
-using System.Text.Json.Nodes;
 using CommunityToolkit.Mvvm.Messaging;
 using ForensicSearch.Tests.Server;
 using Ixdalin.Dralevo.ForensicSearch.Common.Models;
 using Ixdalin.Dralevo.ForensicSearch.Common.Services;
-using Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Common;
 using Microsoft.Extensions.DependencyInjection;
 using Camera = Ixdalin.Dralevo.ForensicSearch.Common.Models.Camera;
 
@@ -12,8 +9,7 @@ namespace ForensicSearch.Tests.Client;
 
 /// <summary>
 /// The attribute search through the client's query service, against the role whose parser has stored the observations
-/// of a recording made a moment ago (a copy of examples/data/archive.json with Entrance's frames one a second from
-/// 40 s ago, and Entrance among the cameras the role stores).
+/// of a recording made a moment ago (<see cref="LoadedRole.WithRecentRecordings"/>).
 /// </summary>
 [Collection(ServerCollection.Name)]
 public sealed class ClientAttributeSearchTests
@@ -23,7 +19,7 @@ public sealed class ClientAttributeSearchTests
     [Fact]
     public async Task AvailableAttributesOfTheRangeThenTheEventsWithTheIncludedAndWithoutTheExcludedValue()
     {
-        using var role = LoadWithRecentRecording(out var first);
+        using var role = LoadedRole.WithRecentRecordings(out var first);
         using var services = ClientServicesTests.Services(role.Client, new StrongReferenceMessenger());
         var queries = services.GetRequiredService<IQueryService>();
         var range = new DatabaseAvailableAttributeQueryData([Entrance], first, first.AddMinutes(1));
@@ -42,30 +38,5 @@ public sealed class ClientAttributeSearchTests
         var found = Assert.Single(events);
         Assert.Equal((Entrance, first.AddSeconds(22)), (found.Camera, found.StartTime));
         Assert.Contains(new AttributeValue("gender", "male"), found.DetectedObject.Attributes);
-    }
-
-    private static LoadedRole LoadWithRecentRecording(out DateTime first)
-    {
-        var now = DateTime.UtcNow;
-        first = new DateTime(now.Ticks - now.Ticks % TimeSpan.TicksPerSecond, DateTimeKind.Utc).AddSeconds(-40);
-        var data = JsonNode.Parse(File.ReadAllText(LoadedRole.DataFile))!;
-        var frames = data["recordings"]!.AsArray().First(r => r!["camera"]!.GetValue<Guid>() == LoadedRole.Entrance)!["frames"]!.AsArray();
-        for (var i = 0; i < frames.Count; i++)
-        {
-            frames[i]!["time"] = first.AddSeconds(i);
-        }
-
-        data["roles"]!.AsArray().First(r => r!["type"]!.GetValue<string>() == "Plugin")!["specificConfiguration"] =
-            JsonSerializer.Serialize(new PluginConfig(new Version(1, 0), Constants.ServerClientCommunicationVersion, [Entrance]));
-        var file = Path.Combine(Path.GetTempPath(), $"archive-{Guid.NewGuid():N}.json");
-        File.WriteAllText(file, data.ToJsonString());
-        try
-        {
-            return new LoadedRole(dataFile: file);
-        }
-        finally
-        {
-            File.Delete(file);
-        }
     }
 }

@@ -12,7 +12,6 @@ using Ixdalin.Dralevo.ForensicSearch.Common.Translation;
 using Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Common.Services;
 using LprIngestion;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
 using Camera = Ixdalin.Dralevo.ForensicSearch.Common.Models.Camera;
 
 namespace ForensicSearch.Tests.Client;
@@ -30,7 +29,7 @@ public sealed class ClientServicesTests : IDisposable
     private static readonly Camera Parking = new(LoadedRole.Parking, "Parking", string.Empty, null, "Ixdalin", null, null);
     private static readonly Camera LoadingBay = new(LoadedRole.LoadingBay, "Loading bay", string.Empty, null, "Ixdalin", null, null);
 
-    private readonly HeldLog log = new();
+    private readonly FssLog log = new();
     private readonly ForensicSearchServer fss;
     private readonly LoadedRole role;
     private readonly IMessenger messenger = new StrongReferenceMessenger();
@@ -52,7 +51,7 @@ public sealed class ClientServicesTests : IDisposable
 
     public void Dispose()
     {
-        this.log.Held.Set();
+        this.log.Released.Set();
         this.services.Dispose();
         this.role.Dispose();
         this.fss.Dispose();
@@ -91,7 +90,7 @@ public sealed class ClientServicesTests : IDisposable
     {
         var query = await this.IvaQueryAsync(Entrance, Parking);
         var polled = new ConcurrentQueue<IvaEvent>();
-        this.log.Held.Reset();
+        this.log.Released.Reset();
 
         // The stand-in holds the searches before they finish until all events have come through polling.
         var events = await this.Queries.GetIvaEventsAsync(query, batch =>
@@ -103,7 +102,7 @@ public sealed class ClientServicesTests : IDisposable
 
             if (polled.Count == 9)
             {
-                this.log.Held.Set();
+                this.log.Released.Set();
             }
         }, _ => { });
 
@@ -115,13 +114,14 @@ public sealed class ClientServicesTests : IDisposable
     public async Task CancelEndsTheRunningSearchHereAndOnTheServer()
     {
         var query = await this.IvaQueryAsync(Entrance);
-        this.log.Held.Reset();
+        this.log.Released.Reset();
         var search = this.Queries.GetIvaEventsAsync(query, _ => { }, _ => { });
-        Assert.True(this.log.WaitFor(" frames read"), "The search did not run");
+        // The config search above has logged its lines already: wait for the IVA search's own start.
+        Assert.True(this.log.WaitFor(": IVA "), "The search did not start");
 
         this.Queries.CancelQuery();
 
-        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => search);
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => search.WaitAsync(TimeSpan.FromSeconds(15)));
         Assert.True(this.log.WaitFor(": cancel"), "Search.Cancel did not reach the server");
     }
 
@@ -193,32 +193,5 @@ public sealed class ClientServicesTests : IDisposable
     {
         var configs = await this.Queries.GetConfigsAsync(new ForensicConfigQueryData(cameras, From, To), _ => { });
         return new ForensicIvaQueryData(cameras, From, To, configs.ToDictionary(c => c.Camera.Id, c => c.Config));
-    }
-
-    /// <summary>
-    /// The stand-in's log. While <see cref="Held"/> is reset, a search waits when it has read its frames, before its
-    /// last status and Search.Finished.
-    /// </summary>
-    private sealed class HeldLog : ILogger
-    {
-        private readonly ConcurrentQueue<string> lines = new();
-
-        public ManualResetEventSlim Held { get; } = new(true);
-
-        public bool WaitFor(string text) => SpinWait.SpinUntil(() => this.lines.Any(l => l.Contains(text)), TimeSpan.FromSeconds(15));
-
-        public IDisposable? BeginScope<TState>(TState state) where TState : notnull => null;
-
-        public bool IsEnabled(LogLevel logLevel) => true;
-
-        public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception? exception, Func<TState, Exception?, string> formatter)
-        {
-            var line = formatter(state, exception);
-            this.lines.Enqueue(line);
-            if (line.EndsWith(" frames read", StringComparison.Ordinal))
-            {
-                this.Held.Wait(TimeSpan.FromSeconds(15));
-            }
-        }
     }
 }

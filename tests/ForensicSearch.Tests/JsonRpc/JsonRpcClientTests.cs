@@ -1,5 +1,5 @@
 using System.Net;
-using System.Net.Sockets;
+using ForensicSearch.Tests.Server;
 using Ixdalin.Dralevo.FssClient;
 using Ixdalin.Dralevo.JsonRpc;
 using StreamJsonRpc;
@@ -20,10 +20,7 @@ public class JsonRpcClientTests
 
         public Peer()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            var port = LoadedRole.FreePort();
             listener.Prefixes.Add($"http://127.0.0.1:{port}/fss/");
             listener.Start();
             Uri = new Uri($"ws://127.0.0.1:{port}/fss/");

@@ -1,5 +1,4 @@
 using System.Text.Json;
-using System.Text.Json.Nodes;
 using Ixdalin.Dralevo.ForensicSearch.Common.Models;
 using Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Common;
 using Ixdalin.Dralevo.ForensicSearch.Infrastructure.Metadata.Services;
@@ -50,7 +49,7 @@ public class DatabaseTests
     [Fact]
     public void ParserStoresTheRecordingOfTheCamerasToStoreAndTheirAttributesComeBackPerCategoryForTheRange()
     {
-        using var role = LoadWithRecentRecordings(out var first);
+        using var role = LoadedRole.WithRecentRecordings(out var first);
 
         var attributes = WaitForEntranceObservations(role, first);
         var early = AvailableAttributes(role, EntranceCamera, first, first.AddSeconds(5));
@@ -70,7 +69,7 @@ public class DatabaseTests
     [Fact]
     public void AttributeQueryAnswersExactlyTheEventsWithTheIncludedAndWithoutTheExcludedValue()
     {
-        using var role = LoadWithRecentRecordings(out var first);
+        using var role = LoadedRole.WithRecentRecordings(out var first);
         WaitForEntranceObservations(role, first);
         var query = new DatabaseAttributeQueryData([EntranceCamera, ParkingCamera], first, first.AddMinutes(1),
             new SelectedAttributes(Category.Person, [new("gender", "male")], [new("age", "senior")]));
@@ -78,7 +77,7 @@ public class DatabaseTests
         var answer = role.Query(Constants.DatabaseAttributeQuery, JsonSerializer.Serialize(query), LoadedRole.Entrance, LoadedRole.Parking);
 
         Assert.True(answer.Success);
-        var found = Assert.Single(Enumerable.Range(0, answer.Data.Rows.Count).Select(i => LoadedRole.Row<IvaEvent>(answer, i)));
+        var found = Assert.Single(LoadedRole.Rows<IvaEvent>(answer));
         // The fourth object of the recording, seen in frames 22 to 27.
         Assert.Equal((EntranceCamera, first.AddSeconds(22), first.AddSeconds(27)), (found.Camera, found.StartTime, found.EndTime));
         Assert.Equal(Category.Person, found.DetectedObject.Category);
@@ -90,13 +89,13 @@ public class DatabaseTests
     [Fact]
     public void RegularCleanupRemovesTheObservationsThatEndedBeforeTheRetentionPeriod()
     {
-        using var role = LoadWithRecentRecordings(out var first);
+        using var role = LoadedRole.WithRecentRecordings(out var first);
         WaitForEntranceObservations(role, first);
         // Parking's recording of 2025-06-02 in examples/data/archive.json, stored as the parser would have then.
         var handler = role.Services.GetRequiredService<IMetadataHandler>();
-        foreach (var frame in Recording(JsonNode.Parse(File.ReadAllText(LoadedRole.DataFile))!, LoadedRole.Parking))
+        foreach (var (time, data) in LoadedRole.Frames(LoadedRole.Parking))
         {
-            handler.ExtractAndStoreMetadata(ParkingCamera, frame["time"]!.GetValue<DateTime>(), Convert.FromBase64String(frame["data"]!.GetValue<string>()));
+            handler.ExtractAndStoreMetadata(ParkingCamera, time, data);
         }
 
         var day = new DateTime(2025, 6, 2, 0, 0, 0, DateTimeKind.Utc);
@@ -111,42 +110,6 @@ public class DatabaseTests
 
     private static Task<SaveResponse> Save(LoadedRole role, StorageKey key, Access access, string value) =>
         role.RequestAsync<SaveRequest, SaveResponse>(new SaveRequest(key, key.Owner, access, value, SearchVersion));
-
-    /// <summary>
-    /// The role on a copy of examples/data/archive.json whose recordings run one frame a second from
-    /// <paramref name="first"/>, 40 s before now, and whose role stores Entrance (CamerasToStore, as the role
-    /// configuration page writes it). The parser's first pass, at start, reads the minute before.
-    /// </summary>
-    private static LoadedRole LoadWithRecentRecordings(out DateTime first)
-    {
-        var now = DateTime.UtcNow;
-        first = new DateTime(now.Ticks - now.Ticks % TimeSpan.TicksPerSecond, DateTimeKind.Utc).AddSeconds(-40);
-        var data = JsonNode.Parse(File.ReadAllText(LoadedRole.DataFile))!;
-        foreach (var camera in new[] { LoadedRole.Entrance, LoadedRole.Parking })
-        {
-            var frames = Recording(data, camera);
-            for (var i = 0; i < frames.Count; i++)
-            {
-                frames[i]!["time"] = first.AddSeconds(i);
-            }
-        }
-
-        data["roles"]!.AsArray().First(r => r!["type"]!.GetValue<string>() == "Plugin")!["specificConfiguration"] =
-            JsonSerializer.Serialize(new PluginConfig(new Version(1, 0), Constants.ServerClientCommunicationVersion, [EntranceCamera]));
-        var file = Path.Combine(Path.GetTempPath(), $"archive-{Guid.NewGuid():N}.json");
-        File.WriteAllText(file, data.ToJsonString());
-        try
-        {
-            return new LoadedRole(dataFile: file);
-        }
-        finally
-        {
-            File.Delete(file);
-        }
-    }
-
-    private static JsonArray Recording(JsonNode data, Guid camera) =>
-        data["recordings"]!.AsArray().First(r => r!["camera"]!.GetValue<Guid>() == camera)!["frames"]!.AsArray();
 
     /// <summary>The available attributes of Entrance once the parser has stored both categories (at most 10 s).</summary>
     private static Dictionary<Category, List<AttributeValue>> WaitForEntranceObservations(LoadedRole role, DateTime first)

@@ -3,11 +3,15 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using Genetec.Sdk;
 using Genetec.Sdk.Plugin;
 using Genetec.Sdk.Queries;
+using Ixdalin.Dralevo.ForensicSearch.Common.Models;
+using Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Common;
 using Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server;
 using Microsoft.Extensions.Hosting;
+using Camera = Ixdalin.Dralevo.ForensicSearch.Common.Models.Camera;
 
 namespace ForensicSearch.Tests.Server;
 
@@ -47,6 +51,45 @@ public sealed class LoadedRole : IDisposable
 
     /// <summary>examples/data/archive.json of this checkout.</summary>
     public static string DataFile { get; } = FindDataFile();
+
+    /// <summary>
+    /// The role on a copy of <see cref="DataFile"/> whose recordings run one frame a second from <paramref name="first"/>,
+    /// 40 s before now, and whose role stores Entrance (CamerasToStore, as the role configuration page writes it). The
+    /// parser's first pass, at start, reads the minute before.
+    /// </summary>
+    public static LoadedRole WithRecentRecordings(out DateTime first)
+    {
+        var now = DateTime.UtcNow;
+        first = new DateTime(now.Ticks - now.Ticks % TimeSpan.TicksPerSecond, DateTimeKind.Utc).AddSeconds(-40);
+        var data = JsonNode.Parse(File.ReadAllText(DataFile))!;
+        foreach (var camera in new[] { Entrance, Parking })
+        {
+            var frames = Recording(data, camera);
+            for (var i = 0; i < frames.Count; i++)
+            {
+                frames[i]!["time"] = first.AddSeconds(i);
+            }
+        }
+
+        data["roles"]!.AsArray().First(r => r!["type"]!.GetValue<string>() == "Plugin")!["specificConfiguration"] =
+            JsonSerializer.Serialize(new PluginConfig(new Version(1, 0), Constants.ServerClientCommunicationVersion,
+                [new Camera(Entrance, "Entrance", string.Empty, null, null, null, null)]));
+        var file = Path.Combine(Path.GetTempPath(), $"archive-{Guid.NewGuid():N}.json");
+        File.WriteAllText(file, data.ToJsonString());
+        try
+        {
+            return new LoadedRole(dataFile: file);
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+    }
+
+    /// <summary>The frames (time, VCD data) that <see cref="DataFile"/> records for the camera.</summary>
+    public static List<(DateTime Time, byte[] Data)> Frames(Guid camera) =>
+        [.. Recording(JsonNode.Parse(File.ReadAllText(DataFile))!, camera)
+            .Select(f => (f!["time"]!.GetValue<DateTime>(), Convert.FromBase64String(f["data"]!.GetValue<string>())))];
 
     public PluginHost Host { get; }
 
@@ -88,6 +131,10 @@ public sealed class LoadedRole : IDisposable
     public static T Row<T>(QueryCompletedEventArgs answer, int index = 0) =>
         JsonSerializer.Deserialize<T>((string)answer.Data.Rows[index]["data"])!;
 
+    /// <summary>Every row of the answer, read as <typeparamref name="T"/>.</summary>
+    public static List<T> Rows<T>(QueryCompletedEventArgs answer) =>
+        [.. Enumerable.Range(0, answer.Data.Rows.Count).Select(i => Row<T>(answer, i))];
+
     public Task<TResponse> RequestAsync<TRequest, TResponse>(TRequest request) =>
         this.Client.RequestManager.SendRequestAsync<TRequest, TResponse>(this.Host.RoleGuid, request);
 
@@ -106,6 +153,9 @@ public sealed class LoadedRole : IDisposable
         Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
         File.Delete(this.DatabaseFile);
     }
+
+    private static JsonArray Recording(JsonNode data, Guid camera) =>
+        data["recordings"]!.AsArray().First(r => r!["camera"]!.GetValue<Guid>() == camera)!["frames"]!.AsArray();
 
     /// <summary>Looks above the test's output folder, then above this source file.</summary>
     private static string FindDataFile([System.Runtime.CompilerServices.CallerFilePath] string source = "")

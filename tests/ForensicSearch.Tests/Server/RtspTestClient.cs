@@ -53,20 +53,18 @@ public sealed class RtspTestClient : IDisposable
         this.tcp.Dispose();
     }
 
-    private DigestAuthorizationRequest? Authorize(RtspMethod method, Uri uri)
+    /// <summary>The answer to a digest challenge as RFC 2617 says (qop=auth), with nonce count <paramref name="nc"/>.</summary>
+    public static DigestAuthorizationRequest Digest(NetworkCredential credential, DigestWwwAuthenticateResponse challenge, RtspMethod method, Uri uri, uint nc)
     {
-        if (this.Credential is null || this.Challenge is not { } challenge)
-        {
-            return null;
-        }
-
         static string Md5(string s) => Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(s)));
-        var nc = ++this.nonceCount;
-        var ha1 = Md5($"{this.Credential.UserName}:{challenge.Realm}:{this.Credential.Password}");
+        var ha1 = Md5($"{credential.UserName}:{challenge.Realm}:{credential.Password}");
         var ha2 = Md5($"{method}:{uri}");
         var response = Md5($"{ha1}:{challenge.Nonce}:{nc:00000000}:cnonce{nc}:auth:{ha2}");
-        return new DigestAuthorizationRequest(this.Credential.UserName, challenge.Realm, challenge.Nonce, uri.ToString(), "auth", nc, $"cnonce{nc}", response, challenge.Opaque);
+        return new DigestAuthorizationRequest(credential.UserName, challenge.Realm, challenge.Nonce, uri.ToString(), "auth", nc, $"cnonce{nc}", response, challenge.Opaque);
     }
+
+    private DigestAuthorizationRequest? Authorize(RtspMethod method, Uri uri) =>
+        this.Credential is null || this.Challenge is not { } challenge ? null : Digest(this.Credential, challenge, method, uri, ++this.nonceCount);
 
     /// <summary>An RTSP message (header and body) or, when <paramref name="interleaved"/>, the payload of a '$' frame.</summary>
     private byte[]? ReadFrame(bool interleaved = false)

@@ -1,9 +1,7 @@
-using System.Collections.Concurrent;
 using System.Text.Json;
 using FssServer;
 using Ixdalin.Dralevo.ForensicSearch.Common.Models;
 using Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Common;
-using Microsoft.Extensions.Logging;
 using Camera = Ixdalin.Dralevo.ForensicSearch.Common.Models.Camera;
 
 namespace ForensicSearch.Tests.Server;
@@ -53,7 +51,7 @@ public sealed class SearchTests : IDisposable
     }
 
     [Fact]
-    public void IvaQueryWithThatConfigurationGivesItsEventsToPollingThenCompletes()
+    public async Task IvaQueryWithThatConfigurationGivesItsEventsToPollingThenCompletes()
     {
         var configs = this.Configs(Entrance, Parking);
         this.log.Released.Reset();
@@ -72,14 +70,14 @@ public sealed class SearchTests : IDisposable
                 progress = data.Progress ?? 0;
             }
 
-            Thread.Sleep(50);
+            await Task.Delay(50);
         }
 
         this.log.Released.Set();
-        Assert.True(answer.Wait(Patience), "The IVA query did not complete");
+        var completed = await answer.WaitAsync(Patience);
 
-        Assert.True(answer.Result.Success, answer.Result.ErrorDetails);
-        var results = Enumerable.Range(0, answer.Result.Data.Rows.Count).Select(i => LoadedRole.Row<IvaEvent>(answer.Result, i)).ToList();
+        Assert.True(completed.Success, completed.ErrorDetails);
+        var results = LoadedRole.Rows<IvaEvent>(completed);
         Assert.Equal(9, results.Count);
         Assert.Equal(4, results.Count(e => e.Camera == Entrance));
         Assert.Equal(results.ToHashSet(), polled.ToHashSet());
@@ -90,7 +88,7 @@ public sealed class SearchTests : IDisposable
     }
 
     [Fact]
-    public void CancellingTheIvaQueryCancelsTheRunningSearchOnTheServer()
+    public async Task CancellingTheIvaQueryCancelsTheRunningSearchOnTheServer()
     {
         var configs = this.Configs(Entrance);
         this.log.Released.Reset();
@@ -103,7 +101,7 @@ public sealed class SearchTests : IDisposable
         Assert.True(this.log.WaitFor(": cancel"), "Search.Cancel did not reach the server");
         this.log.Released.Set();
         // The host ends the client's query at once.
-        Assert.ThrowsAny<OperationCanceledException>(() => answer.GetAwaiter().GetResult());
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => answer.WaitAsync(Patience));
         Assert.True(SpinWait.SpinUntil(
             () => this.role.Query(Constants.PollingQuery, JsonSerializer.Serialize(queryId)).Data.Rows.Count == 0, Patience),
             "The search kept running");
@@ -158,33 +156,6 @@ public sealed class SearchTests : IDisposable
     {
         var answer = this.role.Query(Constants.ConfigQuery, Config(cameras));
         Assert.True(answer.Success, answer.ErrorDetails);
-        return [.. Enumerable.Range(0, answer.Data.Rows.Count).Select(i => LoadedRole.Row<CameraConfig>(answer, i))];
-    }
-
-    /// <summary>
-    /// The stand-in's log. While <see cref="Released"/> is reset, a search waits when it has read its frames, before its
-    /// last status and Search.Finished.
-    /// </summary>
-    private sealed class FssLog : ILogger
-    {
-        private readonly ConcurrentQueue<string> lines = new();
-
-        public ManualResetEventSlim Released { get; } = new(true);
-
-        public bool WaitFor(string text) => SpinWait.SpinUntil(() => this.lines.Any(l => l.Contains(text)), Patience);
-
-        public IDisposable? BeginScope<TState>(TState state) where TState : notnull => null;
-
-        public bool IsEnabled(LogLevel logLevel) => true;
-
-        public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception? exception, Func<TState, Exception?, string> formatter)
-        {
-            var line = formatter(state, exception);
-            this.lines.Enqueue(line);
-            if (line.EndsWith(" frames read", StringComparison.Ordinal))
-            {
-                this.Released.Wait(Patience);
-            }
-        }
+        return LoadedRole.Rows<CameraConfig>(answer);
     }
 }

@@ -150,10 +150,7 @@ public class ServerPluginTests
     public void RtspConversationWithDigestAuthReplaysTheCamerasArchiveFromTheRangeStartWithTheTerminationFlagOnTheLastFrame()
     {
         using var role = new LoadedRole();
-        var frames = JsonDocument.Parse(File.ReadAllText(LoadedRole.DataFile)).RootElement.GetProperty("recordings").EnumerateArray()
-            .First(r => r.GetProperty("camera").GetGuid() == LoadedRole.Entrance).GetProperty("frames").EnumerateArray()
-            .Select(f => (Time: f.GetProperty("time").GetDateTime().ToUniversalTime(), Data: f.GetProperty("data").GetBytesFromBase64()))
-            .ToList();
+        var frames = LoadedRole.Frames(LoadedRole.Entrance);
         var url = role.Services.GetRequiredService<IArchiveCommunicator>().GetRtspUriFor(7, LoadedRole.Entrance);
         var uri = new UriBuilder(url) { UserName = string.Empty, Password = string.Empty, Scheme = "rtsp" }.Uri;
         using var rtsp = new RtspTestClient(role.RtspPort);

@@ -51,34 +51,15 @@ public sealed class VcdMetadataHandler : IMetadataHandler
         var current = new Dictionary<uint, Observation>();
         foreach (var vcdObject in frame.Objects)
         {
-            Observation observation;
-            if (previous is not null && previous.TryGetValue(vcdObject.Id, out var seen))
+            var seen = previous?.GetValueOrDefault(vcdObject.Id);
+            var attributes = seen is null ? new Dictionary<string, string>() : new Dictionary<string, string>(seen.Attributes);
+            foreach (var attribute in vcdObject.Attributes)
             {
-                var attributes = new Dictionary<string, string>(seen.Attributes);
-                foreach (var attribute in vcdObject.Attributes)
-                {
-                    attributes[attribute.Key] = attribute.Value;
-                }
-
-                observation = seen with
-                {
-                    Start = frameTime < seen.Start ? frameTime : seen.Start,
-                    End = frameTime > seen.End ? frameTime : seen.End,
-                    Category = vcdObject.Category,
-                    BoundingBox = vcdObject.BoundingBox,
-                    Trajectory = seen.Trajectory.Concat(vcdObject.Trajectory).ToList(),
-                    Attributes = attributes,
-                };
+                attributes[attribute.Key] = attribute.Value;
             }
-            else
-            {
-                var attributes = new Dictionary<string, string>();
-                foreach (var attribute in vcdObject.Attributes)
-                {
-                    attributes[attribute.Key] = attribute.Value;
-                }
 
-                observation = new Observation(
+            var observation = seen is null
+                ? new Observation(
                     0,
                     camera.Id,
                     frameTime,
@@ -88,8 +69,16 @@ public sealed class VcdMetadataHandler : IMetadataHandler
                     vcdObject.Trajectory.ToList(),
                     attributes,
                     Array.Empty<byte>(),
-                    null);
-            }
+                    null)
+                : seen with
+                {
+                    Start = frameTime < seen.Start ? frameTime : seen.Start,
+                    End = frameTime > seen.End ? frameTime : seen.End,
+                    Category = vcdObject.Category,
+                    BoundingBox = vcdObject.BoundingBox,
+                    Trajectory = seen.Trajectory.Concat(vcdObject.Trajectory).ToList(),
+                    Attributes = attributes,
+                };
 
             // The caller reads frame after frame and waits for each; the SQLite calls finish
             // synchronously.

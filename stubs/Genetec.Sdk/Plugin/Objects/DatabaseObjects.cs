@@ -13,23 +13,13 @@ public sealed class DatabaseConfiguration
     public string ConnectionString { get; }
 }
 
+/// <summary>
+/// A cleanup threshold: its name is the one the host passes back to DatabaseCleanup. The plug-in only declares it;
+/// the stand-in host reads none of it (PluginHost.CleanUpDatabase is given the name).
+/// </summary>
 public sealed class DatabaseCleanupThreshold
 {
     public DatabaseCleanupThreshold(string name, string description, bool isEnabled, int retentionPeriod)
     {
-        this.Name = name;
-        this.Description = description;
-        this.IsEnabled = isEnabled;
-        this.RetentionPeriod = retentionPeriod;
     }
-
-    /// <summary>The name the host passes back to DatabaseCleanup.</summary>
-    public string Name { get; }
-
-    public string Description { get; }
-
-    public bool IsEnabled { get; }
-
-    /// <summary>The default retention period.</summary>
-    public int RetentionPeriod { get; }
 }
