@@ -38,7 +38,6 @@ public sealed class HostMediaPlayer : MediaPlayer
             this.Show();
             this.FrameRendered?.Invoke(this, new FrameRenderedEventArgs(time));
         });
-        this.Unloaded += (_, _) => this.player.Stop();
     }
 
     public override event EventHandler<StateChangedEventArgs>? PlayerStateChanged;
