@@ -2,27 +2,16 @@
 // the setting FSS_BIND_PORT (the one the plug-in's AppSettings.JsonRpcPort is read from), default 5051, until
 // Ctrl+C or SIGTERM; it logs to the console.
 using FssServer;
+using Stubs;
 using Microsoft.Extensions.Logging;
 
 var setting = Environment.GetEnvironmentVariable(ForensicSearchServer.PortVariable);
 var port = string.IsNullOrWhiteSpace(setting) ? ForensicSearchServer.DefaultPort : int.Parse(setting, System.Globalization.CultureInfo.InvariantCulture);
 
 using var loggerFactory = LoggerFactory.Create(b => b.AddSimpleConsole(o => o.SingleLine = true).SetMinimumLevel(LogLevel.Information));
-using var stop = new ManualResetEventSlim();
-Console.CancelKeyPress += (_, e) =>
-{
-    e.Cancel = true;
-    stop.Set();
-};
-// ASP.NET Core's console lifetime takes SIGTERM for itself (it only stops the server), so it is taken here too.
-using var terminate = System.Runtime.InteropServices.PosixSignalRegistration.Create(System.Runtime.InteropServices.PosixSignal.SIGTERM, c =>
-{
-    c.Cancel = true;
-    stop.Set();
-});
 
 using (var server = new ForensicSearchServer(port, loggerFactory.CreateLogger("FssServer")))
 {
     server.Start();
-    stop.Wait();
+    StopSignal.Wait();
 }

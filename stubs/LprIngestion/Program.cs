@@ -2,6 +2,7 @@
 // port of the setting LPR_INGESTION_PORT (default 8443) and accepts the credentials of the settings
 // LPR_INGESTION_USERNAME and LPR_INGESTION_PASSWORD, until Ctrl+C or SIGTERM; it writes each request it answers.
 using LprIngestion;
+using Stubs;
 
 var port = Environment.GetEnvironmentVariable(LprIngestionServer.PortVariable);
 var username = Environment.GetEnvironmentVariable(LprIngestionServer.UsernameVariable);
@@ -12,22 +13,10 @@ if (string.IsNullOrEmpty(username) || password is null)
     return 1;
 }
 
-using var stop = new ManualResetEventSlim();
-Console.CancelKeyPress += (_, e) =>
-{
-    e.Cancel = true;
-    stop.Set();
-};
-using var terminate = System.Runtime.InteropServices.PosixSignalRegistration.Create(System.Runtime.InteropServices.PosixSignal.SIGTERM, c =>
-{
-    c.Cancel = true;
-    stop.Set();
-});
-
 using (var server = new LprIngestionServer(string.IsNullOrWhiteSpace(port) ? LprIngestionServer.DefaultPort : int.Parse(port), username, password, Console.Out))
 {
     server.Start();
-    stop.Wait();
+    StopSignal.Wait();
 }
 
 return 0;
