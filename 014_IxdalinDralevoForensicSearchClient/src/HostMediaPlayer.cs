@@ -19,17 +19,9 @@ public sealed class HostMediaPlayer : MediaPlayer
     {
         this.player = new ArchivePlayer(engine);
         this.Content = this.text;
-        this.State = PlayerState.Stopped;
         // The host's player reports on its own thread; the control and its listeners live on the UI thread.
         this.player.StateChanged += (_, _) => this.Dispatcher.BeginInvoke(() =>
         {
-            this.State = this.player.State switch
-            {
-                Genetec.Sdk.Media.PlayerState.Playing => PlayerState.Playing,
-                Genetec.Sdk.Media.PlayerState.Paused => PlayerState.Paused,
-                Genetec.Sdk.Media.PlayerState.Error => PlayerState.Error,
-                _ => PlayerState.Stopped,
-            };
             this.Show();
             this.PlayerStateChanged?.Invoke(this, new StateChangedEventArgs(this.State));
         });
@@ -46,7 +38,18 @@ public sealed class HostMediaPlayer : MediaPlayer
 
     public override DateTime? LastRenderedFrameTime => this.player.LastRenderedFrameTime;
 
-    public override PlayerState State { get; protected set; }
+    /// <summary>The host's player's state, read at once: a Stop is seen by the next call, before its event is raised.</summary>
+    public override PlayerState State
+    {
+        get => this.player.State switch
+        {
+            Genetec.Sdk.Media.PlayerState.Playing => PlayerState.Playing,
+            Genetec.Sdk.Media.PlayerState.Paused => PlayerState.Paused,
+            Genetec.Sdk.Media.PlayerState.Error => PlayerState.Error,
+            _ => PlayerState.Stopped,
+        };
+        protected set => throw new NotSupportedException("The state is the host's player's");
+    }
 
     public override void PlayArchive(Guid cameraGuid, DateTime seekTime) => this.player.PlayArchive(cameraGuid, seekTime);
 

@@ -184,6 +184,7 @@ public partial class SideMenuViewModel : ObservableRecipient, IRecipient<IvaSear
     /// </summary>
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(CanEditSideMenuItem))]
+    [NotifyCanExecuteChangedFor(nameof(SaveSearchCommand), nameof(ClearSearchCommand), nameof(LoadSearchCommand))]
     private bool isIvaSearchOngoing;
 
     /// <summary>

@@ -181,6 +181,10 @@ internal sealed class HostSystem : IDisposable
         return known ? this.GetSequences(camera, stream).SelectMany(s => s.Frames).OrderBy(f => f.Time).ToList() : null;
     }
 
+    /// <summary>Whether a recorded sequence of one of the camera's streams holds the time, its ends included.</summary>
+    internal bool IsRecorded(Guid camera, DateTime timeUtc) =>
+        this.sequences.Where(s => s.Key.Camera == camera).SelectMany(s => s.Value).Any(s => s.Start <= timeUtc && timeUtc <= s.End);
+
     internal IReadOnlyList<ArchiveSequence> GetSequences(Guid camera, Guid stream) =>
         this.sequences.TryGetValue((camera, stream), out var list) ? list : [];
 

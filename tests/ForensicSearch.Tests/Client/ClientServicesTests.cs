@@ -74,6 +74,20 @@ public sealed class ClientServicesTests : IDisposable
     }
 
     [Fact]
+    public async Task ThumbnailIsAnImageWhereTheCameraHasRecordedAndNoneForLoadingBay()
+    {
+        var cameraService = this.services.GetRequiredService<ICameraService>();
+
+        var image = await cameraService.GetThumbnailAsync(Entrance, From.AddMinutes(1));
+
+        Assert.NotNull(image);
+        Assert.Equal("BM"u8.ToArray(), image[..2]);
+        Assert.Equal(image.Length, BitConverter.ToInt32(image, 2));
+        Assert.Equal((320, 180), (BitConverter.ToInt32(image, 18), BitConverter.ToInt32(image, 22)));
+        Assert.Null(await cameraService.GetThumbnailAsync(LoadingBay, From.AddMinutes(1)));
+    }
+
+    [Fact]
     public async Task ConfigSearchGivesTheConfigurationOfBothCamerasAndProgressToTheEnd()
     {
         var progress = new ConcurrentQueue<double>();
