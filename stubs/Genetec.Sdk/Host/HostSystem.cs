@@ -172,7 +172,7 @@ internal sealed class HostSystem : IDisposable
 
     /// <summary>All frames of the camera's metadata streams in time order; none for an unknown camera.</summary>
     internal IReadOnlyList<ArchiveFrame> GetCameraFrames(Guid camera) =>
-        this.sequences.Where(s => s.Key.Camera == camera).SelectMany(s => s.Value).SelectMany(s => s.Frames).OrderBy(f => f.Time).ToList();
+        this.CameraSequences(camera).SelectMany(s => s.Frames).OrderBy(f => f.Time).ToList();
 
     /// <summary>All frames of the stream in time order, or null when the camera or its stream is unknown.</summary>
     internal IReadOnlyList<ArchiveFrame>? GetFrames(Guid camera, Guid stream)
@@ -183,10 +183,14 @@ internal sealed class HostSystem : IDisposable
 
     /// <summary>Whether a recorded sequence of one of the camera's streams holds the time, its ends included.</summary>
     internal bool IsRecorded(Guid camera, DateTime timeUtc) =>
-        this.sequences.Where(s => s.Key.Camera == camera).SelectMany(s => s.Value).Any(s => s.Start <= timeUtc && timeUtc <= s.End);
+        this.CameraSequences(camera).Any(s => s.Start <= timeUtc && timeUtc <= s.End);
 
     internal IReadOnlyList<ArchiveSequence> GetSequences(Guid camera, Guid stream) =>
         this.sequences.TryGetValue((camera, stream), out var list) ? list : [];
+
+    /// <summary>The recorded sequences of all the camera's streams.</summary>
+    private IEnumerable<ArchiveSequence> CameraSequences(Guid camera) =>
+        this.sequences.Where(s => s.Key.Camera == camera).SelectMany(s => s.Value);
 
     internal int NextMessageId() => Interlocked.Increment(ref this.lastMessageId);
 
