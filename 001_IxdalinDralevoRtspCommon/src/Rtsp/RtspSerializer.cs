@@ -442,9 +442,9 @@ namespace Ixdalin.Dralevo.Rtsp.Common.Rtsp
 
          try
          {
-            // nc is parsed as decimal, so a missing nc gives an empty string and fails with
+            // nc is parsed as hexadecimal, so a missing nc gives an empty string and fails with
             // FormatException, reported as RtspException.
-            return new DigestAuthorizationRequest(username, realm, nonce, uri, qop, uint.Parse(nc, CultureInfo.InvariantCulture), cnonce, response, opaque);
+            return new DigestAuthorizationRequest(username, realm, nonce, uri, qop, uint.Parse(nc, NumberStyles.HexNumber, CultureInfo.InvariantCulture), cnonce, response, opaque);
          }
          catch (Exception e) when (
             e is ArgumentNullException ||
@@ -671,7 +671,7 @@ namespace Ixdalin.Dralevo.Rtsp.Common.Rtsp
                 "nonce=\"" + digestAuthorizationRequest.Nonce + "\", " +
                 "uri=\"" + digestAuthorizationRequest.Uri + "\", " +
                 "qop=\"" + digestAuthorizationRequest.QualityOfProtection + "\", " +
-                string.Format("nc=\"{0:00000000}\", ", digestAuthorizationRequest.NonceCount) +
+                string.Format(CultureInfo.InvariantCulture, "nc=\"{0:x8}\", ", digestAuthorizationRequest.NonceCount) +
                 "cnonce=\"" + digestAuthorizationRequest.ClientNonce + "\", " +
                 "response=\"" + digestAuthorizationRequest.Response + "\", " +
                 "opaque=\"" + digestAuthorizationRequest.Opaque + "\"";
