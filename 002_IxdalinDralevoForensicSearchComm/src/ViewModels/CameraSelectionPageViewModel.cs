@@ -171,7 +171,14 @@ public partial class CameraSelectionPageViewModel : ObservableValidator, IRecipi
         await this.dispatcherService.InvokeAsync(
             async () =>
             {
-                await this.LoadCamerasAsync().ConfigureAwait(true);
+                try
+                {
+                    await this.LoadCamerasAsync().ConfigureAwait(true);
+                }
+                catch (Exception ex)
+                {
+                    this.logger.LogError(ex, @"Could not reload cameras");
+                }
             }, DispatcherPriority.Background).ConfigureAwait(true);
     }
 
@@ -251,13 +258,17 @@ public partial class CameraSelectionPageViewModel : ObservableValidator, IRecipi
         // independent of the errors (they reflect that the list of cameras changed)
         this.OnPropertyChanged(nameof(this.SelectedCameraTreeItems));
 
-        // With errors, the builder keeps the last valid selection and the forward state is left as
-        // it was.
+        // With errors, the builder keeps the last valid selection and forward navigation is
+        // blocked.
         if (!this.HasErrors)
         {
             // if the selection is no error, we can save it
             this.queryDataBuilder.SetCameras(this.SelectedCameraTreeItems.Select(t => this.cameras[t.Id]).ToList().AsReadOnly());
             this.navigationService.AllowGoForward = this.SelectedCameraTreeItems.Any();
+        }
+        else
+        {
+            this.navigationService.AllowGoForward = false;
         }
 
         this.logger.LogDebug(@"Camera selection changed to {Cameras}", this.SelectedCameraTreeItems);
