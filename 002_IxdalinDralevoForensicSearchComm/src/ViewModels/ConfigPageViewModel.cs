@@ -24,8 +24,8 @@ namespace Ixdalin.Dralevo.ForensicSearch.Common.ViewModels
     public sealed partial class ConfigPageViewModel : ObservableObject, INavigationAware, IDisposable
     {
         /// <summary>
-        /// Reset reads this by the SelectedConfig index. Entries are only added for configs fetched
-        /// in PopulateConfigsAsync, not for those taken from ConfigsWithRule.
+        /// Reset reads this by the SelectedConfig index. It is rebuilt after each load from the
+        /// configs that remain, in list order.
         /// </summary>
         private readonly List<string> ruleEngineScriptBackUpForReset;
         private readonly SearchConfigControl control;
@@ -222,6 +222,8 @@ namespace Ixdalin.Dralevo.ForensicSearch.Common.ViewModels
                     statusService.AddReports(queryDataBuilder.Cameras);
                     await PopulateConfigsAsync().ConfigureAwait(true);
                     await PopulateThumbnailsAsync().ConfigureAwait(true);
+                    ruleEngineScriptBackUpForReset.Clear();
+                    ruleEngineScriptBackUpForReset.AddRange(Configs.Select(c => c.Config.RuleEngineScript));
 
                     // Selecting index 0 loads the first camera into the editor before the builder
                     // receives the list.
@@ -314,7 +316,6 @@ namespace Ixdalin.Dralevo.ForensicSearch.Common.ViewModels
                 foreach (var config in await queryService.GetConfigsAsync(queryData, p => Progress = p.Progress * 100).ConfigureAwait(true))
                 {
                     Configs.Add(config);
-                    ruleEngineScriptBackUpForReset.Add(config.Config.RuleEngineScript);
                 }
             }
 
