@@ -44,6 +44,9 @@ namespace Ixdalin.Dralevo.ForensicSearch.Common.ViewModels
                 OnPropertyChanged(nameof(IsBusy));
                 OnPropertyChanged(nameof(HasError));
                 OnPropertyChanged(nameof(Error));
+                OnPropertyChanged(nameof(PlayerCurrentTime));
+                OnPropertyChanged(nameof(PlayerStartTime));
+                OnPropertyChanged(nameof(PlayerEndTime));
             };
             // Only position and current time change per frame; loop bounds are re-raised
             // separately through OnPlaySequenceChanged.
@@ -152,14 +155,26 @@ namespace Ixdalin.Dralevo.ForensicSearch.Common.ViewModels
         {
             // Loop bounds read as null while stopped or in error, so this falls back to the
             // unpadded event start.
-            MediaPlayer.Seek(PlayerStartTime ?? SelectedEvent!.StartTime);
+            var startTime = PlayerStartTime ?? SelectedEvent?.StartTime;
+            if (startTime is null)
+            {
+                return;
+            }
+
+            MediaPlayer.Seek(startTime.Value);
             OnPlaySequenceChanged();
         }
         
         [RelayCommand]
         private void SeekToEnd()
         {
-            MediaPlayer.Seek(PlayerEndTime ?? SelectedEvent!.EndTime);
+            var endTime = PlayerEndTime ?? SelectedEvent?.EndTime;
+            if (endTime is null)
+            {
+                return;
+            }
+
+            MediaPlayer.Seek(endTime.Value);
             OnPlaySequenceChanged();
         }
 
