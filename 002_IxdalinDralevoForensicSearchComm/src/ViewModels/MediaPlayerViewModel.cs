@@ -69,6 +69,9 @@ public partial class MediaPlayerViewModel : ObservableRecipient, IMediaPlayerVie
             OnPropertyChanged(nameof(IsBusy));
             OnPropertyChanged(nameof(HasError));
             OnPropertyChanged(nameof(Error));
+            OnPropertyChanged(nameof(PlayerCurrentTime));
+            OnPropertyChanged(nameof(PlayerStartTime));
+            OnPropertyChanged(nameof(PlayerEndTime));
         };
 
         MediaPlayer.FrameRendered += (sender, args) =>
@@ -254,6 +257,8 @@ public partial class MediaPlayerViewModel : ObservableRecipient, IMediaPlayerVie
     void SeekToStart()
     {
         // When stopped, PlayerStartTime is null, so the seek falls back to the event's own start.
+        if (PlayerStartTime == null && SelectedEvent == null)
+            return;
         MediaPlayer?.Seek(PlayerStartTime ?? SelectedEvent.StartTime);
         OnPlaySequenceChanged();
     }
@@ -261,6 +266,8 @@ public partial class MediaPlayerViewModel : ObservableRecipient, IMediaPlayerVie
     [RelayCommand]
     void SeekToEnd()
     {
+        if (PlayerEndTime == null && SelectedEvent == null)
+            return;
         MediaPlayer?.Seek(PlayerEndTime ?? SelectedEvent.EndTime);
         OnPlaySequenceChanged();
     }
