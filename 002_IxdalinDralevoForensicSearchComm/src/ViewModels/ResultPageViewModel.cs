@@ -91,6 +91,7 @@ public sealed partial class ResultPageViewModel : ObservableRecipient, INavigati
         this.Messenger.Send(new ClearEventsMessage());
         this.IsReady = true;
         this.foundEvents = 0;
+        var cancelled = false;
 
         try
         {
@@ -113,6 +114,7 @@ public sealed partial class ResultPageViewModel : ObservableRecipient, INavigati
         {
             // Returning here still runs the finally block below.
             this.logger.LogInformation("Cancelled iva search");
+            cancelled = true;
             return;
         }
         catch (ServerException e)
@@ -138,9 +140,10 @@ public sealed partial class ResultPageViewModel : ObservableRecipient, INavigati
                 }
             }
 
-            // The error page opens when every camera failed or nothing was found. foundEvents was
-            // reset before the search, so an earlier search does not count.
-            if (this.cameraStatusService.IsAllCameraStatusError || this.foundEvents == 0)
+            // Unless the search was cancelled, the error page opens when every camera failed or
+            // nothing was found. foundEvents was reset before the search, so an earlier search
+            // does not count.
+            if (!cancelled && (this.cameraStatusService.IsAllCameraStatusError || this.foundEvents == 0))
             {
                 await this.navigationService.NavigateAsync<ErrorPageViewModel>().ConfigureAwait(true);
             }
