@@ -77,12 +77,13 @@ public partial class SearchTypeSelectionPageViewModel(
         {
             var newAttributeQueryData = queryDataBuilder.Build<DatabaseAvailableAttributeQueryData>();
             // Categories are reloaded only when the built query data differs from the last one
-            // loaded. The field is updated after the load, so it always names the data the
+            // loaded. The field is cleared if the load is cancelled, so it only names data the
             // categories came from.
             if (newAttributeQueryData != attributeQueryData)
             {
-                await GetCategoriesAsync(newAttributeQueryData).ConfigureAwait(true);
                 attributeQueryData = newAttributeQueryData;
+                await GetCategoriesAsync(newAttributeQueryData).ConfigureAwait(true);
+                if (attributeQueryData is null) return;
             }
         }
 
@@ -144,9 +145,9 @@ public partial class SearchTypeSelectionPageViewModel(
         ServerState = serverState;
         // Runs ValidateServerState through the CustomValidation attribute.
         ValidateAllProperties();
+        OnPropertyChanged(nameof(ValidationErrors));
         if (!HasErrors) return;
         logger.LogWarning("Server state is erroneous: {State}", ServerState);
-        OnPropertyChanged(nameof(ValidationErrors));
     }
 
     private async Task GetCategoriesAsync(DatabaseAvailableAttributeQueryData queryData)
@@ -180,6 +181,7 @@ public partial class SearchTypeSelectionPageViewModel(
         catch (OperationCanceledException)
         {
             logger.LogDebug("Getting available attributes was canceled");
+            attributeQueryData = null;
             // Only cancellation is handled here, and IsLoading is cleared before the early return.
             IsLoading = false;
             return;
