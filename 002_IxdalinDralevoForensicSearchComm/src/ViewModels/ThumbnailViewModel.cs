@@ -118,10 +118,17 @@ public partial class ThumbnailViewModel : ObservableObject
             this.IsSnapshot = true;
             thumbnail = LoadImage(this.snapshot.Data);
             ct.ThrowIfCancellationRequested();
-            byte[]? data = await this.cameraService.GetThumbnailAsync(this.camera, this.time.ToUniversalTime(), ThumbnailViewModel.ThumbnailWidth, this.allowFuzzyTiming, ct).ConfigureAwait(false);
-            if (data != null)
+            try
             {
-                fullThumbnail = LoadImage(data);
+                byte[]? data = await this.cameraService.GetThumbnailAsync(this.camera, this.time.ToUniversalTime(), ThumbnailViewModel.ThumbnailWidth, this.allowFuzzyTiming, ct).ConfigureAwait(false);
+                if (data != null)
+                {
+                    fullThumbnail = LoadImage(data);
+                }
+            }
+            catch (Exception ex) when (ex is not OperationCanceledException)
+            {
+                this.logger.LogWarning(ex, "Could not load full image for snapshot; showing snapshot only.");
             }
         }
         else
