@@ -83,6 +83,7 @@ namespace Ixdalin.Dralevo.Wpf.Controls
       this.ListBox.SelectionChanged += ListBox_SelectionChanged;
       // The select-all state is recomputed on Loaded because items may already be present by then.
       this.Loaded += MultiSelectComboBox_Loaded;
+      this.Unloaded += MultiSelectComboBox_Unloaded;
 
       // Clicks anywhere in the main window and deactivation of that window close the popup.
       // Application.Current.MainWindow is dereferenced here, so it must exist before this control
@@ -183,6 +184,9 @@ namespace Ixdalin.Dralevo.Wpf.Controls
           {
             comboBox.ListBox.SelectedItems.Add(item);
           }
+
+          comboBox.SummaryText.SetCurrentValue(TextBlock.TextProperty, string.Join(", ", selectedItems.Cast<object>().Select(comboBox.GetDisplayValue)));
+          comboBox.UpdateSelectAllCheckBox();
         }
         finally
         {
@@ -226,7 +230,26 @@ namespace Ixdalin.Dralevo.Wpf.Controls
 
     private void MultiSelectComboBox_Loaded(object sender, RoutedEventArgs e)
     {
+      Window mainWindow = System.Windows.Application.Current?.MainWindow;
+      if (mainWindow != null)
+      {
+        mainWindow.PreviewMouseDown -= OnMainWindowPreviewMouseDown;
+        mainWindow.Deactivated -= OnMainWindowDeactivated;
+        mainWindow.PreviewMouseDown += OnMainWindowPreviewMouseDown;
+        mainWindow.Deactivated += OnMainWindowDeactivated;
+      }
+
       UpdateSelectAllCheckBox();
+    }
+
+    private void MultiSelectComboBox_Unloaded(object sender, RoutedEventArgs e)
+    {
+      Window mainWindow = System.Windows.Application.Current?.MainWindow;
+      if (mainWindow != null)
+      {
+        mainWindow.PreviewMouseDown -= OnMainWindowPreviewMouseDown;
+        mainWindow.Deactivated -= OnMainWindowDeactivated;
+      }
     }
 
     private void SelectAllCheckBox_Click(object sender, RoutedEventArgs e)
