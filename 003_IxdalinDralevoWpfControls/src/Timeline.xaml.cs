@@ -582,8 +582,8 @@ namespace Ixdalin.Dralevo.Wpf.Controls
 		}
 
 		/// <summary>
-		/// e.NewValue is read as a percentage of the whole scope and both ends move by that amount,
-		/// so the range length stays the same.
+		/// e.NewValue is read as a percentage of the whole scope that places the start after the
+		/// scope start, and the range length stays the same.
 		/// </summary>
 		private void Scrollbar_ValueChange(object sender, RoutedPropertyChangedEventArgs<double> e)
 		{
@@ -600,8 +600,10 @@ namespace Ixdalin.Dralevo.Wpf.Controls
 			TimeSpan totalRange = maxScope.Value - minScope.Value;
 			TimeSpan deltaRange = TimeSpan.FromTicks((long)(totalRange.Ticks * scrollPercent));
 
-			DateTime newStart = StartTime.Add(deltaRange);
-			DateTime newEnd = EndTime.Add(deltaRange);
+			DateTime newStart = minScope.Value.Add(deltaRange);
+			DateTime newEnd = newStart.Add(EndTime - StartTime);
+
+			(newStart, newEnd) = ClampToInitialRange(newStart, newEnd);
 
 			this.SetCurrentValue(StartTimeProperty, newStart);
 			this.SetCurrentValue(EndTimeProperty, newEnd);
