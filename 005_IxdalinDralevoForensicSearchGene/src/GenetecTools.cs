@@ -185,7 +185,7 @@ public static class GenetecTools
             // rows keep their positions.
             foreach (DataRow o in result.Data.Rows)
             {
-                var thumbnail = (byte[])o["Thumbnail"];
+                var thumbnail = o["Thumbnail"] as byte[];
 
                 if (thumbnail is null)
                 {
@@ -195,9 +195,18 @@ public static class GenetecTools
                 }
                 else
                 {
-                    var map = new Bitmap(new MemoryStream(thumbnail));
+                    try
+                    {
+                        var map = new Bitmap(new MemoryStream(thumbnail));
 
-                    ret.Add(map);
+                        ret.Add(map);
+                    }
+                    catch (ArgumentException e)
+                    {
+                        Logger.LogWarning(e, "Retrieved thumbnail could not be decoded");
+
+                        ret.Add(null);
+                    }
                 }
             }
 
