@@ -121,7 +121,7 @@ namespace Ixdalin.Dralevo.JsonRpc
             // NamingStrategy null keeps enum names exactly as declared, while the contract
             // resolver below camel-cases property names.
             m_formatter.JsonSerializer.Converters.Add(new StringEnumConverter { NamingStrategy = null }); // Avoid camel case for enums
-            m_formatter.JsonSerializer.Converters.Add(new IsoDateTimeConverter { DateTimeFormat = "yyyy-MM-ddTHH:mm:ss.fffZ", Culture = CultureInfo.InvariantCulture });
+            m_formatter.JsonSerializer.Converters.Add(new IsoDateTimeConverter { DateTimeFormat = "yyyy-MM-ddTHH:mm:ss.fffZ", Culture = CultureInfo.InvariantCulture, DateTimeStyles = DateTimeStyles.AdjustToUniversal });
             m_formatter.JsonSerializer.ContractResolver = new DefaultContractResolver { NamingStrategy = new CamelCaseNamingStrategy() };
         }
 
