@@ -153,6 +153,7 @@ public sealed class SearchEvents : IDisposable
                 }
 
                 Task.WhenAll(processingTasks).Wait();
+                finishedEvent.Reset();
                 var res = lastSearchFinishedNotification;
 
                 lastSearchFinishedNotification = null;
