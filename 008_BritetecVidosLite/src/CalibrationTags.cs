@@ -387,7 +387,7 @@ namespace Britetec.VidosLite
                     // The right-angle type stores no size and always reports 90.
                     if (Id == (uint)Type.RightAngleInGroundPlane) { return 90; }
                     if (Id == (uint)Type.AngleInGroundPlane) { return GetAngle(24); }
-                    return UInt32ToFloat(GetUInt(_numberofPoints * 4, 4));
+                    return UInt32ToFloat(GetUInt(_numberofPoints * 8, 4));
                 }
                 // For the right-angle type the setter writes nothing. Only types below 4 write the
                 // float after the points.
@@ -396,7 +396,7 @@ namespace Britetec.VidosLite
                     if (Id == (uint)Type.AngleInGroundPlane) { SetAngle(24, value); }
                     if (Id < (uint)Type.RightAngleInGroundPlane)
                     {
-                        SetUInt(_numberofPoints * 4, 4, FloatToUInt32(value));
+                        SetUInt(_numberofPoints * 8, 4, FloatToUInt32(value));
                     }
                 }
             }
@@ -531,7 +531,7 @@ namespace Britetec.VidosLite
         protected uint PolylinePosition(uint polygon)
         {
             uint pos = Offset + 1;
-            for (uint i = 0; i < polygon; i++) { pos += (uint)payload[pos] * 4; }
+            for (uint i = 0; i < polygon; i++) { pos += 1 + (uint)payload[pos] * 4; }
             return pos;
         }
         public byte GetNumberOfPoints(uint polygon)
@@ -740,7 +740,7 @@ namespace Britetec.VidosLite
             {
                 list.Add(payload[p]);
                 p++;
-                p += payload[p];
+                p += payload[p] + 1;
             }
             return list;
         }
