@@ -345,7 +345,7 @@ namespace Ixdalin
 			if (xml != "")
 			{
 				byte[] buffer = StringToByteArray(xml);
-				System.Runtime.InteropServices.Marshal.Copy(buffer, 0, arrayPtr, buffer.Length);
+				System.Runtime.InteropServices.Marshal.Copy(buffer, 0, arrayPtr, Math.Min(buffer.Length, VCAConfiguration.Bufsize - 2));
 			}
 			ret = config_queryXML(configp,xpath, arrayPtr, 65535);
 			String result = null;
