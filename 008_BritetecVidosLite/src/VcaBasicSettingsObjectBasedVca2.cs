@@ -22,12 +22,11 @@ namespace Britetec.VidosLite
         public VcaBasicSettingsObjectBasedVca2(byte x, byte y)
     : base(0x24, (uint)(64 + (x * y + 7) / 8))
         {
-            // CellsX and CellsY are set before the presence flag, and their setters only write
-            // while the flag is set, so whatever the flag holds at this point decides whether the
-            // counts are stored.
+            // The presence flag is set before CellsX and CellsY, because their setters only write
+            // while the flag is set.
+            SensitivityMaskPresent = x > 0 && y > 0;
             CellsX = x;
             CellsY = y;
-            SensitivityMaskPresent = x > 0 && y > 0;
             // MaskSize reads back the stored cell counts; over 512 bytes (more than 4096 cells)
             // the block is rejected.
             if (MaskSize > 512)
@@ -43,6 +42,7 @@ namespace Britetec.VidosLite
         public VcaBasicSettingsObjectBasedVca2(byte x, byte y, ushort width, ushort height)
             : base(0x24, (uint)(64 + (x * y + 7) / 8))
         {
+            SensitivityMaskPresent = x > 0 && y > 0;
             CellsX = x;
             CellsY = y;
             if (MaskSize > 512)
@@ -51,7 +51,6 @@ namespace Britetec.VidosLite
             }
             FrameWidth = width;
             FrameHeight = height;
-            SensitivityMaskPresent = x > 0 && y > 0;
             // Divides by cells + 2 so a margin is left around the grid, e.g. width 352 with 20
             // cells gives step 16 and start (352 - 320) / 2 = 16.
             StepX = (byte)(width / (x + 2));
@@ -97,15 +96,14 @@ namespace Britetec.VidosLite
         }
 
         /// <summary>
-        /// Bit 0 of byte 6, which is also the low byte of MaxObjectSize, so writing one of the two
-        /// changes the other.
+        /// Bit 0 of byte 8, between MaxObjectSize and the grid fields.
         /// </summary>
         public bool SensitivityMaskPresent
         {
-            get { return GetBit(6, 0); }
+            get { return GetBit(8, 0); }
             set
             {
-                SetBit(6, 0, value);
+                SetBit(8, 0, value);
             }
         }
 
@@ -506,9 +504,9 @@ namespace Britetec.VidosLite
             }
             try
             {
-                // Copies to payload offset 6, while GetMask also reads from 6 and Mask reads its
+                // Copies to payload offset 15, while GetMask also reads from 15 and Mask reads its
                 // bits from there as well.
-                System.Buffer.BlockCopy(mask, 0, payload, 6, mask.Length);
+                System.Buffer.BlockCopy(mask, 0, payload, 15, mask.Length);
             }
             catch (System.Exception)
             {
@@ -533,13 +531,13 @@ namespace Britetec.VidosLite
                 return null;
             }
             byte[] temp = new byte[MaskSize];
-            System.Buffer.BlockCopy(Payload, 6, temp, 0, (int)MaskSize);
+            System.Buffer.BlockCopy(Payload, 15, temp, 0, (int)MaskSize);
             return temp;
         }
 
         /// <summary>
         /// Cells are numbered row by row, most significant bit first: cell (3,1) on a 10-wide grid
-        /// is bit 13, byte 1 from offset 6, bit 7 - 5 = 2.
+        /// is bit 13, byte 1 from offset 15, bit 7 - 5 = 2.
         /// </summary>
         public bool Mask(byte x, byte y)
         {
@@ -550,7 +548,7 @@ namespace Britetec.VidosLite
             int absolute = x + (CellsX * y);
             int index = absolute / 8;
             absolute = absolute - (index * 8);
-            index += 6;
+            index += 15;
             return GetBit(index, 7 - absolute);
         }
 
