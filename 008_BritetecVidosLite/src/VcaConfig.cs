@@ -107,6 +107,8 @@ namespace Britetec.VidosLite
         private VcaConfig.TagCb _tagCb;
         private VcaConfig.ConStateCb _conStateCb;
 
+        private GCHandle _selfHandle;
+
         private VcaConfig.ConnectionStates _connectionState;
         private VcaConfig.DetectorModes _detectorMode;
         private int _displayMode;
@@ -129,10 +131,12 @@ namespace Britetec.VidosLite
             this._conStateCb = new VcaConfig.ConStateCb(this.HandleConnectionState);
 
             // A GCHandle to this control is passed as the native callback context; the handle is
-            // never freed in the shown code.
-            this._vp = vp_init((IntPtr)GCHandle.Alloc(this), viprocId, pluginId, lang, this.Location.X, this.Location.Y, this.Size.Width, this.Size.Height, this._invCb, this._alCb, this._tagCb, this._conStateCb);
+            // freed in Dispose after the viewer is terminated, or here if init fails.
+            this._selfHandle = GCHandle.Alloc(this);
+            this._vp = vp_init((IntPtr)this._selfHandle, viprocId, pluginId, lang, this.Location.X, this.Location.Y, this.Size.Width, this.Size.Height, this._invCb, this._alCb, this._tagCb, this._conStateCb);
             if (this._vp == System.IntPtr.Zero)
             {
+                this._selfHandle.Free();
                 // Returning early skips setting the mode and the SizeChanged hookup; the factory
                 // then returns null.
                 return;
@@ -197,6 +201,10 @@ namespace Britetec.VidosLite
 				{
 					//Do nothing.
 				}
+			}
+			if (this._selfHandle.IsAllocated)
+			{
+				this._selfHandle.Free();
 			}
 			if( disposing )
 			{
@@ -400,13 +408,14 @@ namespace Britetec.VidosLite
 		}
 
 		/// <summary>
-		/// The unmanaged copy is not freed here after vp_setRtpPackage.
+		/// The unmanaged copy is freed here after vp_setRtpPackage.
 		/// </summary>
 		public void PushMetadata(byte[] rtpBytes)
 		{
 			IntPtr arrayPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(rtpBytes.Length);
 			System.Runtime.InteropServices.Marshal.Copy(rtpBytes, 0, arrayPtr, rtpBytes.Length);
 			vp_setRtpPackage(this._vp,rtpBytes.Length,arrayPtr);
+			System.Runtime.InteropServices.Marshal.FreeHGlobal(arrayPtr);
 		}
 
 		private void InitializeComponent()
