@@ -66,9 +66,9 @@ namespace Britetec.VidosLite
             }
             set
             {
-                // Unlike the other direct payload writes here, this setter does not flush the
-                // parent's cache.
-                payload[3] = value;
+                // Written through SetUInt like the other setters, so the parent's cache stays
+                // current.
+                SetUInt(3, 1, value);
             }
         }
     }   
