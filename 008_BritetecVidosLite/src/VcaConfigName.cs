@@ -14,7 +14,7 @@ namespace Britetec.VidosLite
         {
             get {
                 // A payload of one or two bytes whose bytes are not both nonzero reads as empty.
-                return (Length > 2 || payload[0] != 0 && payload[1] != 0)
+                return (Length > 2 || Length == 2 && payload[0] != 0 && payload[1] != 0)
                     ? Encoding.BigEndianUnicode.GetString(payload)
                     : "";
             }
