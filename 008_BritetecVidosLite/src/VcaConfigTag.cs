@@ -134,16 +134,28 @@ namespace Britetec.VidosLite
         /// </summary>
         public int CopyTo(byte[] buffer, int offset)
         {
-            // Always writes the short 4-byte header, so the length must fit in 16 bits, and the
-            // buffer needs room for length plus 4 bytes.
+            // Writes the short 4-byte header, or the long 6-byte header for lengths of 32768 or
+            // more; the buffer needs room for length plus the header.
             var length = payload.Length;
+            var header = 4;
             buffer[offset] = (byte)(Id >> 8);
             buffer[offset + 1] = (byte)(Id & 0xff);
-            buffer[offset + 2] = (byte)(length >> 8);
-            buffer[offset + 3] = (byte)(length & 0xff);
+            if (length >= 32768)
+            {
+                buffer[offset + 2] = (byte)(((length >> 24) & 0x7f) | 0x80);
+                buffer[offset + 3] = (byte)((length >> 16) & 0xff);
+                buffer[offset + 4] = (byte)((length >> 8) & 0xff);
+                buffer[offset + 5] = (byte)(length & 0xff);
+                header = 6;
+            }
+            else
+            {
+                buffer[offset + 2] = (byte)(length >> 8);
+                buffer[offset + 3] = (byte)(length & 0xff);
+            }
 
-            Array.Copy(payload, 0, buffer, offset + 4, length);
-            return length + 4;
+            Array.Copy(payload, 0, buffer, offset + header, length);
+            return length + header;
         }
 
         /// <summary>
