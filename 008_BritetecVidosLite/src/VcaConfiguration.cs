@@ -529,8 +529,8 @@ namespace Britetec.VidosLite
         /// <returns>all tags or null.</returns>
         public List<VcaConfigTag> GetTags(uint[] tagIds, uint containerId = 0)
         {
-            // The first non-null result list is used as the accumulator and grows in place; with
-            // top-level lookups this can be the live TagList itself.
+            // The first non-null result list is copied into a new accumulator, so lookup results
+            // such as the live TagList itself are not changed.
             List<VcaConfigTag> tags = null;
 
             if (Tags == null || Tags.TagList.Count == 0)
@@ -542,7 +542,7 @@ namespace Britetec.VidosLite
                 if (res != null)
                 {
                     if (tags == null)
-                        tags = res;
+                        tags = new List<VcaConfigTag>(res);
                     else
                         tags.AddRange(res);
                 }
@@ -729,8 +729,8 @@ namespace Britetec.VidosLite
         /// <returns>return true if found</returns>
         public bool RemoveFirstContainer(uint containerId)
         {
-            // Changes TagList directly without FlushCache, so Buffer can still return the bytes
-            // from before the removal until the cache is flushed.
+            // Changes TagList directly and flushes the cache, so Buffer is rebuilt after the
+            // removal.
             var index = Tags.TagList.FindIndex(c =>
             {
                 if (c.Id == (uint) TagID.VcaContainer)
@@ -748,6 +748,7 @@ namespace Britetec.VidosLite
             if (index >= 0)
             {
                 Tags.TagList.RemoveAt(index);
+                FlushCache();
                 return true;
             }
 
@@ -776,6 +777,7 @@ namespace Britetec.VidosLite
 
             if (index > 0)
             {
+                FlushCache();
                 return true;
             }
 
