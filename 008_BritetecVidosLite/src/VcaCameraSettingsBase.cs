@@ -311,7 +311,7 @@ namespace Britetec.VidosLite
                         reloffset += 4;
                     if (OpeningRatioPresent)
                         reloffset += 8;
-                    uint ratio = (uint)(value * ((float)0x100000000)); // 2^32
+                    uint ratio = unchecked((uint)(int)(value * ((float)0x100000000))); // 2^32
                     SetUInt(reloffset, 4, ratio);
                 }
             }
@@ -342,7 +342,7 @@ namespace Britetec.VidosLite
                         reloffset += 4;
                     if (OpeningRatioPresent)
                         reloffset += 8;
-                    uint ratio = (uint)(value * ((float)0x100000000));
+                    uint ratio = unchecked((uint)(int)(value * ((float)0x100000000)));
                     SetUInt(reloffset, 4, ratio);
                 }
             }

@@ -126,13 +126,13 @@ namespace Britetec.VidosLite
                     reloffset += 8;
                 if (PricipalPointRatioPresent)
                     reloffset += 8;
-                if (RadialDistortionPresent)
+                if (RadialDistortionPresent && NumberOfRadialDistortionParameter >= 1)
                     return ((float)GetInt(reloffset, 4)) / ((float)0x1000000);
                 return 0.0f;
             }
             set
             {
-                if (RadialDistortionPresent)
+                if (RadialDistortionPresent && NumberOfRadialDistortionParameter >= 1)
                 {
                     uint reloffset = Flagbytes + 2;
                     if (GroundPlaneAnglesPresent)
@@ -143,14 +143,14 @@ namespace Britetec.VidosLite
                         reloffset += 8;
                     if (PricipalPointRatioPresent)
                         reloffset += 8;
-                    uint ratio = (uint)(value * ((float)0x1000000));
+                    uint ratio = unchecked((uint)(int)(value * ((float)0x1000000)));
                     SetUInt(reloffset, 4, ratio);
                 }
             }
         }
         /// <summary>
-        /// K2 comes 4 bytes after K1. It is read only at this fixed place, whatever the count byte
-        /// says.
+        /// K2 comes 4 bytes after K1. It is used only when the count byte says at least two
+        /// parameters are stored.
         /// </summary>
         override public float RadialDistortionK2
         {
@@ -165,13 +165,13 @@ namespace Britetec.VidosLite
                     reloffset += 8;
                 if (PricipalPointRatioPresent)
                     reloffset += 8;
-                if (RadialDistortionPresent)
+                if (RadialDistortionPresent && NumberOfRadialDistortionParameter >= 2)
                     return ((float)GetInt(reloffset, 4)) / ((float)0x1000000);
                 return 0.0f;
             }
             set
             {
-                if (RadialDistortionPresent)
+                if (RadialDistortionPresent && NumberOfRadialDistortionParameter >= 2)
                 {
                     uint reloffset = Flagbytes + 6;
                     if (GroundPlaneAnglesPresent)
@@ -182,7 +182,7 @@ namespace Britetec.VidosLite
                         reloffset += 8;
                     if (PricipalPointRatioPresent)
                         reloffset += 8;
-                    uint ratio = (uint)(value * ((float)0x1000000));
+                    uint ratio = unchecked((uint)(int)(value * ((float)0x1000000)));
                     SetUInt(reloffset, 4, ratio);
                 }
             }
