@@ -190,9 +190,9 @@ namespace Britetec.VidosLite
         {
             get
             {
-                // Only four of the eight radial distortion bytes are counted here, unlike the
+                // All eight radial distortion bytes are counted here, matching the
                 // K1/K2 offsets, which allow for eight.
-                uint offset = (uint)(1 + (RadialDistortionPresent ? 4 : 0) + (ProjectionModelPresent ? 1 : 0) + (SensorSizePresent ? 8 : 0) + (FocalLengthPresent ? 4 : 0) + (PrincipalPointRatioPresent ? 8 : 0));
+                uint offset = (uint)(1 + (RadialDistortionPresent ? 8 : 0) + (ProjectionModelPresent ? 1 : 0) + (SensorSizePresent ? 8 : 0) + (FocalLengthPresent ? 4 : 0) + (PrincipalPointRatioPresent ? 8 : 0));
                 return LensTransferFunctionPresent ? (ushort)GetUInt(offset, 2) : (ushort)0;
             }
         }
@@ -215,12 +215,12 @@ namespace Britetec.VidosLite
             get
             {
                 // Source shares a byte with the tilt angle block and sits in its upper four bits.
-                uint offset = (uint)(1 + (RadialDistortionPresent ? 4 : 0) + (int)LensTransferFunctionSize + (ProjectionModelPresent ? 1 : 0) + (SensorSizePresent ? 8 : 0) + (FocalLengthPresent ? 4 : 0) + (PrincipalPointRatioPresent ? 8 : 0));
+                uint offset = (uint)(1 + (RadialDistortionPresent ? 8 : 0) + (int)LensTransferFunctionSize + (ProjectionModelPresent ? 1 : 0) + (SensorSizePresent ? 8 : 0) + (FocalLengthPresent ? 4 : 0) + (PrincipalPointRatioPresent ? 8 : 0));
                 return (SourceType)GetBits((int)offset, 4, 4);
             }
             set
             {
-                uint offset = (uint)(1 + (RadialDistortionPresent ? 4 : 0) + (int)LensTransferFunctionSize + (ProjectionModelPresent ? 1 : 0) + (SensorSizePresent ? 8 : 0) + (FocalLengthPresent ? 4 : 0) + (PrincipalPointRatioPresent ? 8 : 0));
+                uint offset = (uint)(1 + (RadialDistortionPresent ? 8 : 0) + (int)LensTransferFunctionSize + (ProjectionModelPresent ? 1 : 0) + (SensorSizePresent ? 8 : 0) + (FocalLengthPresent ? 4 : 0) + (PrincipalPointRatioPresent ? 8 : 0));
                 SetBits((int)offset, 4, 4, (byte)value);
             }
         }
@@ -229,14 +229,14 @@ namespace Britetec.VidosLite
         {
             get
             {
-                uint offset = (uint)(2 + (RadialDistortionPresent ? 4 : 0) + (int)LensTransferFunctionSize + (ProjectionModelPresent ? 1 : 0) + (SensorSizePresent ? 8 : 0) + (FocalLengthPresent ? 4 : 0) + (PrincipalPointRatioPresent ? 8 : 0));
+                uint offset = (uint)(2 + (RadialDistortionPresent ? 8 : 0) + (int)LensTransferFunctionSize + (ProjectionModelPresent ? 1 : 0) + (SensorSizePresent ? 8 : 0) + (FocalLengthPresent ? 4 : 0) + (PrincipalPointRatioPresent ? 8 : 0));
                 // Tilt starts one byte after the source byte; both angles read 0 when the ground
                 // plane flag is clear.
                 return GroundPlaneAnglePresent ? GetAngle(offset) : 0.0f;
             }
             set
             {
-                uint offset = (uint)(2 + (RadialDistortionPresent ? 4 : 0) + (int)LensTransferFunctionSize + (ProjectionModelPresent ? 1 : 0) + (SensorSizePresent ? 8 : 0) + (FocalLengthPresent ? 4 : 0) + (PrincipalPointRatioPresent ? 8 : 0));
+                uint offset = (uint)(2 + (RadialDistortionPresent ? 8 : 0) + (int)LensTransferFunctionSize + (ProjectionModelPresent ? 1 : 0) + (SensorSizePresent ? 8 : 0) + (FocalLengthPresent ? 4 : 0) + (PrincipalPointRatioPresent ? 8 : 0));
                 // Writes are dropped unless GroundPlaneAnglePresent is already set; this setter
                 // never sets the flag.
                 if (GroundPlaneAnglePresent) SetAngle(offset, value);
@@ -246,13 +246,13 @@ namespace Britetec.VidosLite
         {
             get
             {
-                uint offset = (uint)(6 + (RadialDistortionPresent ? 4 : 0) + (int)LensTransferFunctionSize + (ProjectionModelPresent ? 1 : 0) + (SensorSizePresent ? 8 : 0) + (FocalLengthPresent ? 4 : 0) + (PrincipalPointRatioPresent ? 8 : 0));
+                uint offset = (uint)(6 + (RadialDistortionPresent ? 8 : 0) + (int)LensTransferFunctionSize + (ProjectionModelPresent ? 1 : 0) + (SensorSizePresent ? 8 : 0) + (FocalLengthPresent ? 4 : 0) + (PrincipalPointRatioPresent ? 8 : 0));
                 // Roll is signed (GetAngleNeg), unlike tilt, and sits four bytes after it.
                 return GroundPlaneAnglePresent ? GetAngleNeg(offset) : 0.0f;
             }
             set
             {
-                uint offset = (uint)(6 + (RadialDistortionPresent ? 4 : 0) + (int)LensTransferFunctionSize + (ProjectionModelPresent ? 1 : 0) + (SensorSizePresent ? 8 : 0) + (FocalLengthPresent ? 4 : 0) + (PrincipalPointRatioPresent ? 8 : 0));
+                uint offset = (uint)(6 + (RadialDistortionPresent ? 8 : 0) + (int)LensTransferFunctionSize + (ProjectionModelPresent ? 1 : 0) + (SensorSizePresent ? 8 : 0) + (FocalLengthPresent ? 4 : 0) + (PrincipalPointRatioPresent ? 8 : 0));
                 if (GroundPlaneAnglePresent) SetAngleNeg(offset, value);
             }
         }
