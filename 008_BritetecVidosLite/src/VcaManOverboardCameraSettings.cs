@@ -316,9 +316,9 @@ namespace Britetec.VidosLite
             {
                 index += 8;
             }
-            // Lines start 2 bytes after the count and step 4 bytes per line, while the second end
-            // point is 8 bytes on; this stride is shared with VanishingLineX and VanishingLineY.
-            index += 2 + (i * 4) + (point * 8);
+            // Lines start 2 bytes after the count and step 8 bytes per line, while the second end
+            // point is 4 bytes on; this stride is shared with VanishingLineX and VanishingLineY.
+            index += 2 + (i * 8) + (point * 4);
             return new Point(GetUInt(index, 2), GetUInt(index + 2, 2));
         }
 
@@ -339,7 +339,7 @@ namespace Britetec.VidosLite
             {
                 index += 8;
             }
-            index += 2 + (i * 4) + (point * 8);
+            index += 2 + (i * 8) + (point * 4);
             return GetUInt(index, 2);
         }
 
@@ -358,7 +358,7 @@ namespace Britetec.VidosLite
             uint index = VanishingPointPos();
             // Here the vanishing point's 8 bytes are added after the line offset; the sum is the
             // same as in VanishingLineX.
-            index += 2 + (i * 4) + (point * 8);
+            index += 2 + (i * 8) + (point * 4);
 
             if (VanishingPointPresent)
             {
