@@ -78,7 +78,10 @@ namespace Britetec.VidosLite
                 temp += "\n\t\tStart Region: ";
                 temp += SensitivityPolygonMask.ToString();
             }
-            temp += "\n" + "\t\tMaximum detection distance: " + MaxDetectionDistance + "m";
+            if (SensitivityPolygonMask != null)
+            {
+                temp += "\n" + "\t\tMaximum detection distance: " + MaxDetectionDistance + "m";
+            }
             return temp;
         }
 
@@ -93,10 +96,10 @@ namespace Britetec.VidosLite
         }
 
         /// <summary>
-        /// Room for maxNodes vertices plus the flag byte, the count byte and one more byte.
+        /// Room for maxNodes vertices plus the flag byte, the count byte and the two distance bytes.
         /// </summary>
         public VcaManOverboardDetection(byte maxNodes)
-            : base(0x59, (uint)(4 * maxNodes + 2 + 1))
+            : base(0x59, (uint)(4 * maxNodes + 2 + 2))
         {
 
         }
