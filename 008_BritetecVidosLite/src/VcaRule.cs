@@ -158,6 +158,8 @@ namespace Britetec.VidosLite {
             for (int i = 0; i < bits.Count; ++i) {
                 if (bits[i])
                     bytes[byteindex] |= (byte)(1 << (7 - count));
+                else
+                    bytes[byteindex] &= (byte)~(1 << (7 - count));
                 ++count;
                 if (count == 8) {
                     count = 0;
@@ -281,7 +283,7 @@ namespace Britetec.VidosLite {
             }
             set {
                 // Writes with the highest bit first, which mirrors the reversal in the getter.
-                CopyToByteArray(value, payload, 7);
+                CopyToByteArray(value, payload, payload[0] + 7);
                 parent?.FlushCache();
             }
         }
@@ -477,12 +479,12 @@ namespace Britetec.VidosLite {
                 0xFF,
                 0xFF,
             };
-            // The loop index is also the payload index, so index 0 (the flag count) is ORed with
-            // the first mask byte. The masks have four entries, so this throws when there are more
+            // Mask entry i applies to flag byte i, which is payload index i + 1 after the flag
+            // count. The masks have four entries, so this throws when there are more
             // than four flag bytes.
             for (int i = 0; i < BytesForEnableFlags; i++) {
-                Payload[i] |= setDefaultMask[i];
-                Payload[i] &= clearDefaultMask[i];
+                Payload[i + 1] |= setDefaultMask[i];
+                Payload[i + 1] &= clearDefaultMask[i];
             }
         }
 
