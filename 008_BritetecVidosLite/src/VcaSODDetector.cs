@@ -232,12 +232,12 @@ namespace Britetec.VidosLite
         {
             if (DescriptorPresent)
             {
-                uint byteIndex = 14;
+                uint byteIndex = 13;
                 if (UsePostProcessing) { byteIndex += 8u; }
 
                 if (UseDescriptorEncoding)
                 {
-                    // With encoding, the length is read at offset 23 (+8), 4 bytes.
+                    // With encoding, the length is read at offset 22 (+8), 4 bytes.
                     byteIndex += 9; // pos of eval array tag len
                     return GetInt(byteIndex, 4);
                 }
@@ -282,7 +282,7 @@ namespace Britetec.VidosLite
 
 
         /// <summary>
-        /// The encoding byte is written at offset 22 (+8) but read at offset 21 (+8).
+        /// The encoding byte is written and read at offset 21 (+8).
         /// </summary>
         public EncodingType Encoding
         {
@@ -293,7 +293,7 @@ namespace Britetec.VidosLite
                 if (value != EncodingType.Plain)
                 {
                     UseDescriptorEncoding = true;
-                    uint byteIndex = 22;
+                    uint byteIndex = 21;
                     if (UsePostProcessing) { byteIndex += 8u; }
                     payload[byteIndex] = (byte) value;
                 }
@@ -348,7 +348,7 @@ namespace Britetec.VidosLite
 
                     // An encoding byte of 1 means the following bytes are a GZip stream preceded
                     // by a 4-byte length.
-                    if (payload[byteIndex] == 1)
+                    if (UseDescriptorEncoding && payload[byteIndex] == 1)
                     {
                         // zipped
                         byteIndex++;
@@ -358,9 +358,9 @@ namespace Britetec.VidosLite
 
                             byte[] buffer = new byte[N*sizeof(Int16)];
 
-                            // The compressed stream is opened at a fixed payload offset of 6,
-                            // independent of the flag layout.
-                            using (var zippedStream = new System.IO.Compression.GZipStream(new System.IO.MemoryStream(this.payload, 6, payload.Length-6), CompressionMode.Decompress))
+                            // The compressed stream is opened right after the 4-byte length
+                            // field.
+                            using (var zippedStream = new System.IO.Compression.GZipStream(new System.IO.MemoryStream(this.payload, (int)byteIndex + 4, payload.Length - (int)byteIndex - 4), CompressionMode.Decompress))
                             {
                                 using (var resultStream = new System.IO.MemoryStream())
                                 {
