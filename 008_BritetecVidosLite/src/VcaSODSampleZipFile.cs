@@ -80,8 +80,8 @@ namespace Britetec.VidosLite
                 }
 
                 // A file name without a directory part gives an empty string rather than null.
-                // CreateDirectory then throws, and the error is reported as "Cannot extract".
-                if (dirname != null && !Directory.Exists(dirname))
+                // In that case the current directory is used and nothing needs to be created.
+                if (!string.IsNullOrEmpty(dirname) && !Directory.Exists(dirname))
                 {
                     Directory.CreateDirectory(dirname);
                 }
