@@ -93,8 +93,8 @@ namespace Britetec.VidosLite
                 BitmapData bmpData = result.LockBits(rect, ImageLockMode.WriteOnly, PixelFormat.Format8bppIndexed);
                 for (int y=0; y<rect.Height; y++)
                 {
-                    IntPtr scanline = bmpData.Scan0;
-                    Marshal.Copy(payload, offset + k * (len + 1) + 1, scanline, len);
+                    IntPtr scanline = new IntPtr(bmpData.Scan0.ToInt64() + (long)y * bmpData.Stride);
+                    Marshal.Copy(payload, offset + k * (len + 1) + 1 + y * rect.Width, scanline, rect.Width);
                 }
                 result.UnlockBits(bmpData);
                 return result;
