@@ -105,6 +105,7 @@ namespace Britetec.VidosLite
             if (_vp != IntPtr.Zero)
             {
                 VUPL_stopSearch(_vp);
+                _vp = IntPtr.Zero;
             }
         }
 
@@ -121,6 +122,10 @@ namespace Britetec.VidosLite
 
         public string GetOption(string opt)
         {
+            if (_vp == IntPtr.Zero)
+            {
+                return null;
+            }
             var mp = Marshal.AllocHGlobal(4096);
 
             // The value is read back as a UTF-16 string by PtrToStringUni.
