@@ -243,7 +243,7 @@ namespace Britetec.VidosLite
                 return false;
             }
             // something wrong - number must be within 3..36
-            if (value > 35)
+            if (value < 3 || value > 36)
             {
                 return false;
             }
@@ -1134,7 +1134,7 @@ namespace Britetec.VidosLite
                 return false;
             }
             // something wrong - number must be within 3..36
-            if (value > 35)
+            if (value < 3 || value > 36)
             {
                 return false;
             }
