@@ -134,6 +134,19 @@ internal sealed class FssSearchHandler : ISearchHandler
 
             await Task.WhenAll(tasks);
         }
+        catch
+        {
+            // Stop cameras that already started and wait for them before the searches are disposed.
+            linkedCts.Cancel();
+            try
+            {
+                await Task.WhenAll(tasks);
+            }
+            catch
+            {
+            }
+            throw;
+        }
         finally
         {
             searches.ForEach(s => s.Dispose());
