@@ -269,6 +269,13 @@ public class ServerPlugin : Plugin, IPluginDatabaseSupport
             throw new InvalidOperationException(nameof(this.host) + " must be set");
         }
 
+        // The error flag is still set only if OnPluginLoaded failed; the role then stays in error.
+        if (this.state.IsError)
+        {
+            this.logger.LogError("Plugin was not loaded, not starting");
+            return;
+        }
+
         try
         {
             // If starting fails, the LPR request handler below is never registered and the role
