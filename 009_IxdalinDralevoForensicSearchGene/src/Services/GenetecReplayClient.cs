@@ -255,7 +255,7 @@ sealed class GenetecReplayClient : IReplayClient
             catch (Exception ex) when (ex is ObjectDisposedException or IOException or System.Net.Sockets.SocketException)
             {
                 logger.LogDebug("Terminate replay due to closed rtsp connection to FSS");
-                break;
+                throw new OperationCanceledException("Replay terminated due to closed rtsp connection", ex);
             }
         }
     }
