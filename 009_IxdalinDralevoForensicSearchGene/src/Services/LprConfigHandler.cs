@@ -44,7 +44,7 @@ public class LprConfigHandler
             return new (LprConfigErrorCode.WrongEffectiveV1Address);
         }
 
-        var reads = new Uri(baseUri + "/LprIngestion/Reads");
+        var reads = new Uri(baseUri.ToString().TrimEnd('/') + "/LprIngestion/Reads");
 
 
         try
@@ -116,7 +116,7 @@ public class LprConfigHandler
             return new (LprConfigErrorCode.WrongEffectiveV2Address);
         }
 
-        var token = new Uri(baseUri + "/LprIngestion/token");
+        var token = new Uri(baseUri.ToString().TrimEnd('/') + "/LprIngestion/token");
         if (!IsHttps(token))
         {
             return new(LprConfigErrorCode.NoHttps);

@@ -32,6 +32,9 @@ public sealed class LprTests : IDisposable
     {
         // Only a configuration that passed both checks is stored; the Windows credential store (advapi32) is not here.
         await Assert.ThrowsAsync<DllNotFoundException>(() => this.ValidateAsync(this.Config()));
+        // A trailing slash on either address names the same endpoints.
+        await Assert.ThrowsAsync<DllNotFoundException>(() => this.ValidateAsync(
+            this.Config() with { LprEffectiveV1Address = this.lpr.V1Address + "/", LprEffectiveV2Address = this.lpr.V2Address + "/" }));
     }
 
     [Fact]
