@@ -94,10 +94,10 @@ namespace Ixdalin.Dralevo.RtspMetadataServer
             }
             var ha1 = CalcHash(md5, $"{username}:{realm}:{password}");
             var ha2 = CalcHash(md5, $"{method}:{uri}");
-            // The count is formatted as eight zero-padded decimal digits, so 1 becomes "00000001"
-            // and 255 becomes "00000255". A client that formats it as hexadecimal matches only
-            // while the count is below 10.
-            return CalcHash(md5, $"{ha1}:{nonce}:{nc:00000000}:{cnonce}:{qop}:{ha2}");
+            // The count is formatted as eight zero-padded lower-case hexadecimal digits, so 1 becomes
+            // "00000001" and 255 becomes "000000ff". This is the form a client uses when it
+            // formats the count as hexadecimal.
+            return CalcHash(md5, $"{ha1}:{nonce}:{nc:x8}:{cnonce}:{qop}:{ha2}");
         }
 
         #endregion

@@ -2,6 +2,7 @@ using System.Net;
 using ForensicSearch.Tests.Server;
 using Ixdalin.Dralevo.Rtsp.Common.Base;
 using Ixdalin.Dralevo.Rtsp.Common.Requests;
+using Ixdalin.Dralevo.Rtsp.Common.Rtsp;
 using Ixdalin.Dralevo.RtspMetadataServer;
 
 namespace ForensicSearch.Tests.Rtsp;
@@ -26,5 +27,9 @@ public class DigestAuthenticationTests
         // The same nonce count again is a replay.
         Assert.False(auth.Check(Describe(auth.Response, "secret", 1)));
         Assert.True(auth.Check(Describe(auth.Response, "secret", 2)));
+        // The count is hexadecimal on the wire and in the hash: the tenth answer reads "0000000a".
+        var text = RtspSerializer.Serialize(Describe(auth.Response, "secret", 10));
+        Assert.Contains("nc=\"0000000a\"", text);
+        Assert.True(auth.Check(RtspSerializer.Deserialize<Request>(text)));
     }
 }

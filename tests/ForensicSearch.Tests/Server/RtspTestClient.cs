@@ -59,7 +59,7 @@ public sealed class RtspTestClient : IDisposable
         static string Md5(string s) => Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(s)));
         var ha1 = Md5($"{credential.UserName}:{challenge.Realm}:{credential.Password}");
         var ha2 = Md5($"{method}:{uri}");
-        var response = Md5($"{ha1}:{challenge.Nonce}:{nc:00000000}:cnonce{nc}:auth:{ha2}");
+        var response = Md5($"{ha1}:{challenge.Nonce}:{nc:x8}:cnonce{nc}:auth:{ha2}");
         return new DigestAuthorizationRequest(credential.UserName, challenge.Realm, challenge.Nonce, uri.ToString(), "auth", nc, $"cnonce{nc}", response, challenge.Opaque);
     }
 
