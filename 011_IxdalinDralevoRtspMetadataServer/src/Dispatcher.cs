@@ -26,10 +26,12 @@ namespace Ixdalin.Dralevo.RtspMetadataServer
             IPEndPoint remoteEndPoint, IEnumerable<NetworkCredential> credentials)
         {
             var path = EnsureLeadingSlash(uri.AbsolutePath);
-            // Keys are matched when they start with the requested path. Asking for "/a" finds
-            // "/abc", and if two keys match, SingleOrDefault throws.
-            return m_rtspApps.Where(r => r.Key.StartsWith(path, StringComparison.InvariantCulture)).
-                Select(r => r.Value).SingleOrDefault()?.CreateSession(uri, tcpSink, tcpSink,
+            // Keys are matched when the requested path equals them or lies under them; the
+            // longest matching key wins.
+            return m_rtspApps.Where(r => path.StartsWith(r.Key, StringComparison.Ordinal) &&
+                (path.Length == r.Key.Length || r.Key[r.Key.Length - 1] == '/' || path[r.Key.Length] == '/')).
+                OrderByDescending(r => r.Key.Length).
+                Select(r => r.Value).FirstOrDefault()?.CreateSession(uri, tcpSink, tcpSink,
                 localEndPoint, remoteEndPoint, credentials);
         }
 
