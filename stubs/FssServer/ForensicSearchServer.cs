@@ -1,4 +1,4 @@
-// Stand-in of the forensic search server (FSS) that the server role 009 drives: it listens on loopback for
+// Stand-in of the forensic search server (FSS) that the server role Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server drives: it listens on loopback for
 // JSON-RPC over WebSocket with TLS (a self-signed certificate made at start) at the path the plug-in uses
 // (wss://127.0.0.1:<port>/fss), on ASP.NET Core like the LPR ingestion stand-in. Each connection gets its own
 // JSON-RPC session (FssConnection); any other request answers 404.
@@ -15,7 +15,7 @@ namespace FssServer;
 
 public sealed class ForensicSearchServer : IDisposable
 {
-    /// <summary>The path the plug-in connects to (009 FssSearchHandler).</summary>
+    /// <summary>The path the plug-in connects to (Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server FssSearchHandler).</summary>
     public const string Path = "/fss";
 
     /// <summary>The setting (environment variable) that the plug-in's AppSettings.JsonRpcPort is read from too.</summary>

@@ -1,7 +1,7 @@
 // Stand-in of the forensic search server (FSS): the JSON-RPC session of one client connection. It serves
 // Search.Create and Search.Cancel and sends the notifications Search.Status, Search.Result and Search.Finished,
-// in the wire format of 006 JsonRpcClient (camelCase names, string enums, "yyyy-MM-ddTHH:mm:ss.fffZ" dates,
-// single-object parameters) with the records of 007.
+// in the wire format of Ixdalin.Dralevo.JsonRpc JsonRpcClient (camelCase names, string enums, "yyyy-MM-ddTHH:mm:ss.fffZ" dates,
+// single-object parameters) with the records of Ixdalin.Dralevo.FssClient.
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Net.WebSockets;

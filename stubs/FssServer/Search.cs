@@ -1,7 +1,7 @@
 // Stand-in of the forensic search server (FSS): one search. It plays the search's range of the recording URL
-// (RtspReplay), reads each replayed VCD metadata frame (013 VcdFrame) and answers from what it read:
+// (RtspReplay), reads each replayed VCD metadata frame (Ixdalin.Dralevo.ForensicSearch.Infrastructure VcdFrame) and answers from what it read:
 // - Config search: the VCA configuration the frames carry (the last one in the range), as one ConfigResult with
-//   the Viproc configuration bytes and the rule-engine script (008 VcaConfiguration);
+//   the Viproc configuration bytes and the rule-engine script (Britetec.VidosLite VcaConfiguration);
 // - IVA search: one IvaResult per object seen, from its first to its last frame, with its bounding box where it
 //   was first seen; its rule is the first task (lowest id) of the request's rule-engine script, the task an
 //   object in the field sets off; the stand-in does not run the script.

@@ -1,9 +1,9 @@
-// Stand-in of the host's LPR ingestion endpoints, which the server role 009 (LprConfigHandler) checks an LPR
+// Stand-in of the host's LPR ingestion endpoints, which the server role Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server (LprConfigHandler) checks an LPR
 // configuration against. HTTPS on 127.0.0.1 with a self-signed certificate made at start:
 //   v1: POST <V1Address>/LprIngestion/Reads  - takes a read only with a bearer token this server issued, else 401;
 //   v2: GET  <V2Address>/LprIngestion/token  - Basic auth against the credentials it was given: a bearer token as
 //       JSON (deviceCookie, token, validMilliseconds, validUntil), else 401.
-// Any other path answers 404. The base paths are the client's default addresses (002 LprConfigViewModel).
+// Any other path answers 404. The base paths are the client's default addresses (Ixdalin.Dralevo.ForensicSearch.Common LprConfigViewModel).
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Http.Headers;

@@ -7,7 +7,7 @@ using Camera = Ixdalin.Dralevo.ForensicSearch.Common.Models.Camera;
 namespace ForensicSearch.Tests.Server;
 
 /// <summary>
-/// The config and IVA searches as a client runs them: its query (the filter JSON of 002's query data) reaches the
+/// The config and IVA searches as a client runs them: its query (the filter JSON of Ixdalin.Dralevo.ForensicSearch.Common's query data) reaches the
 /// role, which has the forensic search server stand-in (in this process, on a free loopback port) play the role's
 /// own RTSP replay of the archive, and answers from what comes back.
 /// </summary>
@@ -137,7 +137,7 @@ public sealed class SearchTests : IDisposable
         Assert.Empty(error.AffectedCameras);
     }
 
-    /// <summary>The filter JSON of a config query, as the client builds it (002 DefaultQueryDataBuilder).</summary>
+    /// <summary>The filter JSON of a config query, as the client builds it (Ixdalin.Dralevo.ForensicSearch.Common DefaultQueryDataBuilder).</summary>
     private static string Config(params Camera[] cameras) => JsonSerializer.Serialize(new ForensicConfigQueryData(cameras, From, To));
 
     /// <summary>The filter JSON of an IVA query with these configurations, as the client builds it.</summary>
