@@ -20,9 +20,9 @@ namespace Ixdalin.Dralevo.RtspMetadataServer
             m_credentials = credentials;
             // The nonce and opaque value are made once per instance, so every challenge from this
             // object carries the same pair.
-            var opaque = RandomHelper.GetHexString(34);
-            var nonce = RandomHelper.GetHexString(32);
-            Response = new DigestWwwAuthenticateResponse(realm, "auth,auth-int", opaque, nonce);
+            var nonce = RandomHelper.GetHexString(34);
+            var opaque = RandomHelper.GetHexString(32);
+            Response = new DigestWwwAuthenticateResponse(realm, "auth,auth-int", nonce, opaque);
         }
 
         public bool Check(Request request)
