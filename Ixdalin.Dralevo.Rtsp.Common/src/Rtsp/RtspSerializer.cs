@@ -103,8 +103,7 @@ namespace Ixdalin.Dralevo.Rtsp.Common.Rtsp
 
          // The first public constructor must take (FirstLine, Header, Body) in that order, or
          // Invoke throws.
-         var message = (T) typeof(T).GetConstructors().First().Invoke(new object[] { firstLine, header, body });
-         return message;
+         return (T) typeof(T).GetConstructors().First().Invoke(new object[] { firstLine, header, body });
       }
 
       private static FirstLine ParseFirstLine<T>(string line)
@@ -275,26 +274,26 @@ namespace Ixdalin.Dralevo.Rtsp.Common.Rtsp
          var end = match.Groups[3].Value;
 
          DateTime start;
-         DateTime? binded;
+         DateTime? endUtc;
 
          // When the regex does not match, the groups are empty and the specifier falls through to
          // the exception.
          if (specifier == "clock")
          {
             start = begin.ToDateTimeFromClock();
-            binded = end.Length > 0 ? end.ToDateTimeFromClock() : (DateTime?)null;
+            endUtc = end.Length > 0 ? end.ToDateTimeFromClock() : (DateTime?)null;
          }
          else if (specifier == "npt")
          {
             start = begin.ToDateTimeFromNpt();
-            binded = end.Length > 0 ? end.ToDateTimeFromNpt() : (DateTime?)null;
+            endUtc = end.Length > 0 ? end.ToDateTimeFromNpt() : (DateTime?)null;
          }
          else
          {
             throw new RtspException("Unexpected specifier " + specifier);
          }
 
-         return new TimeRange(start, binded);
+         return new TimeRange(start, endUtc);
       }
 
       /// <summary>
@@ -699,7 +698,7 @@ namespace Ixdalin.Dralevo.Rtsp.Common.Rtsp
          var att = property.GetCustomAttribute<RtspPropertyNameAttribute>();
          return att != null
             ? att.Name
-            : property.Name.ToString();
+            : property.Name;
       }
    }
 }
