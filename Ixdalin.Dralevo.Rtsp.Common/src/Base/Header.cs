@@ -35,8 +35,8 @@ public record Header(
     string? Date = null,
     string? Expires = null,
     string? From = null,
-    [property: RtspPropertyName("If-Modified-Source")]
-    string? IfModifiedSource = null,
+    [property: RtspPropertyName("If-Modified-Since")]
+    string? IfModifiedSince = null,
     [property: RtspPropertyName("Last-Modified")]
     string? LastModified = null,
     [property: RtspPropertyName("Proxy-Authenticate")]
