@@ -200,7 +200,7 @@ namespace Ixdalin.Dralevo.ForensicSearch.Ui.Services
 
             // Hole Instanzen von IServiceProvider
             var newVm = _serviceProvider.GetRequiredService(t);
-            var newV = oldVmType is not null ? _serviceProvider.GetRequiredService(viewMapping[oldVmType]) as Page : null;
+            var oldPageView = oldVmType is not null ? _serviceProvider.GetRequiredService(viewMapping[oldVmType]) as Page : null;
             // Scoped registration returns the same page instance on each visit within a scope.
             var newPageView = _serviceProvider.GetRequiredService(viewMapping[t]) as Page;
 
