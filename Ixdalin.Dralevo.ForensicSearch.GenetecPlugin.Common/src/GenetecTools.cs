@@ -48,11 +48,9 @@ public static class GenetecTools
 
         try
         {
-            var q = engine.ReportManager.CreateReportQuery(ReportType.Thumbnail);
-
             // If the report manager returns some other query type, this method returns null
             // without running a query.
-            var thumbnailQuery = q as VideoThumbnailQuery;
+            var thumbnailQuery = engine.ReportManager.CreateReportQuery(ReportType.Thumbnail) as VideoThumbnailQuery;
 
             if (thumbnailQuery is null)
             {
@@ -197,9 +195,7 @@ public static class GenetecTools
                 {
                     try
                     {
-                        var map = new Bitmap(new MemoryStream(thumbnail));
-
-                        ret.Add(map);
+                        ret.Add(new Bitmap(new MemoryStream(thumbnail)));
                     }
                     catch (ArgumentException e)
                     {
@@ -266,11 +262,11 @@ public static class GenetecTools
         // processed strictly in order.
         var status = engine.QueueUpdate(() =>
         {
-            var loop = false;
+            var isLastPage = false;
 
-            while (!loop)
+            while (!isLastPage)
             {
-                var eeEventResults =
+                var pageResult =
                     Task
                        .Factory.FromAsync<QueryCompletedEventArgs>(
                                                                    configurationQuery.BeginQuery(null,
@@ -280,25 +276,23 @@ public static class GenetecTools
                                                                           .EndQuery(asyncResult))
                        .Result;
 
-                var rowCount = eeEventResults.Data.Rows.Count;
+                var rowCount = pageResult.Data.Rows.Count;
                 // A page with more than PageSize rows means more pages follow, and only the first
                 // PageSize rows are kept. Example: with PageSize 10000, a page of 10001 rows keeps
                 // 10000 and Page goes to 2. A page of 9000 rows keeps all of them and ends the
                 // loop.
-                loop = rowCount <= configurationQuery.PageSize;
-                var max = loop
+                isLastPage = rowCount <= configurationQuery.PageSize;
+                var max = isLastPage
                               ? rowCount
                               : configurationQuery.PageSize;
 
                 for (var j = 0; j < max; ++j)
                 {
-                    var o = eeEventResults.Data.Rows[j]["Guid"];
-
-                    var eval = (Guid)o;
+                    var entityGuid = (Guid)pageResult.Data.Rows[j]["Guid"];
 
                     // Guids that no longer resolve to a TEntity are logged and skipped, so the
                     // list can be shorter than the total row count.
-                    var entity = engine.GetEntityOrNull<TEntity>(eval);
+                    var entity = engine.GetEntityOrNull<TEntity>(entityGuid);
 
                     if (entity is not null)
                     {
@@ -306,7 +300,7 @@ public static class GenetecTools
                     }
                     else
                     {
-                        Logger.LogWarning("Fetched entity {Id} could not be found", eval);
+                        Logger.LogWarning("Fetched entity {Id} could not be found", entityGuid);
                     }
                 }
 
@@ -335,12 +329,8 @@ public static class GenetecTools
             throw new ArgumentNullException(nameof(engine));
         }
 
-        var roles = engine.GetEntities<Role>(EntityType.Role);
-
         // A role counts as a plugin role only when its SubType equals Constants.ServerPlugin.
-        var pluginRoles = roles.Where(role => role.SubType == Constants.ServerPlugin).ToList();
-
-        return pluginRoles;
+        return engine.GetEntities<Role>(EntityType.Role).Where(role => role.SubType == Constants.ServerPlugin).ToList();
     }
 
     /// <summary>
