@@ -19,9 +19,9 @@ namespace Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server;
 internal sealed class FssSearchHandler : ISearchHandler
 {
     /// <summary>
-    /// Caps the total IVA events across all cameras of one search, despite the name.
+    /// Caps the total IVA events across all cameras of one search.
     /// </summary>
-    private const int MaxNumConfigSearchEvents = 1000;
+    private const int MaxNumIvaSearchEvents = 1000;
     private const int MaxTimesConfigSearch = 15;
     private static readonly string JsonRpcHost = "wss://127.0.0.1";
     private static readonly string JsonRpcPath = "/fss";
@@ -213,7 +213,7 @@ internal sealed class FssSearchHandler : ISearchHandler
                     // (16 with the current values); then no result is sent for this camera.
                     if (numSearches++ > MaxTimesConfigSearch)
                     {
-                        m_logger.LogWarning("No config found within the last {Minutes} minutes", 15 * Math.Abs(ConfigSearchStartOffset.TotalMinutes));
+                        m_logger.LogWarning("No config found within the last {Minutes} minutes", MaxTimesConfigSearch * Math.Abs(ConfigSearchStartOffset.TotalMinutes));
                         return;
                     }
 
@@ -265,9 +265,9 @@ internal sealed class FssSearchHandler : ISearchHandler
 
                         // The counter is shared by all cameras' handlers; exceeding the cap
                         // cancels every search.
-                        if (++numIvaEvents > MaxNumConfigSearchEvents)
+                        if (++numIvaEvents > MaxNumIvaSearchEvents)
                         {
-                            m_logger.LogInformation("Max. number of events reached ({MaxEvents})! Canceling search!", MaxNumConfigSearchEvents);
+                            m_logger.LogInformation("Max. number of events reached ({MaxEvents})! Canceling search!", MaxNumIvaSearchEvents);
                             linkedCts.Cancel();
                             return;
                         }
@@ -328,16 +328,16 @@ internal sealed class FssSearchHandler : ISearchHandler
             return;
         }
 
-        double sum;
+        double averageProgress;
         lock (m_progresses)
         {
             m_progresses[camera] = progress;
             // Overall progress is the mean over all cameras registered so far. Example: cameras at
             // 1.0 and 0.5 report 0.75.
-            sum = m_progresses.Values.Average();
+            averageProgress = m_progresses.Values.Average();
         }
 
-        m_clientCommunicator.UpdateProgress(source, sum);
+        m_clientCommunicator.UpdateProgress(source, averageProgress);
     }
 
     private static bool IsConfigValid(CameraConfig config)
