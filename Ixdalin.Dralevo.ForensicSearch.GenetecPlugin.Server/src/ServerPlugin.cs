@@ -230,8 +230,7 @@ public class ServerPlugin : Plugin, IPluginDatabaseSupport
             // ILprIngestionConnection. If it throws, the role stays in error.
             this.ConfigureRole();
 
-            var gss = this.host.Services.GetRequiredService<GenetecStorageHandler>();
-            gss.Setup();
+            this.host.Services.GetRequiredService<GenetecStorageHandler>().Setup();
 
             // The error flag is cleared only when every step above succeeded. Any exception leaves
             // IsError true, and queries are then refused.

@@ -77,9 +77,7 @@ internal sealed class GenetecArchiveCommunicator(ILogger<GenetecArchiveCommunica
 
         // This projection is deferred, so new PlaybackSequence objects are built each time the
         // caller enumerates the result.
-        var sequencesSdk = sequencesGenetec.Select(s => new PlaybackSequence(s.Range.StartTime, s.Range.EndTime));
-
-        return sequencesSdk;
+        return sequencesGenetec.Select(s => new PlaybackSequence(s.Range.StartTime, s.Range.EndTime));
     }
 
     public Uri GetRtspUriFor(int messageId, Guid cameraGuid)

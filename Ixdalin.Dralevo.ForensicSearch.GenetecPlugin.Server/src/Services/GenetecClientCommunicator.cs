@@ -1,5 +1,6 @@
 using Ixdalin.Dralevo.ForensicSearch.Common.Models;
 using Ixdalin.Dralevo.ForensicSearch.Common.Services;
+using Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Common;
 using Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Common.Extensions;
 using Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server.Models;
 using Ixdalin.Dralevo.ForensicSearch.Infrastructure.ForensicSearch.Interfaces;
@@ -211,9 +212,9 @@ internal sealed class GenetecClientCommunicator : IClientCommunicator
     private static DataSet WrapInDataSet(object result)
     {
         var dataTable = new DataTable();
-        dataTable.Columns.Add("data", typeof(string));
+        dataTable.Columns.Add(SharedReportData.DataFieldName, typeof(string));
         var newRow = dataTable.NewRow();
-        newRow["data"] = JsonSerializer.Serialize(result);
+        newRow[SharedReportData.DataFieldName] = JsonSerializer.Serialize(result);
         dataTable.Rows.Add(newRow);
 
         return new DataSet { Tables = { dataTable } };

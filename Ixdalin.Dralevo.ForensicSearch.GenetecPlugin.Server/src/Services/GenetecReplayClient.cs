@@ -88,7 +88,7 @@ sealed class GenetecReplayClient : IReplayClient
                 ct.ThrowIfCancellationRequested();
                 var nextFrameData = await GetNextFrameDataAsync(ct).ConfigureAwait(false);
                 SendFrame(cseq, packetWriter, currentFrameData, ref seqNumber, timestampRTP, nextFrameData.IsEmpty);
-                timestampRTP += (uint)(((nextFrameData.Time - currentFrameData.Time).Ticks) * 90L / 10000L);
+                timestampRTP += (uint)(((nextFrameData.Time - currentFrameData.Time).Ticks) * 90L / TimeSpan.TicksPerMillisecond);
                 currentFrameData = nextFrameData;
             }
         }
@@ -201,7 +201,7 @@ sealed class GenetecReplayClient : IReplayClient
                     return new TimedFrameData();
                 }
 
-                if (rawData.Format != Genetec.Sdk.Media.Video.EncodingType.MetaDataOnvif)
+                if (rawData.Format != MimeTypes.ApplicationVcd)
                 {
                     logger.LogError("Read data that is not Metadata");
                     return new TimedFrameData();
