@@ -81,9 +81,9 @@ namespace Britetec.VidosLite
         /// 
         /// The tag will be located according to the tag's nature.
         /// </summary>
-        /// <param name="tagId">The tag to insert.</param>
+        /// <param name="tag">The tag to insert.</param>
         /// <returns></returns>
-        bool InsertTag(VcaConfigTag tagId);
+        bool InsertTag(VcaConfigTag tag);
 
         /// <summary>
         /// Inserts the tag inside the container with the given id rather than the top level.
@@ -93,9 +93,9 @@ namespace Britetec.VidosLite
         /// <summary>
         /// Add a tag to the end of the configuration's byte array.
         /// </summary>
-        /// <param name="tagId">The tag to add.</param>
+        /// <param name="tag">The tag to add.</param>
         /// <returns></returns>
-        bool AddTag(VcaConfigTag tagId);
+        bool AddTag(VcaConfigTag tag);
 
         /// <summary>
         /// Appends the tag to the end of the given container instead of the top level.

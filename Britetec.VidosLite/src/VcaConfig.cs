@@ -50,8 +50,8 @@ namespace Britetec.VidosLite
             AlarmMessage400 = 589825,
             Display100 = 983041,
             SODConfig = 1048577,
-            // The ids VcaConfiguration compares by algorithm (upper 16 bits), as AlgoID and ConfigId2Name give them;
-            // the files give no number for Fire, CameraCapabilities or the IVA 8.9 version byte: those three are placeholders.
+            // Ids that VcaConfiguration compares by algorithm (upper 16 bits), matching AlgoID and ConfigId2Name.
+            // Fire, CameraCapabilities and IVA_8_9 have no confirmed value; their numbers are placeholders.
             Motion = 0xB0B20000,
             Flow = 0x00080000,
             IVA_8_7 = 0x000A0011,
@@ -165,7 +165,7 @@ namespace Britetec.VidosLite
 
 		public static Hashtable GetSupportedSearchMethods(uint viprocId)
 		{
-			Hashtable formats = new Hashtable();
+			Hashtable searchMethods = new Hashtable();
 			// 96 bytes are allocated, while the native call is told 48 as its name limit.
 			IntPtr name = System.Runtime.InteropServices.Marshal.AllocHGlobal(24*4);
 			IntPtr pluginId = System.Runtime.InteropServices.Marshal.AllocHGlobal(4);
@@ -175,12 +175,12 @@ namespace Britetec.VidosLite
 			{
 				String functionName = Marshal.PtrToStringUni(name);
 				UInt32 id = (UInt32) Marshal.ReadInt32(pluginId);
-				formats.Add(functionName,id);
+				searchMethods.Add(functionName,id);
 			}
 			Marshal.FreeHGlobal(name);
 			Marshal.FreeHGlobal(pluginId);
 
-			return formats;
+			return searchMethods;
 		}
 		/// <summary> 
 		/// Clean up any resources being used.
@@ -295,7 +295,7 @@ namespace Britetec.VidosLite
 				this._detectorMode = value;
 				// The native side takes detector mode, display flags and level together, so each
 				// setter resends all three.
-				vp_setMode(this._vp,this._detectorMode,(int)this._displayMode,this._level);
+				vp_setMode(this._vp,this._detectorMode,this._displayMode,this._level);
 			}
 		}
 
@@ -308,7 +308,7 @@ namespace Britetec.VidosLite
 			set
 			{
 				this._displayMode = value;
-				vp_setMode(this._vp,this._detectorMode,(int)this._displayMode,this._level);
+				vp_setMode(this._vp,this._detectorMode,this._displayMode,this._level);
 			}
 		}
 
@@ -321,7 +321,7 @@ namespace Britetec.VidosLite
 			set
 			{
 				this._level = value;
-				vp_setMode(this._vp,this._detectorMode,(int)this._displayMode,this._level);
+				vp_setMode(this._vp,this._detectorMode,this._displayMode,this._level);
 			}
 		}
 

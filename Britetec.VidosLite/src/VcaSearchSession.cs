@@ -86,18 +86,18 @@ namespace Britetec.VidosLite
         {
             // The settings block is copied to unmanaged memory for the duration of the start call
             // only.
-            IntPtr Cb = Marshal.AllocHGlobal(Config.Length);
-            Marshal.Copy(Config, 0, Cb, Config.Length);
+            IntPtr configPtr = Marshal.AllocHGlobal(Config.Length);
+            Marshal.Copy(Config, 0, configPtr, Config.Length);
 
             _searchCb = new SearchCb(SearchCallback);
             // Start and stop times become seconds since 2000; times before 2000 wrap when cast to
             // uint.
-            _vp = VUPL_startSearch(Url, Track, Cb, Config.Length, 
+            _vp = VUPL_startSearch(Url, Track, configPtr, Config.Length, 
                 (uint)(StartTime - _base2000).TotalSeconds, (uint)(StopTime - _base2000).TotalSeconds, Layer, 
                 IntPtr.Zero, _searchCb);
 
             // Freed right after the call returns, so the native side must have taken its own copy.
-            Marshal.FreeHGlobal(Cb);
+            Marshal.FreeHGlobal(configPtr);
         }
 
         public void Stop()

@@ -129,19 +129,19 @@ namespace Ixdalin
 		/// </summary>
 		public static Hashtable GetSupportedAlarmNames(byte[] vcdOperatorParam)
 		{
-			Hashtable formats = new Hashtable();
+			Hashtable alarmNames = new Hashtable();
 
-			formats.Add(21,"Smoke detected");
-			formats.Add(22,"Flame detected");
-            formats.Add(23, "Invalid configuration");
-            formats.Add(24, "Reference image check failed");
-            formats.Add(25, "Signal loss");
-            formats.Add(26, "Image too blurry");
-            formats.Add(27, "Signal too noisy");
-            formats.Add(28, "Signal too dark");
-            formats.Add(29, "Signal too bright");
-            formats.Add(30, "Global change");
-            formats.Add(31, "Motion");
+			alarmNames.Add(21,"Smoke detected");
+			alarmNames.Add(22,"Flame detected");
+            alarmNames.Add(23, "Invalid configuration");
+            alarmNames.Add(24, "Reference image check failed");
+            alarmNames.Add(25, "Signal loss");
+            alarmNames.Add(26, "Image too blurry");
+            alarmNames.Add(27, "Signal too noisy");
+            alarmNames.Add(28, "Signal too dark");
+            alarmNames.Add(29, "Signal too bright");
+            alarmNames.Add(30, "Global change");
+            alarmNames.Add(31, "Motion");
 
 			// Buffers of 8 bytes or fewer are treated as holding no rules, and only the fixed
 			// names are returned.
@@ -158,13 +158,13 @@ namespace Ixdalin
 					if (VUPL_queryTaskName(index,ruleBuffer,vcdOperatorParam.Length,buf,32) == 0)
 					{
 						String name = Marshal.PtrToStringUni(buf);
-						formats.Add(index-1,name);
+						alarmNames.Add(index-1,name);
 					}
 				}
 				Marshal.FreeHGlobal(buf);
 				Marshal.FreeHGlobal(ruleBuffer);
 			}
-			return formats;
+			return alarmNames;
 		}
 
 
@@ -175,7 +175,7 @@ namespace Ixdalin
 		/// </summary>
 		public static Hashtable GetTaskInfo(byte[] vcdOperatorParam)
 		{
-			Hashtable formats = new Hashtable();
+			Hashtable taskInfos = new Hashtable();
 
 			if (vcdOperatorParam.Length > 8)
 			{
@@ -183,16 +183,16 @@ namespace Ixdalin
 				Marshal.Copy(vcdOperatorParam,0,ruleBuffer,vcdOperatorParam.Length);
 				for (int index=1;index<17;index++)
 				{
-					TaskInfo name = new TaskInfo();
-					if (VUPL_queryTaskInfo(index,ruleBuffer,vcdOperatorParam.Length,name) == 0)
+					TaskInfo taskInfo = new TaskInfo();
+					if (VUPL_queryTaskInfo(index,ruleBuffer,vcdOperatorParam.Length,taskInfo) == 0)
 					{
-						formats.Add(index,name);
+						taskInfos.Add(index,taskInfo);
 					}
 				}
                 Marshal.FreeHGlobal(ruleBuffer);
             }
 
-			return formats;
+			return taskInfos;
 		}
 		[DllImport("kernel32.dll", EntryPoint="RtlZeroMemory")]
 		private static extern void RtlZeroMemory(IntPtr dst, int length);
