@@ -40,7 +40,7 @@ namespace Britetec.VidosLite
         }
 
         /// <summary>
-        /// The float is stored as its 4-byte raw pattern at payload bytes 2..5.
+        /// Stored at payload bytes 2..5 as unsigned 16.16 fixed point (raw value / 65536).
         /// </summary>
         public float Elevation
         {
@@ -133,7 +133,7 @@ namespace Britetec.VidosLite
         }
     }
     /// <summary>
-    /// Payload bytes 0..3 hold a raw float bit pattern for the elevation in metres.
+    /// Payload bytes 0..3 hold the elevation in metres as unsigned 16.16 fixed point (raw value / 65536).
     /// </summary>
     public class CalibCameraGlobalElevation : VcaConfigTag
     {
@@ -173,8 +173,7 @@ namespace Britetec.VidosLite
             {
                 // The cast truncates toward zero. For example, 0.5 gives 32768 and 0.25 gives
                 // 24576.
-                Int32 x = (Int32)(value * 32768 + 16384);
-                SetInt(1, 4, x);
+                SetInt(1, 4, (Int32)(value * 32768 + 16384));
             }
         }
         public float CenterY
@@ -182,8 +181,7 @@ namespace Britetec.VidosLite
             get => (GetInt(5, 4) - 16384) / 32768f;
             set
             {
-                Int32 x = (Int32)(value * 32768 + 16384);
-                SetInt(5, 4, x);
+                SetInt(5, 4, (Int32)(value * 32768 + 16384));
             }
         }
         public override string Print(uint maxlength)
@@ -222,8 +220,7 @@ namespace Britetec.VidosLite
             {
                 // Adding 0.5 before truncating rounds positive values to the nearest micrometre.
                 // For example, 4.2004 is stored as 4200 and 4.2006 as 4201.
-                Int32 x = (Int32)(value * 1000 + 0.5f);
-                SetInt(1,4, x);
+                SetInt(1,4, (Int32)(value * 1000 + 0.5f));
             }
         }
         public override string Print(uint maxlength)
@@ -258,8 +255,7 @@ namespace Britetec.VidosLite
             {
                 // The cast to uint keeps only values in the non-negative range. Products above
                 // uint.MaxValue, about 256.0, do not fit.
-                uint x = (uint)(value * (1u<<24));
-                SetUInt(1, 4, x);
+                SetUInt(1, 4, (uint)(value * (1u<<24)));
             }
         }
         public float OpeningRatioY
@@ -267,8 +263,7 @@ namespace Britetec.VidosLite
             get => GetUInt(5, 4) / (float)(1u<<24);
             set
             {
-                uint x = (uint)(value * (1u << 24));
-                SetUInt(5, 4, x);
+                SetUInt(5, 4, (uint)(value * (1u << 24)));
             }
         }
         public override string Print(uint maxlength)
@@ -464,8 +459,7 @@ namespace Britetec.VidosLite
                 // bytes already written. Set the focal length before pan or tilt, or those values
                 // will be read from shifted positions.
                 if (!ZoomInfoPresent) { ZoomInfoPresent = true; }
-                Int32 x = (Int32)(value * 32768 + 16384);
-                SetInt(1, 4, x);
+                SetInt(1, 4, (Int32)(value * 32768 + 16384));
             }
         }
         public float PanAngle
@@ -541,13 +535,11 @@ namespace Britetec.VidosLite
         public PointF GetPolygonPoint(uint polygon, uint point)
         {
             // Each point takes 4 bytes after the polyline's count byte.
-            var p = PolylinePosition(polygon) + 1 + point * 4;
-            return GetPointF(p, 4);
+            return GetPointF(PolylinePosition(polygon) + 1 + point * 4, 4);
         }
         public void SetPolygonPoint(uint polygon, uint point, Point p)
         {
-            var pp = PolylinePosition(polygon) + 1 + point * 4;
-            SetPoint(pp, p,4);
+            SetPoint(PolylinePosition(polygon) + 1 + point * 4, p,4);
         }
 
         public override string Print(uint maxlength)

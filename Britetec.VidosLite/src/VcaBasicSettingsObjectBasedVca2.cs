@@ -251,7 +251,7 @@ namespace Britetec.VidosLite
             {
                 // The camera section starts right after the grid header and the mask, so changing
                 // the cell counts moves every camera field.
-                return (uint)(15 + MaskSize);
+                return 15 + MaskSize;
             }
         }
 
@@ -317,7 +317,7 @@ namespace Britetec.VidosLite
                 uint index = 2 + 8;
                 if (CameraParameterLength >= (index + 4))
                 {
-                    return (float)UInt32ToFloat(GetUInt(index + CameraParameterIndex, 4));
+                    return UInt32ToFloat(GetUInt(index + CameraParameterIndex, 4));
                 }
                 return (float)0;
             }
@@ -350,8 +350,7 @@ namespace Britetec.VidosLite
                 {
                     // Casting a negative or overly large value to uint gives no meaningful stored
                     // value.
-                    uint temp = (uint)(value * (0x100 * 0x10000));
-                    SetUInt(index + CameraParameterIndex, 4, temp);
+                    SetUInt(index + CameraParameterIndex, 4, (uint)(value * (0x100 * 0x10000)));
                 }
             }
         }
@@ -372,8 +371,7 @@ namespace Britetec.VidosLite
                 uint index = 2 + 8 + 4 + 4;
                 if (CameraParameterLength >= (index + 4))
                 {
-                    uint temp = (uint)(value * (0x100 * 0x10000));
-                    SetUInt(index + CameraParameterIndex, 4, temp);
+                    SetUInt(index + CameraParameterIndex, 4, (uint)(value * (0x100 * 0x10000)));
                 }
             }
         }
@@ -391,7 +389,7 @@ namespace Britetec.VidosLite
                 {
                     return GetBit((int)(index + CameraParameterIndex), 7);
                 }
-                return (bool)false;
+                return false;
             }
             set
             {
@@ -420,10 +418,9 @@ namespace Britetec.VidosLite
             set
             {
                 uint index = 2 + 8 + 4 + 4 + 4 + 1 + (WorldCoordinateSystemPresent ? 16U : 0); ;
-                uint temp = (uint)(value * 4294967296f);
                 if (CameraParameterLength > (index + 4))
                 {
-                    SetUInt(index + CameraParameterIndex, 4, temp);
+                    SetUInt(index + CameraParameterIndex, 4, (uint)(value * 4294967296f));
                 }
             }
         }
@@ -442,10 +439,9 @@ namespace Britetec.VidosLite
             set
             {
                 uint index = 2 + 8 + 4 + 4 + 4 + 1 + 4 + (WorldCoordinateSystemPresent ? 16U : 0); ;
-                uint temp = (uint)(value * 4294967296f);
                 if (CameraParameterLength >= (index + 4))
                 {
-                    SetUInt(index + CameraParameterIndex, 4, temp);
+                    SetUInt(index + CameraParameterIndex, 4, (uint)(value * 4294967296f));
                 }
             }
         }
@@ -457,7 +453,7 @@ namespace Britetec.VidosLite
                 uint index = 2 + 8 + 4 + 4 + 4 + 1 + 8 + (WorldCoordinateSystemPresent ? 16U : 0); ;
                 if (CameraParameterLength >= (index + 4))
                 {
-                    return (float)UInt32ToFloat(GetUInt(index + CameraParameterIndex, 4));
+                    return UInt32ToFloat(GetUInt(index + CameraParameterIndex, 4));
                 }
                 return (float)0;
             }
@@ -478,7 +474,7 @@ namespace Britetec.VidosLite
                 uint index = 2 + 8 + 4 + 4 + 4 + 1 + 12 + (WorldCoordinateSystemPresent ? 16U : 0); ;
                 if (CameraParameterLength >= (index + 4))
                 {
-                    return (float)UInt32ToFloat(GetUInt(index + CameraParameterIndex, 4));
+                    return UInt32ToFloat(GetUInt(index + CameraParameterIndex, 4));
                 }
                 return (float)0;
             }

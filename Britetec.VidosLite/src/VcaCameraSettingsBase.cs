@@ -150,8 +150,7 @@ namespace Britetec.VidosLite
             }
             set
             {
-                byte data = (byte)value;
-                SetBits((int)Flagbytes, 5, 3, data);
+                SetBits((int)Flagbytes, 5, 3, (byte)value);
             }
         }
 
@@ -481,7 +480,7 @@ namespace Britetec.VidosLite
                     {
                         uint sensorX = GetUInt(reloffset, 2); reloffset += 2;
                         uint viewAngle = GetUInt(reloffset, 2); reloffset += 2;
-                        float x = (float)(((UInt32)radiusFactor * (UInt32)sensorX)) / ((float)0x1000000); // 2^24
+                        float x = (float)(radiusFactor * sensorX) / ((float)0x1000000); // 2^24
                         float y = UInt32ToFloat(viewAngle);
                         retval += "t:" + x.ToString() + ", r:" + y.ToString() + "; ";
                     }

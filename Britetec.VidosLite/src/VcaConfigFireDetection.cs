@@ -62,7 +62,7 @@ namespace Britetec.VidosLite
         {
             get
             {
-                return (byte)payload[3];
+                return payload[3];
             }
             set
             {

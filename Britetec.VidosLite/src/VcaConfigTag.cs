@@ -492,8 +492,7 @@ namespace Britetec.VidosLite
         /// </summary>
         protected bool SetAngle64(uint pos, double value)
         {
-            long t = (long) (value * 5.124095576030431e16);
-            return SetInt64(pos, 8, t);
+            return SetInt64(pos, 8, (long) (value * 5.124095576030431e16));
         }
 
         /// <summary>
@@ -542,9 +541,7 @@ namespace Britetec.VidosLite
             }
 
             // Embedded zero bytes are kept in the string.
-            string s = System.Text.UTF8Encoding.UTF8.GetString(payload, (int)pos, (int)nobytes);
-            
-            return s;
+            return System.Text.UTF8Encoding.UTF8.GetString(payload, (int)pos, (int)nobytes);
         }
 
         public string PrintID()

@@ -66,7 +66,7 @@ namespace Britetec.VidosLite
             {
                 // The low nibble of the second header byte is the attribute count (0..15). It must
                 // be read before pos moves past the header.
-                int attributes = (int)(payload[pos + 1] & ((1 << 4) - 1));
+                int attributes = payload[pos + 1] & ((1 << 4) - 1);
                 // The low 6 bits of the header byte store vertices minus 3. For example, a header
                 // of 0x02 means 5 vertices, so the record skips 2 + 5*4 = 22 bytes before its
                 // attributes.
@@ -183,7 +183,7 @@ namespace Britetec.VidosLite
             // The attribute block starts right after the vertex list. This offset arithmetic must
             // match GetImageAreaPos.
             int pos = GetImageAreaPos(area);
-            int attributes = (int)(payload[pos + 1] & ((1 << 4) - 1));
+            int attributes = payload[pos + 1] & ((1 << 4) - 1);
             pos += 2 + (((payload[pos] & ((1 << 6) - 1)) + 3) * 4);
             if (i >= attributes)
             {
@@ -1444,23 +1444,23 @@ namespace Britetec.VidosLite
         public uint VertexX(uint k)
         {
             // Line vertices start at offset 8 and take 8 bytes each, a 4-byte X then a 4-byte Y.
-            return GetUInt((uint)(8 + k * 8), 4);
+            return GetUInt(8 + k * 8, 4);
         }
 
         public uint VertexY(uint k)
         {
-            return GetUInt((uint)(8 + k * 8 + 4), 4);
+            return GetUInt(8 + k * 8 + 4, 4);
         }
 
         public bool SetVertexX(uint k, uint value)
         {
-            SetUInt((uint)(8 + k * 8), 4, value);
+            SetUInt(8 + k * 8, 4, value);
             return true;
         }
 
         public bool SetVertexY(uint k, uint value)
         {
-            SetUInt((uint)(8 + k * 8 + 4), 4, value);
+            SetUInt(8 + k * 8 + 4, 4, value);
             return true;
         }
 
@@ -1587,23 +1587,23 @@ namespace Britetec.VidosLite
 
         public uint VertexX(uint k)
         {
-            return GetUInt((uint)(8 + k * 8), 4);
+            return GetUInt(8 + k * 8, 4);
         }
 
         public uint VertexY(uint k)
         {
-            return GetUInt((uint)(8 + k * 8 + 4), 4);
+            return GetUInt(8 + k * 8 + 4, 4);
         }
 
         public bool SetVertexX(uint k, uint value)
         {
-            SetUInt((uint)(8 + k * 8), 4, value);
+            SetUInt(8 + k * 8, 4, value);
             return true;
         }
 
         public bool SetVertexY(uint k, uint value)
         {
-            SetUInt((uint)(8 + k * 8 + 4), 4, value);
+            SetUInt(8 + k * 8 + 4, 4, value);
             return true;
         }
 
@@ -1748,7 +1748,7 @@ namespace Britetec.VidosLite
 
         public float Zoomfactor
         {
-            // Zoom is stored as the bit pattern of a 32-bit float, not as a fixed-point angle.
+            // Zoom is stored as unsigned 16.16 fixed point (raw value / 65536), not in the angle format.
             get { return UInt32ToFloat(GetUInt(8, 4)); }
             set { SetUInt(8, 4, FloatToUInt32(value)); }
         }

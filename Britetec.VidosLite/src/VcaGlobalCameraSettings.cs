@@ -239,7 +239,7 @@ namespace Britetec.VidosLite
                     {
                         uint sensorX = GetUInt(reloffset, 2); reloffset += 2;
                         uint viewAngle = GetUInt(reloffset, 2); reloffset += 2;
-                        float x = (float)(((UInt32)radiusFactor * (UInt32)sensorX)) / ((float)0x1000000);
+                        float x = (float)(radiusFactor * sensorX) / ((float)0x1000000);
                         float y = UInt32ToFloat(viewAngle);
                         retval += "t:" + x.ToString() + ", r:" + y.ToString() + "; ";
                     }

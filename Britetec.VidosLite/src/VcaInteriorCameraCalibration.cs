@@ -158,7 +158,7 @@ namespace Britetec.VidosLite
             get
             {
                 uint offset = (uint)(1 + (ProjectionModelPresent ? 1 : 0) + (SensorSizePresent ? 8 : 0) + (FocalLengthPresent ? 4 : 0) + (PrincipalPointRatioPresent ? 8 : 0) );
-                // K1 and K2 are stored as raw float bits through UInt32ToFloat, not scaled.
+                // K1 and K2 are stored as unsigned 16.16 fixed point through UInt32ToFloat (raw value / 65536).
                 return RadialDistortionPresent ? UInt32ToFloat(GetUInt(offset, 4)) : 0.0F;
             }
 
