@@ -170,7 +170,7 @@ namespace Britetec.VidosLite
             int j = 2;
             for (int x=0; x<i; x++)
             {
-                if (payload[j] == 5)
+                if ((CalibrationElement)payload[j] == CalibrationElement.AngleOnPlane)
                 {
                     j += 17;
                 }

@@ -318,8 +318,7 @@ namespace Britetec.VidosLite
 
         public bool SetAggregationTime(byte time)
         {
-            var t = new VcaConfigAggregationTime(time);
-            return SetInfoTag(t);
+            return SetInfoTag(new VcaConfigAggregationTime(time));
         }
 
         public byte GetAggregationTime()
@@ -330,8 +329,7 @@ namespace Britetec.VidosLite
 
         public bool SetMotionDebounceTime(byte time)
         {
-            var t = new VcaConfigMotionDebounceTime(time);
-            return SetInfoTag(t);
+            return SetInfoTag(new VcaConfigMotionDebounceTime(time));
         }
 
         public byte GetMotionDebounceTime()
@@ -411,8 +409,7 @@ namespace Britetec.VidosLite
             }
 
             var cfg = new VcaConfiguration((uint)AlgorithmId.RuleEngine_6_3);
-            VcaScript arg = new VcaScript((uint)AlgorithmId.RuleEngine_6_3, VcaScript.EncodingType.ZipEncoded, script);
-            return cfg.AddTag(arg) && AddContainer(cfg);
+            return cfg.AddTag(new VcaScript((uint)AlgorithmId.RuleEngine_6_3, VcaScript.EncodingType.ZipEncoded, script)) && AddContainer(cfg);
         }
 
         public VcaDeviceCapabilities GetCapabilities()
@@ -554,11 +551,11 @@ namespace Britetec.VidosLite
         /// <summary>
         ///     Insert tag in configuration if exist or add new tag if not found.
         /// </summary>
-        /// <param name="tagId">tag to insert of change</param>
-        /// <returns>if tag insert successfull then true. if not or not found or tagId is null then false</returns>
-        public bool InsertTag(VcaConfigTag tagId)
+        /// <param name="tag">tag to insert of change</param>
+        /// <returns>if tag insert successfull then true. if not or not found or tag is null then false</returns>
+        public bool InsertTag(VcaConfigTag tag)
         {
-            return InsertTag(tagId, 0);
+            return InsertTag(tag, 0);
         }
 
         /// <summary>
@@ -592,11 +589,11 @@ namespace Britetec.VidosLite
         /// <summary>
         ///     Add tag at end of configuration or collection.
         /// </summary>
-        /// <param name="tagId">tag to add</param>
-        /// <returns>if tag add successfull then true. if not found or tagId is null or container not found then false</returns>
-        public bool AddTag(VcaConfigTag tagId)
+        /// <param name="tag">tag to add</param>
+        /// <returns>if tag add successfull then true. if not found or tag is null or container not found then false</returns>
+        public bool AddTag(VcaConfigTag tag)
         {
-            return AddTag(tagId, 0);
+            return AddTag(tag, 0);
         }
 
         /// <summary>
@@ -761,7 +758,7 @@ namespace Britetec.VidosLite
         /// <returns>return true if is any container found</returns>
         public bool RemoveContainer(uint containerId)
         {
-            var index = Tags.TagList.RemoveAll(c =>
+            var removedCount = Tags.TagList.RemoveAll(c =>
             {
                 if (c.Id == (uint) TagID.VcaContainer)
                 {
@@ -775,7 +772,7 @@ namespace Britetec.VidosLite
                 return false;
             });
 
-            if (index > 0)
+            if (removedCount > 0)
             {
                 FlushCache();
                 return true;
@@ -1214,8 +1211,7 @@ namespace Britetec.VidosLite
         /// </summary>
         public string PrintHex()
         {
-            var str = BitConverter.ToString(Buffer);
-            return "0x" + str.Replace("-", "");
+            return "0x" + BitConverter.ToString(Buffer).Replace("-", "");
         }
 
         /// <summary>

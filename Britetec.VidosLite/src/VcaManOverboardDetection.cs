@@ -14,7 +14,7 @@ namespace Britetec.VidosLite
             {
                 // The start region begins after the vertex list; a payload ending exactly there
                 // has no region.
-                uint index = (uint)(2 + NumberOfVertices * 4);
+                uint index = 2 + NumberOfVertices * 4;
                 if (payload.Length - index == 0)
                 {
                     return null;
@@ -27,23 +27,23 @@ namespace Britetec.VidosLite
 
         public uint VertexX(uint k)
         {
-            return GetUInt((uint)(2 + (k * 4)), 2);
+            return GetUInt(2 + (k * 4), 2);
         }
 
         public uint VertexY(uint k)
         {
-            return GetUInt((uint)(4 + (k * 4)), 2);
+            return GetUInt(4 + (k * 4), 2);
         }
 
         public bool SetVertexX(uint k, uint value)
         {
-            SetUInt((uint)(2 + (k * 4)), 2, value);
+            SetUInt(2 + (k * 4), 2, value);
             return true;
         }
 
         public bool SetVertexY(uint k, uint value)
         {
-            SetUInt((uint)(4 + (k * 4)), 2, value);
+            SetUInt(4 + (k * 4), 2, value);
             return true;
         }
 
@@ -125,7 +125,7 @@ namespace Britetec.VidosLite
             {
                 // Values outside 3 to 35 (MaxShipVertices) are ignored, but the cache is still
                 // flushed.
-                if (value >= 3 && value <= 35)
+                if (value >= 3 && value <= MaxShipVertices)
                 {
                     payload[1] = (byte)(value - 3);
                 }
@@ -140,7 +140,7 @@ namespace Britetec.VidosLite
             {
                 // Throws when there is no start region, because SensitivityPolygonMask is then
                 // null.
-                uint index = (uint)(2 + NumberOfVertices * 4 + SensitivityPolygonMask.Length);
+                uint index = 2 + NumberOfVertices * 4 + SensitivityPolygonMask.Length;
                 return GetUInt(index, 2);
             }
         }

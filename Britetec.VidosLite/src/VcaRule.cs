@@ -243,7 +243,7 @@ namespace Britetec.VidosLite {
                 return payload[payload[0] + 5];
             }
             set {
-                payload[payload[0] + 5] = (byte)value;
+                payload[payload[0] + 5] = value;
                 parent?.FlushCache();
             }
         }
@@ -253,7 +253,7 @@ namespace Britetec.VidosLite {
                 return payload[payload[0] + 6];
             }
             set {
-                payload[payload[0] + 6] = (byte)value;
+                payload[payload[0] + 6] = value;
                 parent?.FlushCache();
             }
         }
@@ -919,7 +919,7 @@ namespace Britetec.VidosLite {
                 string[] foundId = Regex.Split(splittedText[i], "(?<=I:\\s*)(\\d+)");
                 int taskId = -1;
                 if (foundId.Length > 1 && !String.IsNullOrEmpty(foundId[1])) {
-                    taskId = (int)int.Parse(foundId[1]);
+                    taskId = int.Parse(foundId[1]);
                 }
                 // Blocks without an "I:" id are dropped. A repeated id makes Add throw.
                 if (taskId >= 0) {
@@ -1028,16 +1028,16 @@ namespace Britetec.VidosLite {
                             // Compressed data begins at offset 6: four header bytes, then the
                             // two-byte size. The declared size is read but not used; the buffer is
                             // sized from the compressed length.
-                            int decompressedSize = payload.Length - 6;
+                            int compressedSize = payload.Length - 6;
                             uint declaredDecompressedSize = GetUInt(4, 2);
-                            if (decompressedSize > 0) {
-                                byte[] buffer = new byte[decompressedSize];
+                            if (compressedSize > 0) {
+                                byte[] buffer = new byte[compressedSize];
                                 MemoryStream memoryStreamCompressed = new MemoryStream(payload, 6, payload.Length - 6);
                                 using (GZipStream gzip = new GZipStream(memoryStreamCompressed, CompressionMode.Decompress)) {
                                     using (MemoryStream memoryStreamDecompressed = new MemoryStream()) {
                                         int read;
                                         do {
-                                            read = gzip.Read(buffer, 0, decompressedSize);
+                                            read = gzip.Read(buffer, 0, compressedSize);
                                             if (read > 0) {
                                                 memoryStreamDecompressed.Write(buffer, 0, read);
                                             }
@@ -1126,11 +1126,11 @@ namespace Britetec.VidosLite {
         public uint[] DetectorId {
             get {
                 int offset = NameLength + 2;
-                int att_count = this.NumberOfDetectors;
-                uint[] id = new uint[att_count];
+                int detectorCount = this.NumberOfDetectors;
+                uint[] id = new uint[detectorCount];
                 // Each detector id takes four bytes and starts after the count byte. Print splits
                 // it into a class in the high 16 bits and a number in the low 16.
-                VcaConfiguration.ByteArrayToUInt32Array(this.payload, offset, id, 0, att_count * 4);
+                VcaConfiguration.ByteArrayToUInt32Array(this.payload, offset, id, 0, detectorCount * 4);
                 return id;
             }
         }

@@ -348,7 +348,7 @@ namespace Britetec.VidosLite
 
                     // An encoding byte of 1 means the following bytes are a GZip stream preceded
                     // by a 4-byte length.
-                    if (UseDescriptorEncoding && payload[byteIndex] == 1)
+                    if (UseDescriptorEncoding && (EncodingType)payload[byteIndex] == EncodingType.ZipEncoded)
                     {
                         // zipped
                         byteIndex++;
