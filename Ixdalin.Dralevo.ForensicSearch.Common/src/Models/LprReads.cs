@@ -17,14 +17,14 @@ namespace Ixdalin.Dralevo.ForensicSearch.Common.Models
 
     public sealed class LprRead
     {
-        public LprRead(int id, Guid camera, string cameraName, DateTime start, string plate, Bitmap contextImage, Bitmap plateIage)
+        public LprRead(int id, Guid camera, string cameraName, DateTime start, string plate, Bitmap contextImage, Bitmap plateImage)
         {
             Id = id;
             Camera = camera;
             Start = start;
             Plate = plate;
             ContextImage = contextImage;
-            LprImage = plateIage;
+            LprImage = plateImage;
             CameraName = cameraName;
         }
 

@@ -95,10 +95,10 @@ public class WindowsCredentialHelper : ICredentialHelper
             var cred = (CREDENTIAL)Marshal.PtrToStructure(credPtr, typeof(CREDENTIAL))!;
             var username = cred.UserName;
             // The blob size is in bytes. Halving it gives UTF-16 characters, so 6 bytes yield 3.
-            var passwordBytes = cred.CredentialBlobSize > 0
+            var password = cred.CredentialBlobSize > 0
                 ? Marshal.PtrToStringUni(cred.CredentialBlob, cred.CredentialBlobSize / 2)
                 : string.Empty;
-            return (username, passwordBytes);
+            return (username, password);
         }
         finally
         {

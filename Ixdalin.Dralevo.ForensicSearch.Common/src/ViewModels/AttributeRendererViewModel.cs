@@ -46,9 +46,9 @@ public partial class AttributeRendererViewModel : ObservableObject
         {
             // The base shape is taken whether or not it is included. First() throws if no
             // non-colour Base attribute exists. Only the colour needs IsIncluded.
-            var included = attributes.Where(a => a.RenderLocation is RenderLocation.Base).ToList();
-            var toRender = included.Where(a => !a.IsColor).First();
-            var baseColor = included.Where(a => a.IsIncluded && a.IsColor).FirstOrDefault()?.IncludedValue;
+            var baseAttributes = attributes.Where(a => a.RenderLocation is RenderLocation.Base).ToList();
+            var toRender = baseAttributes.Where(a => !a.IsColor).First();
+            var baseColor = baseAttributes.Where(a => a.IsIncluded && a.IsColor).FirstOrDefault()?.IncludedValue;
             return CreateRenderable(toRender, baseColor?.Color ?? DefaultBaseColor);
         }
     }

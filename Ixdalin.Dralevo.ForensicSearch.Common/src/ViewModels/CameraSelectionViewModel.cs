@@ -123,9 +123,9 @@ public partial class CameraSelectionViewModel : ObservableValidator, ICameraSele
 
     private void CollectCameras(Common.Container cameraContainer)
     {
-        foreach (var containerContainer in cameraContainer.Containers)
+        foreach (var childContainer in cameraContainer.Containers)
         {
-            CollectCameras(containerContainer);
+            CollectCameras(childContainer);
         }
 
         foreach (var cam in cameraContainer.Cameras)
@@ -194,11 +194,11 @@ public partial class CameraSelectionViewModel : ObservableValidator, ICameraSele
     /// <summary>
     /// Check if we at least one Ixdalin camera
     /// </summary>
-    /// <param name="b">Validation object</param>
+    /// <param name="obj">Validation object</param>
     /// <param name="context">Validation context</param>
     /// <returns>true when validation succeeded, false otherwise</returns>
     /// <exception cref="ArgumentNullException"></exception>
-    public static ValidationResult ValidateCameraCount(object? b, ValidationContext context)
+    public static ValidationResult ValidateCameraCount(object? obj, ValidationContext context)
     {
         if (context == null) throw new ArgumentNullException(nameof(context));
 
@@ -217,11 +217,11 @@ public partial class CameraSelectionViewModel : ObservableValidator, ICameraSele
     /// <summary>
     /// Check if not too many cameras are selected
     /// </summary>
-    /// <param name="b">Validation object</param>
+    /// <param name="obj">Validation object</param>
     /// <param name="context">Validation context</param>
     /// <returns>true when validation succeeded, false otherwise</returns>
     /// <exception cref="ArgumentNullException"></exception>
-    public static ValidationResult ValidateCameraSelection(object? b, ValidationContext context)
+    public static ValidationResult ValidateCameraSelection(object? obj, ValidationContext context)
     {
         if (context == null) throw new ArgumentNullException(nameof(context));
 

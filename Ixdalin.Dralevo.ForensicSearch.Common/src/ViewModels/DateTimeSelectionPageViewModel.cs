@@ -175,15 +175,15 @@ public sealed partial class DateTimeSelectionPageViewModel : ObservableValidator
     {
         // Only TimeOfDay is used later by CombinedStartTime and CombinedEndTime, so today's date
         // here is a placeholder.
-        DateTime datePickerDateTime = DateTime.Today.Add(TimePickerTime);
-        _logger.LogDebug("Selected {Selection} time {Time}", currentSelection, datePickerDateTime.TimeOfDay);
+        DateTime timePickerDateTime = DateTime.Today.Add(TimePickerTime);
+        _logger.LogDebug("Selected {Selection} time {Time}", currentSelection, timePickerDateTime.TimeOfDay);
         switch (currentSelection)
         {
             case Selection.Start:
-                StartTime = datePickerDateTime;
+                StartTime = timePickerDateTime;
                 break;
             case Selection.End:
-                EndTime = datePickerDateTime;
+                EndTime = timePickerDateTime;
                 break;
         }
         TimePickerVisibility = false;
@@ -333,8 +333,8 @@ public sealed partial class DateTimeSelectionPageViewModel : ObservableValidator
         // Drops the sub-second part so the span matches the second-truncated end. Example: Today
         // at 14:05:30.750 gives 14:05:30.750, truncated to 14:05:30, and with end 14:05:30 the
         // start becomes 00:00:00 today.
-        TimeSpan dayTruncatedTimeSpan = new(timeSpan.Days, timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
-        DateTime startDateTime = CombinedEndTime - dayTruncatedTimeSpan;
+        TimeSpan secondTruncatedTimeSpan = new(timeSpan.Days, timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
+        DateTime startDateTime = CombinedEndTime - secondTruncatedTimeSpan;
         StartDate = startDateTime.Date;
         StartTime = TruncateToSeconds(startDateTime);
         isSetFromInterval = false;
