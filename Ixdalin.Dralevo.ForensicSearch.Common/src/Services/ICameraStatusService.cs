@@ -9,11 +9,11 @@ public interface ICameraStatusService
     /// <summary>Statuses of cameras</summary>
     IReadOnlyDictionary<Camera, CameraReport> CameraReports { get; }
 
-    /// <summary>True if all cameras have correct / almost correct / configured status</summary>
+    /// <summary>True if all cameras have CameraStatus.Error status</summary>
     bool IsAllCameraStatusError { get; }
 
     /// <summary>True if all cameras have CameraStatus.Ok status</summary>
-    bool IsAllCameraStatusWorking { get; }
+    bool IsAllCameraStatusOk { get; }
 
     /// <summary>True if none cameras have CameraStatus.Unknown status</summary>
     bool IsNoneCameraStatusUnknown { get; }

@@ -21,7 +21,7 @@ public sealed class DefaultCameraStatusService : ICameraStatusService
     public bool IsAllCameraStatusError => this.reports.Count > 0 && this.reports.Values.All(r => r.Status == CameraStatus.Error);
 
     /// <inheritdoc />
-    public bool IsAllCameraStatusWorking => this.reports.Values.All(r => r.Status == CameraStatus.Ok);
+    public bool IsAllCameraStatusOk => this.reports.Values.All(r => r.Status == CameraStatus.Ok);
 
     /// <inheritdoc />
     public bool IsNoneCameraStatusUnknown => this.reports.Values.All(r => r.Status != CameraStatus.Unknown);
