@@ -274,8 +274,7 @@ namespace Ixdalin.Dralevo.ForensicSearch.Common.Services
             if (type == typeof(ForensicConfigQueryData))
             {
                 // Copied so the query does not see later changes to the selection.
-                List<Camera> cameras = this.cameras.ToList();
-                query = (new ForensicConfigQueryData(cameras, StartTimeUtc, EndTimeUtc) as TQueryData)!;
+                query = (new ForensicConfigQueryData(this.cameras.ToList(), StartTimeUtc, EndTimeUtc) as TQueryData)!;
             }
             else if (type == typeof(ForensicIvaQueryData))
             {
@@ -287,13 +286,11 @@ namespace Ixdalin.Dralevo.ForensicSearch.Common.Services
             }
             else if (type == typeof(DatabaseAvailableAttributeQueryData))
             {
-                List<Camera> cameras = this.cameras.ToList();
-                query = (new DatabaseAvailableAttributeQueryData(cameras, StartTimeUtc, EndTimeUtc) as TQueryData)!;
+                query = (new DatabaseAvailableAttributeQueryData(this.cameras.ToList(), StartTimeUtc, EndTimeUtc) as TQueryData)!;
             }
             else if (type == typeof(DatabaseAttributeQueryData))
             {
-                List<Camera> cameras = this.cameras.ToList();
-                query = (new DatabaseAttributeQueryData(cameras, StartTimeUtc, EndTimeUtc, attributes) as TQueryData)!;
+                query = (new DatabaseAttributeQueryData(this.cameras.ToList(), StartTimeUtc, EndTimeUtc, attributes) as TQueryData)!;
             }
             else
             {

@@ -54,9 +54,8 @@ public partial class MediaPlayerViewModel : ObservableRecipient, IMediaPlayerVie
         this.dialogService = dialogService;
         this.dispatcherService = dispatcherService;
         this.externalUserControlService = externalUserControlService;
-        var featureManagement = options?.Value.FeatureManagement;
         // This throws if either the options or their FeatureManagement is null.
-        FeatureManagement = featureManagement ?? throw new ArgumentNullException(nameof(options));
+        FeatureManagement = options?.Value.FeatureManagement ?? throw new ArgumentNullException(nameof(options));
 
         MediaPlayer = this.externalUserControlService.GetMediaPlayer();
         // The state flags are computed from the player, so each state change re-raises all of
@@ -143,9 +142,7 @@ public partial class MediaPlayerViewModel : ObservableRecipient, IMediaPlayerVie
 
             // The slider value is in seconds from the loop start. For example, 7.5 with a start of
             // 09:59:55 seeks to 10:00:02.5.
-            TimeSpan t = TimeSpan.FromSeconds(value);
-            DateTime? result = (start + t);
-            MediaPlayer.Seek(result.Value);
+            MediaPlayer.Seek(start.Value + TimeSpan.FromSeconds(value));
         }
     } 
     
@@ -185,12 +182,12 @@ public partial class MediaPlayerViewModel : ObservableRecipient, IMediaPlayerVie
         }
 
         if (MediaPlayer?.State == MediaPlayer.PlayerState.Stopped) {
-            TimeSpan startTime = TimeSpan.FromSeconds(LoopOffsetSeconds);
-            MediaPlayer.PlayArchive(SelectedEvent.Camera.Id, seekTime: SelectedEvent.StartTime - startTime);
+            TimeSpan loopOffset = TimeSpan.FromSeconds(LoopOffsetSeconds);
+            MediaPlayer.PlayArchive(SelectedEvent.Camera.Id, seekTime: SelectedEvent.StartTime - loopOffset);
             // The loop range pads the event by LoopOffsetSeconds on both sides. For example, an
             // event from 10:00:00 to 10:00:12 plays from 09:59:55 to 10:00:17, so the bar length
             // is 22 seconds.
-            MediaPlayer.SetLoopRange(startTime: SelectedEvent.StartTime - startTime, endTime: SelectedEvent.EndTime + startTime);
+            MediaPlayer.SetLoopRange(startTime: SelectedEvent.StartTime - loopOffset, endTime: SelectedEvent.EndTime + loopOffset);
             OnPlaySequenceChanged();
 
         } else if (MediaPlayer?.State == MediaPlayer.PlayerState.Paused) {

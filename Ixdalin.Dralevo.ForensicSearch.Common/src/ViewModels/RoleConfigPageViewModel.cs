@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Data;
 
@@ -93,12 +92,10 @@ public partial class RoleConfigPageViewModel : ObservableValidator
 
 		// Continuations stay on the UI thread because the tree and its collection view are
 		// replaced after the awaits.
-		ConfiguredTaskAwaitable checkServerState = CheckServerStateAsync().ConfigureAwait(true);
-		await checkServerState;
+		await CheckServerStateAsync().ConfigureAwait(true);
 
-		ConfiguredTaskAwaitable<IReadOnlyCollection<Container>> allContainers =
-			cameraService.GetCamerasAsync(Manufacturer.Ixdalin, [MetadataType.Vcd]).ConfigureAwait(true);
-		IReadOnlyCollection<Container> rootContainers = await allContainers;
+		IReadOnlyCollection<Container> rootContainers =
+			await cameraService.GetCamerasAsync(Manufacturer.Ixdalin, [MetadataType.Vcd]).ConfigureAwait(true);
 
 		// Populate camera collection
 		foreach (Container cont in rootContainers)

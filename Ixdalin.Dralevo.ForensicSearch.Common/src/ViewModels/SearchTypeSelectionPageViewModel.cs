@@ -141,8 +141,7 @@ public partial class SearchTypeSelectionPageViewModel(
 
     private async Task CheckServerStateAsync()
     {
-        var serverState = await queryService.GetServerStateAsync().ConfigureAwait(true);
-        ServerState = serverState;
+        ServerState = await queryService.GetServerStateAsync().ConfigureAwait(true);
         // Runs ValidateServerState through the CustomValidation attribute.
         ValidateAllProperties();
         OnPropertyChanged(nameof(ValidationErrors));

@@ -191,8 +191,7 @@ public partial class ThumbnailViewModel : ObservableObject
             if (this.thumbnail is null && this.ThumbnailTask is null)
             {
                 this.getThumbnailCts = new CancellationTokenSource();
-                var ct = this.getThumbnailCts.Token;
-                this.ThumbnailTask = this.GetThumbnailAsync(ct);
+                this.ThumbnailTask = this.GetThumbnailAsync(this.getThumbnailCts.Token);
                 return null;
             }
             return this.thumbnail;
