@@ -380,14 +380,10 @@ namespace Britetec.VidosLite
                         reloffset += 8;
                     if (PricipalPointRatioPresent)
                         reloffset += 8;
-                    SetUInt(reloffset, 4, FloatToUInt32(value));
+                    SetInt(reloffset, 4, FloatToInt32(value));
                 }
             }
         }
-        /// <summary>
-        /// The getter reads K2 as fixed point with 16 fraction bits, while the setter writes the
-        /// float conversion, so a value written here may not read back the same.
-        /// </summary>
         public virtual float RadialDistortionK2
         {
             get
@@ -418,7 +414,7 @@ namespace Britetec.VidosLite
                         reloffset += 8;
                     if (PricipalPointRatioPresent)
                         reloffset += 8;
-                    SetUInt(reloffset, 4, FloatToUInt32(value));
+                    SetInt(reloffset, 4, FloatToInt32(value));
                 }
             }
         }

@@ -20,14 +20,9 @@ namespace Britetec.VidosLite
             }
             set
             {
-                // The payload is replaced only when the new string has at least as many characters
-                // as the current payload has bytes. Otherwise the old bytes are kept.
                 if (value != null)
-                { if (payload == null || payload.Length <= value.Length)
-                    {
-                        payload = Encoding.BigEndianUnicode.GetBytes(value);
-                    }
-
+                {
+                    payload = Encoding.BigEndianUnicode.GetBytes(value);
                 }
             }
         }

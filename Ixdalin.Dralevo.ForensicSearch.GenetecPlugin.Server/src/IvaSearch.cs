@@ -37,15 +37,15 @@ namespace Ixdalin.Dralevo.ForensicSearch.GenetecPlugin.Server
             await ConnectAsync()
                 .ConfigureAwait(false);
 
-            FssClient.SearchCreateRequest request = new FssClient.SearchCreateRequest(recordingUrl, startTimeUtc, endTimeUtc, FssClient.EnumSearchType.IVA, new FssClient.RuleEngineScriptObj(ruleEngineScript));
-            FssClient.SearchCreateResponse? response = await m_fssClient.CreateSearchAsync(request);
-            if (response == null)
-            {
-                throw new InvalidOperationException("Received null response from FSS");
-            }
-            m_transactionId = response.TransactionID;
             try
             {
+                FssClient.SearchCreateRequest request = new FssClient.SearchCreateRequest(recordingUrl, startTimeUtc, endTimeUtc, FssClient.EnumSearchType.IVA, new FssClient.RuleEngineScriptObj(ruleEngineScript));
+                FssClient.SearchCreateResponse? response = await m_fssClient.CreateSearchAsync(request);
+                if (response == null)
+                {
+                    throw new InvalidOperationException("Received null response from FSS");
+                }
+                m_transactionId = response.TransactionID;
                 // Only this wait observes the cancellation token. Creating the search above cannot
                 // be cancelled.
                 FssClient.SearchFinishedData? finishedData = await m_fssClient.NotificationReceiver.FinishedSearchAsync(m_cancellationToken);

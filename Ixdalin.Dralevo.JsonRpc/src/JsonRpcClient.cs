@@ -82,9 +82,10 @@ public abstract class JsonRpcClient : IDisposable
         // A null naming strategy writes enum members by their declared name.
         this.formatter.JsonSerializer.Converters.Add(
             new StringEnumConverter { NamingStrategy = null });
-        // Three fractional digits with a literal Z. This relies on the UTC handling set above.
+        // Three fractional digits with a literal Z. The converter does not see the UTC handling set
+        // above, so it converts local times to UTC itself.
         this.formatter.JsonSerializer.Converters.Add(
-            new IsoDateTimeConverter { DateTimeFormat = "yyyy-MM-ddTHH:mm:ss.fffZ", Culture = CultureInfo.InvariantCulture });
+            new IsoDateTimeConverter { DateTimeFormat = "yyyy-MM-ddTHH:mm:ss.fffZ", Culture = CultureInfo.InvariantCulture, DateTimeStyles = DateTimeStyles.AdjustToUniversal });
 
         // Property names are camelCased on the wire, e.g. RequestId becomes requestId.
         this.formatter.JsonSerializer.ContractResolver =

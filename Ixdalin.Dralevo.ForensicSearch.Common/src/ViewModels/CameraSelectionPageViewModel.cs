@@ -252,8 +252,10 @@ public partial class CameraSelectionPageViewModel : ObservableValidator, IRecipi
         if (this.HasErrors)
         {
             this.logger.LogDebug(@"Camera selection has errors");
-            this.OnPropertyChanged(nameof(this.ValidationErrors));
         }
+
+        // also without errors, so the view drops a message that no longer holds
+        this.OnPropertyChanged(nameof(this.ValidationErrors));
 
         // independent of the errors (they reflect that the list of cameras changed)
         this.OnPropertyChanged(nameof(this.SelectedCameraTreeItems));

@@ -15,6 +15,7 @@ public class JsonRpcClientTests
     {
         private readonly HttpListener listener = new();
         public List<string> Calls { get; } = [];
+        public DateTime? StartTime { get; private set; }
         public Uri Uri { get; }
         public Task Served { get; }
 
@@ -37,7 +38,12 @@ public class JsonRpcClientTests
         }
 
         [JsonRpcMethod("Search.Create", UseSingleObjectParameterDeserialization = true)]
-        public object Create(object request) { Calls.Add("Search.Create"); return new { transactionID = 42 }; }
+        public object Create(Newtonsoft.Json.Linq.JObject request)
+        {
+            Calls.Add("Search.Create");
+            StartTime = request["startTime"]!.ToObject<DateTime>().ToUniversalTime();
+            return new { transactionID = 42 };
+        }
 
         [JsonRpcMethod("Ping", UseSingleObjectParameterDeserialization = true)]
         public int Ping(object request) { Calls.Add("Ping"); return 7; }
@@ -56,11 +62,14 @@ public class JsonRpcClientTests
         using var client = new FssJsonRpcClient(peer.Uri);
         await client.ConnectAsync();
 
-        var created = await client.CreateSearchAsync(new SearchCreateRequest(new Uri("rtsp://localhost/"), DateTime.UtcNow, DateTime.UtcNow, EnumSearchType.Config));
+        // A local time goes out as the same instant in UTC.
+        var start = new DateTime(2025, 6, 2, 12, 0, 0, DateTimeKind.Local);
+        var created = await client.CreateSearchAsync(new SearchCreateRequest(new Uri("rtsp://localhost/"), start, DateTime.UtcNow, EnumSearchType.Config));
         var pong = await client.InvokeMethodByRequestAsync<Ping, int>(new Ping(1));
 
         Assert.Equal(["Search.Create", "Ping"], peer.Calls);
         Assert.Equal(42UL, created!.TransactionID);
+        Assert.Equal(start.ToUniversalTime(), peer.StartTime);
         Assert.Equal(7, pong);
         await client.DisconnectAsync();
     }

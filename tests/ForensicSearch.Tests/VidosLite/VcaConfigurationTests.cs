@@ -51,4 +51,29 @@ public class VcaConfigurationTests
         Assert.Equal(0u, config.Id);
         Assert.Equal(new byte[8], config.Buffer);
     }
+
+    [Fact]
+    public void ConfigName_RenamedToAShorterName_ReadsTheNewName()
+    {
+        var tag = new VcaConfigName { Name = "Entrance hall" };
+
+        tag.Name = "Gate";
+
+        Assert.Equal("Gate", tag.Name);
+        Assert.Equal(8u, tag.Length);
+    }
+
+    [Fact]
+    public void CameraSettings_NegativeRatiosAndDistortions_ReadBackAsWritten()
+    {
+        var settings = new VcaCameraSettings { PricipalPointRatioPresent = true, RadialDistortionPresent = true };
+
+        settings.PrincipalPointRatioX = -0.25f;
+        settings.RadialDistortionK1 = -0.5f;
+        settings.RadialDistortionK2 = -0.125f;
+
+        Assert.Equal(-0.25f, settings.PrincipalPointRatioX, 0.0001f);
+        Assert.Equal(-0.5f, settings.RadialDistortionK1, 0.0001f);
+        Assert.Equal(-0.125f, settings.RadialDistortionK2, 0.0001f);
+    }
 }
